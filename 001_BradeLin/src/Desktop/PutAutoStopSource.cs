@@ -1,0 +1,12 @@
+namespace BradeLin.Desktop
+{
+    /// <summary>
+    /// What triggered an automatic stop.
+    /// </summary>
+    public enum PutAutoStopSource
+    {
+        ClosedOrder,
+        BeginShift,
+        ByGPS
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Net;
+
+namespace MelneRia
+{
+    /// <summary>
+    /// WebClient with a per-request timeout; the default of 0 ms is applied as is.
+    /// </summary>
+    public class ExtendedWebClient : WebClient
+    {
+        #region Properties
+
+        // Timeout in milliseconds
+        public virtual int Timeout { get; set; }
+
+        #endregion Properties
+
+        #region Methods
+
+        protected override WebRequest GetWebRequest(Uri uri)
+        {
+            WebRequest request = base.GetWebRequest(uri);
+            if (request != null)
+                request.Timeout = Timeout;
+            return request;
+        }
+
+        #endregion Methods
+    }
+}

@@ -1,0 +1,7 @@
+namespace MelneRia
+{
+    /// <summary>
+    /// Simple background processor
+    /// </summary>
+    public delegate void SimpleRunnerDelegate();
+}

@@ -1,0 +1,11 @@
+namespace BradeLin.UI
+{
+    /// <summary>
+    /// Visual style of a button.
+    /// </summary>
+    public enum ButtonType
+    {
+        Standard,
+        RedBackground
+    }
+}

@@ -1,0 +1,23 @@
+namespace WelviRex.App.Enums
+{
+    /// <summary>
+    /// Статус сменного документа водителя
+    /// </summary>
+    public enum DriverShiftStt
+    {
+        /// <summary>
+        /// Свободен
+        /// </summary>
+        Available,
+
+        /// <summary>
+        /// Выполняет заказ
+        /// </summary>
+        OnOrder,
+
+        /// <summary>
+        /// На стопе
+        /// </summary>
+        Dining
+    }
+}

@@ -1,0 +1,28 @@
+namespace WelviRex.App.Enums
+{
+	/// <summary>
+	/// Тип сообщения
+	/// </summary>
+	public enum MessageType
+	{
+		/// <summary>
+		/// Обычное сообщение
+		/// </summary>
+		Normal,
+
+		/// <summary>
+		/// Рекламное сообщение
+		/// </summary>
+		Advertisement,
+
+		/// <summary>
+		/// Сообщение-предупреждение
+		/// </summary>
+		Attention,
+
+		/// <summary>
+		/// Тревожное сообщение
+		/// </summary>
+		SOS
+	}
+}

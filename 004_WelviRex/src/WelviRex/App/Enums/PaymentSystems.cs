@@ -1,0 +1,23 @@
+namespace WelviRex.App.Enums
+{
+    /// <summary>
+    /// Платёжные системы
+    /// </summary>
+    public enum PaymentSystems
+    {
+        /// <summary>
+        /// WayForPay
+        /// </summary>
+        WayForPay,
+
+        /// <summary>
+        /// EposAz
+        /// </summary>
+        EposAz,
+
+        /// <summary>
+        /// AssetPaymentsGateway
+        /// </summary>
+        AssetPayments
+    }
+}

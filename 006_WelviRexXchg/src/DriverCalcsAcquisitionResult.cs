@@ -1,0 +1,11 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a driver calculations request.
+    /// </summary>
+    public enum DriverCalcsAcquisitionResult
+    {
+        ServerError,
+        Success
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a password change.
+    /// </summary>
+    public enum DriverChangePasswordResult
+    {
+        ServerError,
+        Success,
+        InvalidUserOrPassword
+    }
+}

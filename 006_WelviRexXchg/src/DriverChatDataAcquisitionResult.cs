@@ -1,0 +1,14 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a chat data request.
+    /// </summary>
+    public enum DriverChatDataAcquisitionResult
+    {
+        ServerError,
+        Success,
+        InvalidRecipient,
+        NotAuthenticated,
+        Forbidden
+    }
+}

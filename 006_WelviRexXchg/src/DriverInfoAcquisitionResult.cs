@@ -1,0 +1,12 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a driver info request.
+    /// </summary>
+    public enum DriverInfoAcquisitionResult
+    {
+        ServerError,
+        Success,
+        NotAuthenticated
+    }
+}

@@ -1,0 +1,17 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Shift operations, including app lifecycle and GPS events.
+    /// </summary>
+    public enum DriverManageShiftsOperations
+    {
+        BeginShift,
+        EndShift,
+        GetState,
+        SetState,
+        ApplicationExited,
+        ApplicationClosed,
+        GpsTurnedOff,
+        ApplicationOpened
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Operations on a driver's place at an auto stop.
+    /// </summary>
+    public enum DriverManageStopsOperations
+    {
+        SetToStop,
+        LeaveStop,
+        BalkTurn
+    }
+}

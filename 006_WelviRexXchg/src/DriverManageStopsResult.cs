@@ -1,0 +1,16 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a stop operation.
+    /// </summary>
+    public enum DriverManageStopsResult
+    {
+        ServerError,
+        Success,
+        DriverIsNotOnShift,
+        DriverIsNotOnStop,
+        DriverIsAlreadyOnStop,
+        OpenedOrdersPresent,
+        DriverCanNotPerformOperation
+    }
+}

@@ -1,0 +1,13 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Kinds of message a driver sends.
+    /// </summary>
+    public enum DriverMessageType
+    {
+        SOS,
+        CallRequest,
+        OrderCommand,
+        DriverCommand
+    }
+}

@@ -1,0 +1,14 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a balance top-up.
+    /// </summary>
+    public enum DriverPaymentBalanceReplenishmentResult
+    {
+        ServerError,
+        Success,
+        InsufficientMeans,
+        AccountCannotBeUsed,
+        AccountTemporarilyUnavailable
+    }
+}

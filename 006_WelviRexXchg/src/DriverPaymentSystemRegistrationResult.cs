@@ -1,0 +1,13 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of payment system registration.
+    /// </summary>
+    public enum DriverPaymentSystemRegistrationResult
+    {
+        ServerError,
+        Success,
+        Confirmed,
+        Refused
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a registration parameters query.
+    /// </summary>
+    public enum DriverRegistrationParametersQueryResult
+    {
+        ServerError,
+        Forbidden,
+        Success
+    }
+}

@@ -1,0 +1,19 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of driver registration, including the existing account state.
+    /// </summary>
+    public enum DriverRegistrationResult
+    {
+        ServerError,
+        Success,
+        LoginAlreadyUsed,
+        CarAlreadyRegistered,
+        RegistrarAbsent,
+        Active,
+        Inactive,
+        Registering,
+        Rejected,
+        Dismissed
+    }
+}

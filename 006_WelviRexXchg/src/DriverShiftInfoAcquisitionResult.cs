@@ -1,0 +1,12 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of a shift info request.
+    /// </summary>
+    public enum DriverShiftInfoAcquisitionResult
+    {
+        ServerError,
+        Success,
+        DriverShiftIsAbsent
+    }
+}

@@ -1,0 +1,21 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Assignment refusals; the same names appear in OrderDriverCommandResult for shared cases.
+    /// </summary>
+    public enum OrderAssignmentToDriverResult
+    {
+        ServerError,
+        Success,
+        OrderIsAbsent,
+        DriverIsNotOnShift,
+        DriverBalanceIsTooLow,
+        DriverIsOnOrder,
+        AnotherDriverAssigned,
+        OrderBroadcasted,
+        DriverCanNotPerformOrder,
+        DriverNotAcceptBankCard,
+        DriverClientDisabled,
+        ClientDriverDisabled
+    }
+}

@@ -1,0 +1,12 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Outcome of an order info request.
+    /// </summary>
+    public enum OrderInfoAcquisitionResult
+    {
+        ServerError,
+        Success,
+        OrderIsAbsent
+    }
+}

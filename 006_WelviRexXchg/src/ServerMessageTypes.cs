@@ -1,0 +1,10 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Kinds of server notice.
+    /// </summary>
+    public enum ServerMessageTypes
+    {
+        DriverBalanceChange
+    }
+}

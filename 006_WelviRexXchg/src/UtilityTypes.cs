@@ -1,0 +1,11 @@
+namespace WelviRex.Xchg
+{
+    /// <summary>
+    /// Kinds of utility lookup.
+    /// </summary>
+    public enum UtilityTypes
+    {
+        BelongAutoStop,
+        PointByAddress
+    }
+}
