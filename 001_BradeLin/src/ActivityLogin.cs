@@ -29,7 +29,6 @@ namespace BradeLin
     using BradeLin.Platform;
     using BradeLin.Registration;
     using BradeLin.UI;
-    using BradeLin.UI.Common;
     using BradeLin.SolvoTia;
 
     using NorviVik;
@@ -925,7 +924,7 @@ namespace BradeLin
                 global::EvbeBexConfig.Logger.Add("Deserialized data:\r\n" + message.Data);
                 return null;
             }
-            if (data.Tag != WelviRex.Xchg.Tags.AuthenticationResult.ToString())
+            if (data.Tag != WelviRex.Xchg.Tags.DriverAuthenticationResult.ToString())
             {
                 return null;
             }
@@ -1079,7 +1078,7 @@ namespace BradeLin
                 global::EvbeBexConfig.Logger.Add("Deserialized data:\r\n" + message.Data);
                 return null;
             }
-            if (data.Tag != WelviRex.Xchg.Tags.DriverRegistrationParametersResult.ToString())
+            if (data.Tag != WelviRex.Xchg.Tags.DriverRegistrationParametersData.ToString())
             {
                 return null;
             }

@@ -5,7 +5,6 @@ extern alias MelneRiaA;
 extern alias WelviRexA;
 extern alias GarvoNoA;
 
-extern alias EvbeBexServerAppA;
 extern alias EvbeBexServerCenterA;
 extern alias SolvoTiaA;
 
@@ -26,15 +25,9 @@ using Android.Widget;
 using AndroidX.Core.Content;
 using Java.IO;
 
-using NorviVik = NorviVikA::NorviVik;
-using MelneRia = MelneRiaA::MelneRia;
 
-using WelviRex = WelviRexA::WelviRex;
-using GarvoNo = GarvoNoA::GarvoNo;
 
-using EVBEBEXServerApp = EvbeBexServerAppA::EvbeBexServerApp;
 using EVBEBEXServerCenter = EvbeBexServerCenterA::EvbeBexServerCenter;
-using SolvoTia = SolvoTiaA::SolvoTia;
 
 using BradeLin.Common;
 using BradeLin.Common.Registers;
@@ -50,8 +43,9 @@ namespace BradeLin
         private UIActivity _currentActivity;
         private string _processName;
 
-        public readonly SolvoTia.SocketClient Client = new SolvoTia.SocketClient();
+        public readonly SolvoTiaA::SolvoTia.SocketClient Client = new SolvoTiaA::SolvoTia.SocketClient { DeliveryQueueStore = BradeLin.SolvoTia.DeliveryQueue.ManageDeliveryQueue.Store };
         public readonly LocationServices Location = new LocationServices();
+        public Platform.App HookAppCtx { get; set; }
 
         public event DialogCloseNotifier DialogCloseEvent;
         public event ActivityPresenceNotifier ActivityPresenceEvent;
@@ -670,7 +664,7 @@ namespace BradeLin
             return Client.SendMessageAuthentication(data);
         }
 
-        public void ClientSetDataProcessor(SolvoTia.AcceptedDataProcessor processor)
+        public void ClientSetDataProcessor(SolvoTiaA::SolvoTia.AcceptedDataProcessor processor)
         {
             Client.DataProcessor = processor;
         }
@@ -1016,7 +1010,7 @@ namespace BradeLin
                                                             var sessionParams = new PackageInstaller.SessionParams(PackageInstallMode.FullInstall);
 
                                                             sessionParams.SetAppPackageName(NorviVik.Platform.AppPackageName);
-                                                            sessionParams.SetInstallReason(PackageInstallReason.UserAction);
+                                                            sessionParams.SetInstallReason(PackageInstallReason.User);
 
                                                             int sessionId = packageInstaller.CreateSession(sessionParams);
                                                             using (var session = packageInstaller.OpenSession(sessionId))

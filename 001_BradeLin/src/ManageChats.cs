@@ -70,7 +70,7 @@ namespace BradeLin
       {
         var msg = BradeLin.SolvoTia.RegisterMessages.MessageBuilder.ErrorDriverSignIsAbsentString(data.NewMessageRecipientDriverSign);
         Global.I?.SetStatusAndShowMessage(msg, true);
-        BradeLin.Platform.AudioPlayer.I?.Play(Songs.Message, stop: false, dispose: true);
+        BradeLin.Platform.AudioPlayer.I?.Play(Songs.Message);
       }
     }
 
@@ -109,7 +109,7 @@ namespace BradeLin
           (item.MSGTYPE == MessageType.DriverSOSMessage) ?
             Songs.DriverSOSAlert :
             Songs.DriverChatAlert;
-        BradeLin.Platform.AudioPlayer.I?.Play(sound, stop: false, dispose: true);
+        BradeLin.Platform.AudioPlayer.I?.Play(sound);
       }
 
       // This must be checked before Remove. Once the entry is taken out of the lists, the check is
@@ -166,7 +166,7 @@ namespace BradeLin
               }
               break;
             case MessageType.DriverSOSMessage:
-              Desktop.DriverChatSOSAlert.Show(new RstChatsToShow(item));
+              Desktop.DriverChatSOSAlert.Show(new RstChatsToShow(item), true);
               break;
           }
     }

@@ -74,7 +74,7 @@ namespace BradeLin
 
       // The sound plays before the duplicate check, so a suppressed repeat still sounds.
       if (sound)
-        BradeLin.Platform.AudioPlayer.I?.Play((message.GROUP == MessageGroups.ImportantMessage) ? Songs.Notification : Songs.Message, stop: false, dispose: true);
+        BradeLin.Platform.AudioPlayer.I?.Play((message.GROUP == MessageGroups.ImportantMessage) ? Songs.Notification : Songs.Message);
 
       // Only the last stored message is compared. A, A stores one copy, while A, B, A stores all
       // three.
@@ -142,7 +142,7 @@ namespace BradeLin
     {
       var con = SQLiteDB.I?.Connection;
 
-      SQLiteDB.I?.ReCreateTable<RstMessages>(Constants.TestingMode);
+      SQLiteDB.I?.ReCreateTable<RstMessages>(NorviVik.Constants.TestingMode);
 
       try
       {

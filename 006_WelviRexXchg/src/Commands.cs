@@ -8,6 +8,8 @@ namespace WelviRex.Xchg
         Start,
         Stop,
         Heartbeat,
-        Transfer
+        Transfer,
+        Answer,
+        ConfirmProceeded
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using WelviRex.App.Core;
 
 namespace WelviRex.Xchg
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using WelviRex.App.Calculations;
-using WelviRex.App.Core;
 
 namespace WelviRex.Xchg
 {

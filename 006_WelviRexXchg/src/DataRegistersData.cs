@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using WelviRex.App.Core;
-using WelviRex.App.Manage;
 
 namespace WelviRex.Xchg
 {

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using WelviRex.App.Manage;
 
 namespace WelviRex.Xchg
 {

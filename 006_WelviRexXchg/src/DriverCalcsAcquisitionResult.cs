@@ -6,6 +6,7 @@ namespace WelviRex.Xchg
     public enum DriverCalcsAcquisitionResult
     {
         ServerError,
-        Success
+        Success,
+        Error = ServerError
     }
 }

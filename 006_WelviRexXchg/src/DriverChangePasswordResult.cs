@@ -7,6 +7,8 @@ namespace WelviRex.Xchg
     {
         ServerError,
         Success,
-        InvalidUserOrPassword
+        InvalidUserOrPassword,
+        NoSuchDriver,
+        Error = ServerError
     }
 }

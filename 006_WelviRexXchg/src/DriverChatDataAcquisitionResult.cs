@@ -9,6 +9,10 @@ namespace WelviRex.Xchg
         Success,
         InvalidRecipient,
         NotAuthenticated,
-        Forbidden
+        Forbidden,
+        ForbiddenToRead,
+        Unauthorized,
+        SendMessageFailError_DriverSignIsAbsent,
+        Error = ServerError
     }
 }

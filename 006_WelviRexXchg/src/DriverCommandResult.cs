@@ -7,5 +7,6 @@ namespace WelviRex.Xchg
     {
         ServerError,
         Success,
+        Error = ServerError
     }
 }

@@ -6,6 +6,9 @@ namespace WelviRex.Xchg
     public enum DriverCommands
     {
         DispatcherCallsMe,
-        SetDriverClientRelations
+        SetDriverClientRelations,
+        Logout,
+        SendLocation,
+        SetClientRelation = SetDriverClientRelations
     }
 }

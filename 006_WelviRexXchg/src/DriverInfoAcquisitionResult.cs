@@ -7,6 +7,8 @@ namespace WelviRex.Xchg
     {
         ServerError,
         Success,
-        NotAuthenticated
+        NotAuthenticated,
+        ResultOk = Success,
+        ResultNotLogged = NotAuthenticated
     }
 }

@@ -12,6 +12,18 @@ namespace WelviRex.Xchg
         ApplicationExited,
         ApplicationClosed,
         GpsTurnedOff,
-        ApplicationOpened
+        ApplicationOpened,
+        Finish,
+        PutOnStop,
+        ToWork,
+        ShiftClosing,
+        ShiftOpening,
+        End,
+        Set,
+        OpenStore,
+        change_car,
+        ReceiveInfo,
+        AcquiringShiftAvocation,
+        RegisterShiftStopDriverAppGpsOff
     }
 }

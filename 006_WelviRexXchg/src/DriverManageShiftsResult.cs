@@ -17,6 +17,17 @@ namespace WelviRex.Xchg
         DriverIsAlreadyOnShiftOnAnotherCar,
         TariffNotDefined,
         DisallowedDevice,
-        DriverCanNotPerformOperation
+        DriverCanNotPerformOperation,
+        Banned,
+        ClientSideError,
+        DriverBlocked,
+        HasUnfinishedOrder,
+        NoActiveShift,
+        NotCorrectParams,
+        OkWithoutSignature,
+        ServerSideError,
+        WithoutBlackBox,
+        Ok = Success,
+        CanNotPerformOperation = DriverCanNotPerformOperation
     }
 }

@@ -7,6 +7,14 @@ namespace WelviRex.Xchg
     {
         SetToStop,
         LeaveStop,
-        BalkTurn
+        BalkTurn,
+        DeleteFromQueue,
+        MoveToQueueEnd,
+        PutInQueue,
+        RequestStop,
+        SetAutoStopOff,
+        SetAutoStopOn,
+        Remove,
+        PutOnAutoStop
     }
 }

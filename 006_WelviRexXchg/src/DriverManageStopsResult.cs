@@ -11,6 +11,12 @@ namespace WelviRex.Xchg
         DriverIsNotOnStop,
         DriverIsAlreadyOnStop,
         OpenedOrdersPresent,
-        DriverCanNotPerformOperation
+        DriverCanNotPerformOperation,
+        BalanceIsTooLowToStop,
+        ChangedBySystem,
+        DriverIsAlreadyOnTheStopOrder,
+        StopIsNotPossible,
+        OK = Success,
+        DriverCanNotPerform = DriverCanNotPerformOperation
     }
 }

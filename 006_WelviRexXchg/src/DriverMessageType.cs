@@ -8,6 +8,10 @@ namespace WelviRex.Xchg
         SOS,
         CallRequest,
         OrderCommand,
-        DriverCommand
+        DriverCommand,
+        OrderChange,
+        OrderReject,
+        ProviderChange,
+        ServiceChange
     }
 }

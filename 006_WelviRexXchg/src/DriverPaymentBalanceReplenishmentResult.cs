@@ -9,6 +9,9 @@ namespace WelviRex.Xchg
         Success,
         InsufficientMeans,
         AccountCannotBeUsed,
-        AccountTemporarilyUnavailable
+        AccountTemporarilyUnavailable,
+        PaymentSystemDisabled,
+        PaymentSystemMisconfigured,
+        Error = ServerError
     }
 }

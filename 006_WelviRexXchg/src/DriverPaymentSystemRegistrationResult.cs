@@ -8,6 +8,8 @@ namespace WelviRex.Xchg
         ServerError,
         Success,
         Confirmed,
-        Refused
+        Refused,
+        AlreadyRegistered,
+        Error = ServerError
     }
 }

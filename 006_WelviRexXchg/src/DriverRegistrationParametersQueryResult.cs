@@ -7,6 +7,8 @@ namespace WelviRex.Xchg
     {
         ServerError,
         Forbidden,
-        Success
+        Success,
+        UnknownProvider,
+        OK = Success
     }
 }

@@ -14,6 +14,18 @@ namespace WelviRex.Xchg
         Inactive,
         Registering,
         Rejected,
-        Dismissed
+        Dismissed,
+        BadParameters,
+        CannotRetrievePhotoFromLicense,
+        ClientVersionMismatch,
+        IpAddressBlocked,
+        PhoneIsAlreadyUsed,
+        PhoneIsFrequentlyUsed,
+        ServerInternalError,
+        SmsIsSentButAccountIsBlocked,
+        Accepted,
+        Suspended,
+        WaitingForModerator,
+        Ok = Success
     }
 }

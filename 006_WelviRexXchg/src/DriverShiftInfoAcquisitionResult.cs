@@ -7,6 +7,8 @@ namespace WelviRex.Xchg
     {
         ServerError,
         Success,
-        DriverShiftIsAbsent
+        DriverShiftIsAbsent,
+        NoData,
+        Error = ServerError
     }
 }

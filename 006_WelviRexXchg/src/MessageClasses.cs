@@ -6,6 +6,23 @@ namespace WelviRex.Xchg
     public enum MessageClasses
     {
         Ordinary,
-        Mandatory
+        Mandatory,
+        Normal,
+        Repeat,
+        Direct,
+        Current,
+        Regular,
+        DescriptionNotRequired,
+        Important,
+        Undefined,
+        None,
+        Taximeter,
+        ToAcknowledge,
+        Unknown,
+        MsgPriorityHigh,
+        Primary,
+        Registration,
+        ChangeParametersRequest,
+        Message
     }
 }

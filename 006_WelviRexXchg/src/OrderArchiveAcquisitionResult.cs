@@ -6,6 +6,7 @@ namespace WelviRex.Xchg
     public enum OrderArchiveAcquisitionResult
     {
         ServerError,
-        Success
+        Success,
+        OK = Success
     }
 }

@@ -16,6 +16,16 @@ namespace WelviRex.Xchg
         DriverCanNotPerformOrder,
         DriverNotAcceptBankCard,
         DriverClientDisabled,
-        ClientDriverDisabled
+        ClientDriverDisabled,
+        AlreadyConfirmed,
+        DeclinedByServer,
+        DeclinedORderHasNoRecipient,
+        DeclinedOrderRecipientCondition,
+        DeclinedStartTimeElapsed,
+        NoAssignmentToAnyHomes,
+        OrderCanceled,
+        Confirmed = Success,
+        AssignedToOtherDrv = AnotherDriverAssigned,
+        DeclinedBalanceTooLow = DriverBalanceIsTooLow
     }
 }

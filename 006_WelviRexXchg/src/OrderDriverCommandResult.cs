@@ -21,6 +21,21 @@ namespace WelviRex.Xchg
         ClientDriverDisabled,
         TariffNotDetermined,
         PhoneCallError,
-        OrderPaymentError
+        OrderPaymentError,
+        ChangedBySystem,
+        CommandNotAllowed,
+        DriverRatingBelowTheClass,
+        DriverRatingIsLow,
+        IsAlreadyTaken,
+        NotEnoughBalance,
+        OKAndAutoStop,
+        OKWithoutData,
+        OrderAlreadyAssigned,
+        OrderNotAvailableReadState,
+        Refused,
+        RefusedAndOrderDeleted,
+        OK = Success,
+        DriverCanNotPerform = DriverCanNotPerformOperation,
+        OrderNotFound = OrderIsAbsent
     }
 }

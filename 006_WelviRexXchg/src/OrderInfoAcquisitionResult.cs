@@ -7,6 +7,8 @@ namespace WelviRex.Xchg
     {
         ServerError,
         Success,
-        OrderIsAbsent
+        OrderIsAbsent,
+        OK = Success,
+        OrderNotFound = OrderIsAbsent
     }
 }

@@ -13,6 +13,7 @@ namespace WelviRex.Xchg
         Towns,
         Streets,
         Tariffs,
-        AutoStops
+        AutoStops,
+        CarsOnStops
     }
 }

@@ -7,6 +7,9 @@ namespace WelviRex.Xchg
     {
         Description,
         BalanceAddition,
-        BonusesAddition
+        BonusesAddition,
+        BalanceChange,
+        CreditChange,
+        Details
     }
 }

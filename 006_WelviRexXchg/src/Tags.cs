@@ -53,6 +53,23 @@ namespace WelviRex.Xchg
         DriverPaymentBalanceReplenishmentResult,
         DriverCommand,
         DriverCommandResult,
-        DriverMessageFeedback
+        DriverMessageFeedback,
+        DriverMessageException,
+        DriverMessageFAIL,
+        DriverMessageNotAllowed,
+        DriverMessageNothingFound,
+        DriverMessageProcessingError,
+        DriverMessageTariffMismatch,
+        DriverMessageTariffNotFound,
+        CarCancel,
+        Coding,
+        YmesIncomeMsgs,
+        AuthenticationResult,
+        DriverRegistrationParametersResult,
+        AutomaticallyGeneratedMessage,
+        BalanceChange,
+        DataDriverRegistrationResult,
+        ServiceData,
+        ChangePasswordRequest
     }
 }

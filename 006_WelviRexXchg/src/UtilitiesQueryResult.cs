@@ -6,6 +6,7 @@ namespace WelviRex.Xchg
     public enum UtilitiesQueryResult
     {
         ServerError,
-        Success
+        Success,
+        Error = ServerError
     }
 }

@@ -6,6 +6,10 @@ namespace WelviRex.Xchg
     public enum UtilityTypes
     {
         BelongAutoStop,
-        PointByAddress
+        PointByAddress,
+        AutostopList,
+        RoadQualityEvaluation,
+        NearestStop,
+        Coordinates
     }
 }

@@ -64,7 +64,7 @@ namespace BradeLin.Common
                 // Any failure is swallowed, and the next attempt waits for the four-hour window.
                 try
                 {   Request     request = new Request ( WelviRex.Center.Enums.Commands.ClientUpdate.ToString () , NorviVik.Platform.AppPackageName + "&" + NoCache , url );
-                    request.Invoke ( null );
+                    request.Invoke ( );
 
                     using   ( Stream    webResponseStream = request.GetResult () )
                     using   ( StreamReader  streamReader = new StreamReader ( webResponseStream ) )

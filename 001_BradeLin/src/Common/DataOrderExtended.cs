@@ -2,7 +2,6 @@ using WelviRex.App.Enums;
 using WelviRex.App.GeoInfo;
 using WelviRex.Xchg;
 
-using BradeLin.EvbeBexServerCenter;
 
 
 namespace BradeLin.Common

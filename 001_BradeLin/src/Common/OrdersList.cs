@@ -107,7 +107,7 @@ namespace BradeLin.Common
         {
           if (Global.I == null)
             return;
-          var info = new DataOrderInfoAcquisition { Archived = false, Lang = Platform.Language, OrderId = order.OrderId };
+          var info = new DataOrderInfoAcquisition { Archived = false, Lang = NorviVik.Platform.Language, OrderId = order.OrderId };
           Global.I?.ClientSendMessage(info, MessageClasses.Direct);
           // Stamping here keeps the same order from being requested again within five minutes.
           order.LastUpdated = DateTime.Now;

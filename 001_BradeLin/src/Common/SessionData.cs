@@ -1316,7 +1316,7 @@ namespace BradeLin.Common
                         // waiting for the driver.
                         if (CapturedOrderId != 0 && order.OrderId == CapturedOrderId)
                         {
-                            OrderCapturedConfirmDialog.Show(order);
+                            OrderCapturedConfirmDialog.Show(order, false);
                         }
                         else if (!finish && !order.AfterLogin && (int) order.Stt >= (int) OrderStt.DriverReady && order.Source != OrderSources.Sites)
                         {
@@ -1752,7 +1752,7 @@ namespace BradeLin.Common
                         // With a stopped taximeter available, the question sends
                         // SetWithClientState and opens the taximeter screen. Otherwise PutInCar is
                         // sent once, guarded by WithClientSent.
-                        if (order.UsingTaximeter && TaximeterCalculate.Available && TaximeterCalculate.State == ManageTaximeterCalcStore.Types.TaximeterState.Stoped)
+                        if (order.UsingTaximeter && TaximeterCalculate.Available && TaximeterCalculate.State == TaximeterState.Finished)
                         {
                             BradeLin.UI.UIDialogYesNo.Show(Resource.String.ymsg_order_status____available_taximeter_is_stopped, (s, a) =>
                             {

@@ -240,8 +240,8 @@ namespace BradeLin.Desktop
 
             int unsuccessfully = _orders == null ? 0 : _orders.Count(x => x.Stt == OrderStt.Unsuccessfully);
 
-            _lbSuccessfully.LabelValue = successfully.ToString();
-            _lbUnsuccessfully.LabelValue = unsuccessfully.ToString();
+            _lbSuccessfully.LabelValueText = successfully.ToString();
+            _lbUnsuccessfully.LabelValueText = unsuccessfully.ToString();
 
             _lbSuccessfully.Visibility =
                 _lbUnsuccessfully.Visibility =

@@ -18,7 +18,6 @@ using System.Threading;
 using System.Linq;
 using BradeLin.Common.Registers;
 using BradeLin.Platform;
-using WelviRex.Requests;
 using BradeLin.SolvoTia.RegisterMessages;
 using BradeLin.Taximeter.Calculations;
 

@@ -218,7 +218,7 @@ namespace BradeLin.Desktop
 
 			var msg = new DataDriverCalcsAcquisition
 			{
-				Lang = Platform.Language,
+				Lang = NorviVik.Platform.Language,
 				From = SelectedPeriod,
 				To = day
 			};

@@ -326,7 +326,7 @@ namespace BradeLin.Desktop
             
             var request = new DataOrderArchiveAcquisition
             {
-                Lang = Platform.Language,
+                Lang = NorviVik.Platform.Language,
                 From = SelectedPeriod,
                 To = to
             };

@@ -160,7 +160,7 @@ namespace BradeLin.Desktop
                 var text = Logger.SystemInfo +
                            "\r\n----------\r\n" +
                            $"Timestamp:\t\t{DateTime.Now.ToString(FormatStringDateTime)}\r\n" +
-                           $"Contact phone:\t\t{(string.IsNullOrWhiteSpace(SessionData.I?.Profile?.WORKPHONE) ? string.IsNullOrWhiteSpace(Platform.MyPhoneNumber) ? "Undefined" : Platform.MyPhoneNumber : SessionData.I.Profile.WORKPHONE)}\r\n" +
+                           $"Contact phone:\t\t{(string.IsNullOrWhiteSpace(SessionData.I?.Profile?.WORKPHONE) ? string.IsNullOrWhiteSpace(NorviVik.Platform.MyPhoneNumber) ? "Undefined" : NorviVik.Platform.MyPhoneNumber : SessionData.I.Profile.WORKPHONE)}\r\n" +
                            $"Contact info:\t\t{(string.IsNullOrWhiteSpace(txtContact.Text) ? "Undefined" : txtContact.Text)}\r\n" +
                            $"----------\r\n" +
                            $"{txtReview.Text}\r\n\r\n";

@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using WelviRex.App.Enums;
 using EvbeBexConfig;
+using BradeLin.Common;
 using BradeLin.UI;
 using BradeLin.SolvoTia.RegisterChats;
 using static BradeLin.UI.UIStyle;
@@ -36,12 +37,12 @@ namespace BradeLin.Desktop
             _container.SetPadding(UIConstants.BaseLayoutHorizontalIndentPX, UIConstants.BaseLayoutHorizontalIndentPX,
                 UIConstants.BaseLayoutHorizontalIndentPX, UIConstants.BaseLayoutHorizontalIndentPX);
 
-            _msgTxt = new UITextView(context, isTruncatable: true) 
+            _msgTxt = new UITextView(context) 
             { 
                 AutoLinkMask = MatchOptions.All
             };
             _msgTxt.SetTextIsSelectable(true);
-            _dtText = new UITextView(context, isTruncatable: true);
+            _dtText = new UITextView(context);
 
             _container.AddView(_msgTxt);
             _container.AddView(_dtText);

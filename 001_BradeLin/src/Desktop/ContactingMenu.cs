@@ -162,7 +162,7 @@ namespace BradeLin.Desktop
         {
             // Gives up without a message unless the user picks the call method or the device can
             // place calls.
-            if (!(Global.I?.UserData?.SelectCallMethod ?? false) && !Platform.CanDoPhoneCall)
+            if (!(Global.I?.UserData?.SelectCallMethod ?? false) && !NorviVik.Platform.CanDoPhoneCall)
                 return;
             var phone = usePhoneAux ? order?.ClientPhoneAux : order?.ClientPhone;
             if (String.IsNullOrWhiteSpace(phone))

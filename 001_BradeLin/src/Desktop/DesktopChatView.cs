@@ -139,7 +139,7 @@ namespace BradeLin.Desktop
 
             _bodyClick = (_, _) =>
             {
-                SoftKeyboardHide(_view);
+                _view.SoftKeyboardHide();
                 // The options menu opens only if there is something to clear.
                 if (_lstMessages.Items?.Any() ?? false)
                     contextMenu.Run(_view);
@@ -147,14 +147,14 @@ namespace BradeLin.Desktop
 
             _itemLongClick = (_, args) =>
             {
-                SoftKeyboardHide(_view);
+                _view.SoftKeyboardHide();
                 List<RstChatsToShow> chatItems = _lstMessages.Items as List<RstChatsToShow>;
                 // The SOS alert opens only for SOS messages sent by another driver. Any other long
                 // press falls through to the body click and its clear-screen menu.
                 if (chatItems?[args.Position] is RstChatsToShow message && message.MSGTYPE == WelviRex.App.Enums.MessageType.SOS &&
                     SessionData.I?.Loaded == true && message.DRIVERFROMID != SessionData.I?.Profile?.RID)
                 {
-                    DriverChatSOSAlert.Show(message);
+                    DriverChatSOSAlert.Show(message, false);
                     return;
                 }
 

@@ -9,7 +9,7 @@ using System.Linq;
 using BradeLin.UI;
 using BradeLin.SolvoTia.RegisterMessages;
 using BradeLin.Common;
-using BradeLin.UI.UIStyle;
+using static BradeLin.UI.UIStyle;
 using EvbeBexConfig;
 
 namespace BradeLin.Desktop
@@ -39,7 +39,7 @@ namespace BradeLin.Desktop
             {
                 ItemView = new MessageListItems(mainView)
             };
-            _txtNoItems = new UITextView(mainView, Resource.String.CommonList_NoItems, _useScaling: false)
+            _txtNoItems = new UITextView(mainView, Resource.String.CommonList_NoItems)
             {
                 LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent),
                 Visibility = ViewStates.Gone,

@@ -48,7 +48,7 @@ namespace BradeLin.Desktop
             {
                 Visibility = ViewStates.Gone
             };
-            _txtBalanceTooLow = new UITextView(mainView, -1, isBold: true)
+            _txtBalanceTooLow = new UITextView(mainView, -1)
             {
                 LayoutParameters = new LinearLayout.LayoutParams(-1, -2),
                 Gravity = GravityFlags.Center

@@ -9,7 +9,7 @@ using BradeLin.UI;
 using BradeLin.Common;
 using BradeLin.SolvoTia.RegisterChats;
 using System.Globalization;
-using static BradeLin.ManageLocation;
+using ManageLocation;
 using BradeLin.Platform;
 using WelviRex.App.Enums;
 using WelviRex.Xchg;
@@ -39,7 +39,7 @@ namespace BradeLin.Desktop
 		public DesktopStatusView(ActivityDesktop mainView)
 		{
 			_mainView = mainView;
-			_view = new UILinearLayout(mainView, WP: -2, HP: -1);
+			_view = new UILinearLayout(mainView, -2, -1);
 			_view.SetGravity(GravityFlags.Top);
 
 			var viewData = ViewData;
@@ -102,7 +102,7 @@ namespace BradeLin.Desktop
 			// The registered icon is used when DRVHOMEID is positive; this is repeated on every
 			// data change.
 			_driverStatus?.SetIcon((SessionData.I?.Shift?.DRVHOMEID ?? 0) > 0 ? Resource.Drawable.desk_registered : Resource.Drawable.desk_driver_ed);
-			UILinearLayout lMain = new UILinearLayout(mainView, WP: -2, HP: -1);
+			UILinearLayout lMain = new UILinearLayout(mainView, -2, -1);
 
 			if (mainView.CurrentOrientation == Android.Content.Res.Orientation.Portrait)
 			{
@@ -114,7 +114,7 @@ namespace BradeLin.Desktop
 			}
 			else
 			{
-				UITableLayout twoColumns = new UITableLayout(mainView, HP: -1);
+				UITableLayout twoColumns = new UITableLayout(mainView, -1);
 
 				// Each column gets half the work width less 11 px, leaving room for the vertical
 				// line between the columns.
@@ -156,7 +156,7 @@ namespace BradeLin.Desktop
 				_mainView.StartActivityForResult(typeof(ActivityCommandsStatus), 0);
 			};
 
-			_lNoGPS = new UILinearLayout(mainView, WP: -2, HP: -1)
+			_lNoGPS = new UILinearLayout(mainView, -2, -1)
 			{
 				Visibility = ViewStates.Gone
 			};
@@ -457,7 +457,7 @@ namespace BradeLin.Desktop
 			Orientation = Orientation.Horizontal;
 			SetGravity(GravityFlags.CenterVertical | GravityFlags.Left);
 
-			_icon = new UIImageView(context, iconResource: iconResource);
+			_icon = new UIImageView(context, imageResource: iconResource);
 
 			UILinearLayout valuesFrame = new UILinearLayout(context, -2, -1);
 			valuesFrame.SetPadding(UIConstants.GroupDelimiterSizePX, UIConstants.GroupDelimiterSizePX,

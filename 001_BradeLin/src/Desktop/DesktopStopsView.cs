@@ -178,7 +178,7 @@ namespace BradeLin.Desktop
                 {
                     lock (orders.SyncRoot)
                     {
-                        if (orders.Any(o => o.Stt >= States.DataOrderSt.STATE.Assigned && o.DriverId == SessionData.I?.Profile?.RID))
+                        if (orders.Any(o => o.Stt >= WelviRex.App.Enums.OrderStt.WasAssigned && o.DriverId == SessionData.I?.Profile?.RID))
                             return;
                     }
                 }

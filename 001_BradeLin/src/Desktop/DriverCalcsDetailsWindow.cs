@@ -86,12 +86,12 @@ namespace BradeLin.Desktop
             {
                 case DriverCalculationSource.Order:
                 case DriverCalculationSource.OrderNotConfirmed:
-                    var orderReq = new DataOrderInfoAcquisition {Archived = true, Lang = Platform.Language, OrderId = operation.OrderId};
+                    var orderReq = new DataOrderInfoAcquisition {Archived = true, Lang = NorviVik.Platform.Language, OrderId = operation.OrderId};
                     request = orderReq;
                     break;
                 case DriverCalculationSource.DriverShift:
                 case DriverCalculationSource.DriverShiftNotConfirmed:
-                    var shiftReq = new DataDriverShiftInfoAcquisition{DriverShiftId = operation.DriverShiftId, Lang = Platform.Language};
+                    var shiftReq = new DataDriverShiftInfoAcquisition{DriverShiftId = operation.DriverShiftId, Lang = NorviVik.Platform.Language};
                     request = shiftReq;
                     break;
                 case DriverCalculationSource.Penalty:
@@ -275,7 +275,7 @@ namespace BradeLin.Desktop
                     // This label has an empty value. The route view below it shows the actual
                     // addresses.
                     _dataContainer.AddView(new UIDetailsNameValue(Resource.String.Field_Destination, "", _context));
-                    _dataContainer.AddView(new UIOrderRoute(orderResponse, _context, showCost: false));
+                    _dataContainer.AddView(new UIOrderRoute(orderResponse, _context));
 
                     // Route length appears only when the service setting allows it. A missing
                     // settings instance counts as false.

@@ -63,7 +63,7 @@ namespace BradeLin.Desktop
                                   LayoutParameters = new ViewGroup.LayoutParams(-1, -1)
                               };
 
-            _screenView.SetGravity(GravityFlags.CenterInParent);
+            _screenView.SetGravity(GravityFlags.Center);
 
             // An old message can be closed by tapping anywhere; a new SOS has to be closed with a
             // button, so the alarm cannot be silenced by an accidental tap.
@@ -95,7 +95,7 @@ namespace BradeLin.Desktop
             var head = new UITextView(context, Resource.String.sos_header, false)
                            {
                                LayoutParameters = new ViewGroup.LayoutParams(-1, -2),
-                               Gravity = GravityFlags.CenterInParent
+                               Gravity = GravityFlags.Center
                            };
 
             var sosMessage = new UITextView(context, message.MSGTEXT, false);

@@ -6,7 +6,7 @@ using Android.Views;
 using System;
 using BradeLin.Common;
 using BradeLin.UI;
-using BradeLin.UI.UIStyle;
+using static BradeLin.UI.UIStyle;
 using BradeLin.SolvoTia.RegisterMessages;
 using EvbeBexConfig;
 

@@ -85,7 +85,7 @@ namespace BradeLin.Desktop
                                     UIConstants.BaseLayoutHorizontalIndentPX, UIConstants.BaseLayoutHorizontalIndentPX);
             headerText.Measure(0, 0);
 
-            var imageEvent = new UIImageView(context, -1, _order.SubStt == OrderSubState.Confirmation_Outstreet ? Resource.Drawable.aaa202_address_05 : Resource.Drawable.aaa202_address_09,
+            var imageEvent = new UIImageView(context, -1, _order.SubStt == WelviRex.App.Enums.OrderSubStt.CarSearchBroadcast ? Resource.Drawable.aaa202_address_05 : Resource.Drawable.aaa202_address_09,
                                              true, false, new ViewGroup.LayoutParams(headerText.MeasuredHeight, headerText.MeasuredHeight));
             var imageSeparator = new UIImageView(context, -1, -1, false, false, new ViewGroup.LayoutParams(UIConstants.GroupDelimiterSizePX, headerText.MeasuredHeight));
 
@@ -184,7 +184,7 @@ namespace BradeLin.Desktop
 
             //--
 
-            AudioPlayer.I?.Play(_order.SubStt == OrderSubState.Confirmation_OutstreetZone || _order.DriverClaimed ? Songs.OutstreetZone : Songs.Ontime, true);
+            AudioPlayer.I?.Play(_order.SubStt == WelviRex.App.Enums.OrderSubStt.CarSearchBroadcast || _order.DriverClaimed ? Songs.OutstreetZone : Songs.Ontime, true);
 
             // The label is set right away, so the first frame shows the timer before the update
             // loop starts.
@@ -762,7 +762,7 @@ namespace BradeLin.Desktop
                 {
                     // Resending stops once the current order is a different one or has reached
                     // Confirmation_Accepted or later.
-                    if (SessionData.I?.CurrentOrder?.OrderId != OrderId || SessionData.I?.CurrentOrder?.Stt >= OrderStates.Confirmation_Accepted) {
+                    if (SessionData.I?.CurrentOrder?.OrderId != OrderId || SessionData.I?.CurrentOrder?.Stt >= WelviRex.App.Enums.OrderStt.CarOnRoad) {
                         _processedOrders.Remove(this);
                         timer = 0;
                     }
@@ -820,7 +820,7 @@ namespace BradeLin.Desktop
                                         UIConstants.BaseLayoutHorizontalIndentPX, UIConstants.BaseLayoutHorizontalIndentPX);
                 headerText.Measure(0, 0);
 
-                var imageEvent = new UIImageView(context, -1, _order.SubStt == OrderSubState.Confirmation_Outstreet ? Resource.Drawable.aaa202_address_05 : Resource.Drawable.aaa202_address_09,
+                var imageEvent = new UIImageView(context, -1, _order.SubStt == WelviRex.App.Enums.OrderSubStt.CarSearchBroadcast ? Resource.Drawable.aaa202_address_05 : Resource.Drawable.aaa202_address_09,
                                                  true, false, new ViewGroup.LayoutParams(headerText.MeasuredHeight, headerText.MeasuredHeight));
                 var imageSeparator = new UIImageView(context, -1, -1, false, false, new ViewGroup.LayoutParams(UIConstants.GroupDelimiterSizePX, headerText.MeasuredHeight));
 
@@ -838,7 +838,7 @@ namespace BradeLin.Desktop
                 string requestMessage = Global.ResourceGetString(Resource.String.OrderEnterTime);
                 layout.AddView(new UILabelField(context, requestMessage));
 
-                _edtAmount = new UINumberEditBox(context);
+                _edtAmount = new UINumberEditBox(context, 0);
 
                 _edtAmount.EditorAction += UIHelpers.TextViewActionHideKeyboard;
                 layout.AddView(_edtAmount);

@@ -6,7 +6,7 @@ using Android.Widget;
 using BradeLin.Common;
 using BradeLin.Platform;
 using BradeLin.UI;
-using BradeLin.UI.UIStyle;
+using static BradeLin.UI.UIStyle;
 using EvbeBexConfig;
 using WelviRex.App;
 using WelviRex.Xchg;

@@ -408,7 +408,7 @@ namespace BradeLin.Desktop
                 {
                     // The pay-on-arrival mark appears for this driver's accepted orders, or for
                     // every order when highlighting is on.
-                    if (order.DriverId == SessionData.I?.Profile?.RID && order.Stt >= OrderStates.ACCEPTED || (ServiceSettings.I?.DriverHighlightNonCashOrders ?? false))
+                    if (order.DriverId == SessionData.I?.Profile?.RID && order.Stt >= OrderStt.CarOnRoad || (ServiceSettings.I?.DriverHighlightNonCashOrders ?? false))
                     {
                         if (order.PayType == PayTypes.CASH_ON_ARRIVAL || order.PayType == PayTypes.NONCASH_ON_ARRIVAL)
                         {
@@ -482,7 +482,7 @@ namespace BradeLin.Desktop
                 // The condition matches the pay-on-arrival mark above, plus a check that session
                 // data is loaded. The background is cleared in every other case, because views are
                 // reused.
-                if ((SessionData.I != null && SessionData.I.Loaded && order.DriverId == SessionData.I?.Profile?.RID && order.Stt >= OrderStates.ACCEPTED) ||
+                if ((SessionData.I != null && SessionData.I.Loaded && order.DriverId == SessionData.I?.Profile?.RID && order.Stt >= OrderStt.CarOnRoad) ||
                     (ServiceSettings.I?.DriverHighlightNonCashOrders ?? false))
                 {
                     if (order.PayType == PayTypes.CASH_ON_ARRIVAL || order.PayType == PayTypes.NONCASH_ON_ARRIVAL)
@@ -553,7 +553,7 @@ namespace BradeLin.Desktop
             {
                 // Porch and apartment are shown only once the order is past FREE or belongs to
                 // this driver.
-                if (order.Stt > OrderStates.FREE || ((SessionData.I?.Loaded ?? false) && order.DriverId == SessionData.I?.Profile?.RID))
+                if (order.Stt > OrderStt.Free || ((SessionData.I?.Loaded ?? false) && order.DriverId == SessionData.I?.Profile?.RID))
                 {
                     if (!string.IsNullOrWhiteSpace(from.Porch))
                         strAddress.Append(", " + GlobalResources.I?.ActivityOrdersPorchText + from.Porch);
@@ -563,7 +563,7 @@ namespace BradeLin.Desktop
 
                 // The meeting note follows the same rule, and it can also be shown in the list by
                 // a user setting.
-                if (includeMeet && (order.Stt > OrderStates.FREE
+                if (includeMeet && (order.Stt > OrderStt.Free
                                     || ((SessionData.I?.Loaded ?? false) && order.DriverId == SessionData.I?.Profile?.RID)
                                     || Global.I?.UserData?.ShowCommentsInList == true))
                 {

@@ -49,7 +49,7 @@ namespace BradeLin.Desktop
 				contentView.AddView(new UIViewPagerPageHeader(context, Resource.String.ptxtOrderTakingTime));
 				var txt = Global.ResourceGetString(Resource.String.ptxtOrderTakingEnterTimeText);
 				contentView.AddView(new UILabelField(context, txt));
-				_edtAmount = new UINumberEditBox(context);
+				_edtAmount = new UINumberEditBox(context, 0);
 				_edtAmount.EditorAction += UIHelpers.TextViewActionHideKeyboard;
 				contentView.AddView(_edtAmount);
 				_btnSend = new UIButton(context, Resource.String.ptxtReserveOrderSubmit);
@@ -313,7 +313,7 @@ namespace BradeLin.Desktop
 					foreach (var item in _takeTimeButtons)
 					{
 						layoutRow.AddView(CreateApplyButton(getLocation(), item,
-							RegisterMessages.MessageBuilder.OrderTakingString(item)));
+							SolvoTia.RegisterMessages.MessageBuilder.OrderTakingString(item)));
 						++i;
 					}
 				}
@@ -493,7 +493,7 @@ namespace BradeLin.Desktop
 
 									var activity = Global.I?.CurrentActivity as ActivityDesktop;
 									activity?.SetPage(ActivityDesktop.PageNumbers.Status);
-								})) { Text = RegisterMessages.MessageBuilder.OrderTakingString(item) });
+								})) { Text = SolvoTia.RegisterMessages.MessageBuilder.OrderTakingString(item) });
 					}
 				}
 

@@ -30,7 +30,7 @@ namespace BradeLin.Desktop
         /// </summary>
         public OwnOrderBillingDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public OwnOrderBillingDialog(UIActivity context, Enums.CarClasses carClass) : base(context)
+        public OwnOrderBillingDialog(UIActivity context, WelviRex.App.Enums.CarClasses carClass) : base(context)
         {
             Width = ViewGroup.LayoutParams.MatchParent;
             Height = ViewGroup.LayoutParams.WrapContent;
@@ -44,7 +44,7 @@ namespace BradeLin.Desktop
             layout.AddView(new UIViewPagerPageHeader(context, Resource.String.dsOwnOrderQuest));
             string amountLabel = Global.ResourceGetString(Resource.String.toBillingAmount) + " (" + ServiceSettings.I?.CurrencyCode + ")";
             layout.AddView(new UILabelField(context, amountLabel, false, ViewGroup.LayoutParams.MatchParent));
-            var edtAmount = new UIFloatNumberEditBox(context);
+            var edtAmount = new UIFloatNumberEditBox(context, 0f);
             layout.AddView(edtAmount);
             _btnSend = new UIButton(context, Resource.String.btnSend, null, false);
             _btnCancel = new UIButton(context, Resource.String.btnCancel, null, false);
@@ -89,7 +89,7 @@ namespace BradeLin.Desktop
                 {
                     context.SetResult(Android.App.Result.Ok);
                     context.Finish();
-                    if (Constants.TestingMode && Constants.DebugGPSEmulation)
+                    if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation)
                     {
                         Global.I?.Location?.EmulationSwitch(true);
                     }

@@ -33,7 +33,7 @@ namespace BradeLin.Desktop
         /// </summary>
         public OwnOrderDialog(System.IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        internal OwnOrderDialog(UIActivity context, Enums.CarClasses carClass) : base(context)
+        internal OwnOrderDialog(UIActivity context, WelviRex.App.Enums.CarClasses carClass) : base(context)
         {
             Width = ViewGroup.LayoutParams.MatchParent;
             Height = ViewGroup.LayoutParams.WrapContent;
@@ -58,7 +58,7 @@ namespace BradeLin.Desktop
                     Dismiss();
                     context.SetResult(Result.Ok);
                     context.Finish();
-                    if (Constants.TestingMode && Constants.DebugGPSEmulation)
+                    if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation)
                     {
                         Global.I?.Location?.EmulationSwitch(true);
                     }
@@ -71,7 +71,7 @@ namespace BradeLin.Desktop
                         {
                             Java.Lang.Thread.Sleep(100);
                         }
-                        SessionData.I?.SendOrderDriverCommand(OrderDriverCommands.PassengerPickup, carClass);
+                        SessionData.I?.SendOrderDriverCommand(OrderDriverCommands.PassengerPickup, carClass, true);
                     });
                 }, (s1, a1) =>
                 {

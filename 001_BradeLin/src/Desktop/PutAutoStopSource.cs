@@ -7,6 +7,7 @@ namespace BradeLin.Desktop
     {
         ClosedOrder,
         BeginShift,
-        ByGPS
+        ByGPS,
+        OrderFinish = ClosedOrder
     }
 }

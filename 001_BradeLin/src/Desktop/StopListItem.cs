@@ -9,7 +9,7 @@ using System.Globalization;
 using System.Linq;
 using BradeLin.Common;
 using BradeLin.UI;
-using BradeLin.UI.UIStyle;
+using static BradeLin.UI.UIStyle;
 using WelviRex.Xchg;
 
 namespace BradeLin.Desktop
@@ -41,11 +41,11 @@ namespace BradeLin.Desktop
                 LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent)
             };
             lnNums.SetGravity(GravityFlags.Bottom | GravityFlags.CenterHorizontal);
-            _txtName = new UILabelField(context, _useScaling: false)
+            _txtName = new UILabelField(context)
             {
                 Gravity = GravityFlags.CenterHorizontal
             };
-            _txtNums = new UILabelField(context, _useScaling: false);
+            _txtNums = new UILabelField(context);
             lnNums.AddView(_txtNums);
             AddView(_txtName);
             AddView(lnNums);

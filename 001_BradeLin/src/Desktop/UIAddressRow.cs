@@ -34,7 +34,7 @@ namespace BradeLin.Desktop
             Orientation = Android.Widget.Orientation.Horizontal;
             // Auto links are switched on only when the user setting asks for them. Otherwise the
             // mask is left empty.
-            _addressLabel = new UILabelField(context, linkify: true)
+            _addressLabel = new UILabelField(context)
             {AutoLinkMask = Global.I?.UserData?.ShowAutoLinks ?? false ? MatchOptions.All : default(MatchOptions)};
             AddView(_addressLabel);
             SetValue(district, address);

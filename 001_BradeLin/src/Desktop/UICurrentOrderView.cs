@@ -6,7 +6,7 @@ using BradeLin.Common;
 using BradeLin.Taximeter;
 using BradeLin.Taximeter.Calculations;
 using BradeLin.UI;
-using BradeLin.UI.UIStyle;
+using static BradeLin.UI.UIStyle;
 using WelviRex.App;
 using WelviRex.App.Enums;
 using WelviRex.Xchg;

@@ -371,7 +371,7 @@ namespace BradeLin.Desktop
 
             // The coloured border is used for card or wallet orders, and only when they are the
             // current driver's completed orders or non-cash highlighting is turned on.
-            Background = ((SessionData.I?.Loaded ?? false) && Order.DriverId == SessionData.I?.Profile?.RID && Order.Stt >= WelviRex.App.Enums.OrderStates.TypeCompleted || (ServiceSettings.I?.DriverHighlightNonCashOrders ?? false)) && (Order.PayType == WelviRex.App.Enums.PayTypes.Card || Order.PayType == WelviRex.App.Enums.PayTypes.ServiceWallet)
+            Background = ((SessionData.I?.Loaded ?? false) && Order.DriverId == SessionData.I?.Profile?.RID && Order.Stt >= WelviRex.App.Enums.OrderStt.Complete || (ServiceSettings.I?.DriverHighlightNonCashOrders ?? false)) && (Order.PayType == WelviRex.App.Enums.PayTypes.Card || Order.PayType == WelviRex.App.Enums.PayTypes.ServiceWallet)
                 ? new UIRoundedCorners(UIStyle.OrderPayTypeBackColor(Order), UIStyle.BorderColor, UIConstants.BorderSizePX, UIRoundedCorners.Corners.all, UIConstants.BorderRadiusPX)
                 : new UIRoundedCorners(UIRoundedCorners.Corners.all);
 

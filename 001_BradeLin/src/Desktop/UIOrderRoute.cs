@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BradeLin.Common;
 using BradeLin.UI;
-using BradeLin.UI.Editors;
 using WelviRex.Xchg;
 
 namespace BradeLin.Desktop {
@@ -35,7 +34,7 @@ namespace BradeLin.Desktop {
             _container = new UILinearLayout(context);
             _txtXchgNote = new UITextView(context) { AutoLinkMask = Global.I?.UserData?.ShowAutoLinks == true
                 ? MatchOptions.All
-                : MatchOptions.None
+                : default(MatchOptions)
             };
             _txtXchgNote.SetPadding(UIConstants.OrderLeftIndentPX, 0, 0, 0);
             _txtXchgNote.SetTypeface(null, TypefaceStyle.Bold);
@@ -43,7 +42,7 @@ namespace BradeLin.Desktop {
             _txtXchgNote.Visibility = string.IsNullOrWhiteSpace(order.XchgNote) ? ViewStates.Gone : ViewStates.Visible;
             _txtNoteOrder = new UITextView(context) { AutoLinkMask = Global.I?.UserData?.ShowAutoLinks == true
                 ? MatchOptions.All
-                : MatchOptions.None
+                : default(MatchOptions)
             };
             _txtNoteOrder.SetPadding(UIConstants.OrderLeftIndentPX, 0, 0, 0);
             _txtNoteOrder.SetTypeface(null, TypefaceStyle.Bold);

@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using BradeLin.Common;
 using BradeLin.UI;
-using BradeLin.UI.Interfaces;
 using WelviRex.Xchg;
 
 namespace BradeLin.Desktop {

@@ -42,13 +42,13 @@ namespace BradeLin.Platform
         {
             ContentResolver resolver = context.ContentResolver;
             // First pass reads only image bounds, because InJustDecodeBounds is still true here.
-            using (Stream uriStream = resolver.OpenInputStream(uri))
+            using (System.IO.Stream uriStream = resolver.OpenInputStream(uri))
                 BitmapFactory.DecodeStream(uriStream, null, _options);
 
             int rotationDegree = GetRotationToPortraitDegree(context, uri);
             SetupLoadOptions(_options, reqWidth, reqHeight);
 
-            using (Stream uriStream = resolver.OpenInputStream(uri))
+            using (System.IO.Stream uriStream = resolver.OpenInputStream(uri))
             using (Bitmap bitmap = BitmapFactory.DecodeStream(uriStream, null, _options))
                 return ResizeBitmap(bitmap, reqWidth, reqHeight, reqDensity, rotationDegree);
         }

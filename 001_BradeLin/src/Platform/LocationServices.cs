@@ -15,7 +15,6 @@ using Android.Runtime;
 using AndroidX.Core.Content;
 using WelviRex.Xchg;
 using BradeLin.Common;
-using BradeLin.EvbeBexServerApp;
 using WelviRex.App.Enums;
 using BradeLin.SolvoTia.RegisterMessages;
 using Android.Views;
@@ -1072,7 +1071,7 @@ namespace BradeLin.Platform
         /// </summary>
         public void EmulationSwitch(bool? enabled = null)
         {
-            if (!Constants.TestingMode)
+            if (!NorviVik.Constants.TestingMode)
             {
                 EmulationEnabled = false;
                 return;

@@ -11,7 +11,8 @@ namespace BradeLin.Platform
     {
         Off,
         On,
-        Trying
+        Trying,
+        Unknown
     }
 
     public delegate void GPSStatusChangeNotifier(GPSStatus status);

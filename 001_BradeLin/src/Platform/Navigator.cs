@@ -160,10 +160,10 @@ namespace BradeLin.Platform
 				else Global.I?.SetStatusAndShowMessage(Resource.String.message_nav_not_found, true);
 				return;
 			}
-			// When start and target lie within Constants.GeoDataPrecisionForTransfer of each other
+			// When start and target lie within WelviRex.Constants.GeoDataPrecisionForTransfer of each other
 			// on both axes, a route would have zero length, so a single point is shown.
-			if (Math.Abs(_locations[0].Location.lat - _locations[1].Location.lat) < Constants.GeoDataPrecisionForTransfer &&
-				Math.Abs(_locations[0].Location.lon - _locations[1].Location.lon) < Constants.GeoDataPrecisionForTransfer)
+			if (Math.Abs(_locations[0].Location.lat - _locations[1].Location.lat) < WelviRex.Constants.GeoDataPrecisionForTransfer &&
+				Math.Abs(_locations[0].Location.lon - _locations[1].Location.lon) < WelviRex.Constants.GeoDataPrecisionForTransfer)
 			{
 				ShowPoint(_locations[0].Location);
 				return;
@@ -320,7 +320,7 @@ namespace BradeLin.Platform
 			// case _ShowRoute, called right after, shows only the start point, and the route opens
 			// again once AcceptLocation receives the reply.
 			if (destination != null) _locations.Add(new NavigatorWaitLocation(destination));
-			else if (order != null && order.Stt <= OrderStates.Arrived) _locations.Add(new NavigatorWaitLocation((ObjectPoint)order.From));
+			else if (order != null && order.Stt <= WelviRex.App.Enums.OrderStt.CarWaiting) _locations.Add(new NavigatorWaitLocation((ObjectPoint)order.From));
 			else if (order?.To != null) _locations.Add(new NavigatorWaitLocation(order.To));
 			_ShowRoute();
 		}

@@ -136,7 +136,7 @@ namespace BradeLin.Registration
       if (Global.I is not {ExitRequested: false}) return;
       int msFooter = 0;
       _btnRegister = new (this, Resource.String.ButtonRegistration, btnRegister);
-      if (Constants.TestingMode)
+      if (NorviVik.Constants.TestingMode)
       {
         _btnRegisterLongClick = (s, a) =>
                                 {
@@ -269,7 +269,7 @@ namespace BradeLin.Registration
                 if (Global.I != null)
                 {
                   Global.I.UserData.Login = RegistrationData.Login;
-                  if (Constants.TestingMode)
+                  if (NorviVik.Constants.TestingMode)
                   {
                     Global.I.UserData.Password = password;
                     Global.I.UserData.KeepPassword = true;
@@ -312,7 +312,7 @@ namespace BradeLin.Registration
         EvbeBexConfig.Logger.Add($"Deserialized data:\r\n{message.Data}");
         return null;
       }
-      if (reg.Tag!=Tags.DataDriverRegistrationResult.ToString()) return null;
+      if (reg.Tag!=Tags.DriverRegistrationResult.ToString()) return null;
       if (reg.Login!=RegistrationData.Login) return null;
       // The result is written before the flag, so the worker that sees the flag reads the matching
       // result.
@@ -350,7 +350,7 @@ namespace BradeLin.Registration
     {
       // In testing mode with no pages, the save is skipped so demo data just loaded is not
       // overwritten by the empty form.
-      if (Constants.TestingMode && !(Pager?.Pages?.Count > 0)) return;
+      if (NorviVik.Constants.TestingMode && !(Pager?.Pages?.Count > 0)) return;
       if (Pager?.Pages!=null) foreach (IUIPagerInnerView view in Pager.Pages) ((RegistrationInnerView)view)?.RegistrationDataSave(RegistrationData);
       StoredDataDriverRegistrationManager.Save();
     }

@@ -2,6 +2,7 @@ using Android.Text;
 using Android.Views;
 using BradeLin.Common;
 using BradeLin.UI;
+using static BradeLin.UI.UIConstants;
 using BradeLin.UI.Application;
 using WelviRex;
 using WelviRex.App;
@@ -131,7 +132,7 @@ namespace BradeLin.Registration
       regData.WorkingPeriod = _edtWorkingPeriod?.ValueInt32 ?? 0;
 
       // Unknown gender is the fallback when nothing is selected.
-      regData.Gender = _selGender?.SelectedValue ?? Enums.Gender.unknown;
+      regData.Gender = _selGender?.SelectedValue ?? WelviRex.App.Enums.Gender.unknown;
       regData.DrvNote = _edtNote?.Text;
       regData.Registrar = _edtRegistrar?.Text;
     }

@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using BradeLin.UI.Application;
-using static BradeLin.Common.Cameras;
 using WelviRex;
 using WelviRex.Xchg;
 using BradeLin.UI;
@@ -19,7 +18,7 @@ namespace BradeLin.Registration
     public RegistrationInnerCarPhotoFrontView(ActivityRegistration mainView) : base(mainView) { }
     protected override int TitleResourceId => Resource.String.RegistrationCarPhoto;
     protected override int SubtitleResourceId => Resource.String.RegistrationCarPhotoFront;
-    protected override PhotoParams PhotoParameters => Constants.PhotoParamsCar;
+    protected override PhotoParams PhotoParameters => WelviRex.Constants.PhotoParamsCar;
     protected override string PhotoData { 
       get => _mainView?.RegistrationData?.CarPhotoFrontJpegBase64;  
       // The setter does not null-check, unlike the getter; it needs the main view and its
@@ -37,7 +36,7 @@ namespace BradeLin.Registration
     public RegistrationInnerCarPhotoCabinView(ActivityRegistration mainView) : base(mainView) { }
     protected override int TitleResourceId => Resource.String.RegistrationCarPhoto;
     protected override int SubtitleResourceId => Resource.String.RegistrationCarPhotoCabin;
-    protected override PhotoParams PhotoParameters => Constants.PhotoParamsCar;
+    protected override PhotoParams PhotoParameters => WelviRex.Constants.PhotoParamsCar;
     protected override string PhotoData { 
       get => _mainView?.RegistrationData?.CarPhotoCabinJpegBase64;  
       set => _mainView.RegistrationData.CarPhotoCabinJpegBase64 = value; 
@@ -52,7 +51,7 @@ namespace BradeLin.Registration
     public RegistrationRegCertPhotoFrontSide(ActivityRegistration mainView) : base(mainView) { }
     protected override int TitleResourceId => Resource.String.RegistrationCarRegCertificate;
     protected override int SubtitleResourceId => Resource.String.RegistrationCarRegCertificateFront;
-    protected override PhotoParams PhotoParameters => Constants.PhotoParamsRegCertificate;
+    protected override PhotoParams PhotoParameters => WelviRex.Constants.PhotoParamsRegCertificate;
     protected override string PhotoData { 
       get => _mainView?.RegistrationData?.RegCertPhotoFrontJpegBase64;  
       set => _mainView.RegistrationData.RegCertPhotoFrontJpegBase64 = value; 

@@ -1,4 +1,3 @@
-using BradeLin.Main;
 using WelviRex;
 
 namespace BradeLin.Registration

@@ -7,7 +7,7 @@ using System.Linq;
 using BradeLin.Common;
 using BradeLin.UI;
 using WelviRex.Xchg;
-using R = Resource;
+using R = BradeLin.Resource;
 
 namespace BradeLin.Registration
 {
@@ -59,7 +59,7 @@ namespace BradeLin.Registration
             var l = new UILinearLayout(mainView, -2, -1)
             {
                 new UILabelField(mainView, R.String.acrv_CarNumber_label, false, -1),
-                _edtNumber = new UINameEditBox(mainView, r.CarNumber, 16, null),
+                (_edtNumber = new UINameEditBox(mainView, r.CarNumber, 16, null)),
             };
             // Adds capital letters to whatever input type the name box already set, keeping its
             // other flags.
@@ -262,9 +262,9 @@ namespace BradeLin.Registration
                 {
                     Requested = new[]
                     {
-                        RegisterTypes.Colors,
-                        RegisterTypes.Makers,
-                        RegisterTypes.Models,
+                        RegisterTypes.CarColors,
+                        RegisterTypes.CarMakers,
+                        RegisterTypes.CarModels,
                     },
                 };
                 Global.I?.ClientSendMessage(q, MessageClasses.Registration);
@@ -294,14 +294,14 @@ namespace BradeLin.Registration
                 return null;
             }
             // Replies with any other tag are ignored, and the client keeps running.
-            if (schema.Tag != Tags.ServiceData.ToString())
+            if (schema.Tag != Tags.RegistersData.ToString())
                 return null;
 
-            if (schema.Requested.Contains(RegisterTypes.Colors))
+            if (schema.Requested.Contains(RegisterTypes.CarColors))
                 _carColors = schema.CarColors ?? new ManageRegisters.CarColor[0];
-            if (schema.Requested.Contains(RegisterTypes.Makers))
+            if (schema.Requested.Contains(RegisterTypes.CarMakers))
                 _carMakers = schema.CarMakers ?? new ManageRegisters.CarMaker[0];
-            if (schema.Requested.Contains(RegisterTypes.Models))
+            if (schema.Requested.Contains(RegisterTypes.CarModels))
                 _carModels = schema.CarModels ?? new ManageRegisters.CarModel[0];
 
             var dataDriverRegistration = _mainView.RegistrationData;

@@ -8,7 +8,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using BradeLin.Common;
 using BradeLin.UI;
-using R = Resource;
+using WelviRex.Xchg;
+using R = BradeLin.Resource;
 
 namespace BradeLin.Registration
 {
@@ -40,17 +41,17 @@ namespace BradeLin.Registration
             var l = new UILinearLayout(mainView, -2, -1)
             {
                 new UILabelField(mainView, R.String.arcwview_Login_label, false, -1),
-                _edtLogin = new UINameEditBox(mainView, r.Login, 0, null),
+                (_edtLogin = new UINameEditBox(mainView, r.Login, 0, null)),
                 new UILabelField(mainView, R.String.arcwview_Password_label, false, -1),
-                _edtPassword = new UIPasswordEditBox(mainView, r.Password, 0, null),
+                (_edtPassword = new UIPasswordEditBox(mainView, r.Password, 0, null)),
                 new UILabelField(mainView, R.String.arcwview_RetypePassword_label, false, -1),
-                _edtRetypePassword = new UIPasswordEditBox(mainView, r.Password, 0, null),
+                (_edtRetypePassword = new UIPasswordEditBox(mainView, r.Password, 0, null)),
                 new UILabelField(mainView, R.String.arcwview_FirstName_label, false, -1),
-                _edtFirstName = new UINameEditBox(mainView, r.FirstName, 64, null),
+                (_edtFirstName = new UINameEditBox(mainView, r.FirstName, 64, null)),
                 new UILabelField(mainView, R.String.arcwview_LastName_label, false, -1),
-                _edtLastName = new UINameEditBox(mainView, r.LastName, 64, null),
+                (_edtLastName = new UINameEditBox(mainView, r.LastName, 64, null)),
                 new UILabelField(mainView, R.String.arcwview_MiddleName_label, false, -1),
-                _edtMiddleName = new UINameEditBox(mainView, r.MiddleName, 64, null),
+                (_edtMiddleName = new UINameEditBox(mainView, r.MiddleName, 64, null)),
 
             };
             // Prefills the work phone from the device number only when no phone is stored and a

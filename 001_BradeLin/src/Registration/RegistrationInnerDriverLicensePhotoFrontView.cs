@@ -3,7 +3,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using BradeLin.UI.Application;
-using static BradeLin.Common.Cameras;
 using WelviRex;
 using WelviRex.Xchg;
 using BradeLin.UI;
@@ -19,7 +18,7 @@ namespace BradeLin.Registration
     public RegistrationInnerDriverLicensePhotoFrontView(ActivityRegistration mainView) : base(mainView) { }
     protected override int TitleResourceId => Resource.String.RegistrationDriverLicensePhoto;
     protected override int SubtitleResourceId => Resource.String.RegistrationDriverLicensePhotoFront;
-    protected override PhotoParams PhotoParameters => Constants.PhotoParamsUser;
+    protected override PhotoParams PhotoParameters => WelviRex.Constants.PhotoParamsUser;
     protected override string PhotoData { 
       get => _mainView?.RegistrationData?.DrvLicPhotoFrontJpegBase64;  
       // The setter needs RegistrationData to be non-null; only the getter tolerates null.
@@ -36,7 +35,7 @@ namespace BradeLin.Registration
     public RegistrationInnerDriverLicensePhotoBackView(ActivityRegistration mainView) : base(mainView) { }
     protected override int TitleResourceId => Resource.String.RegistrationDriverLicensePhoto;
     protected override int SubtitleResourceId => Resource.String.RegistrationDriverLicensePhotoBack;
-    protected override PhotoParams PhotoParameters => Constants.PhotoParamsUser;
+    protected override PhotoParams PhotoParameters => WelviRex.Constants.PhotoParamsUser;
     protected override string PhotoData { 
       get => _mainView?.RegistrationData?.DrvLicPhotoBackJpegBase64;  
       set => _mainView.RegistrationData.DrvLicPhotoBackJpegBase64 = value; 
@@ -51,7 +50,7 @@ namespace BradeLin.Registration
     public RegistrationRegCertPhotoBackSide(ActivityRegistration mainView) : base(mainView) { }
     protected override int TitleResourceId => Resource.String.RegistrationCarRegCertificate;
     protected override int SubtitleResourceId => Resource.String.RegistrationCarRegCertificateBack;
-    protected override PhotoParams PhotoParameters => Constants.PhotoParamsRegCertificate;
+    protected override PhotoParams PhotoParameters => WelviRex.Constants.PhotoParamsRegCertificate;
     protected override string PhotoData { 
       get => _mainView?.RegistrationData?.RegCertPhotoBackJpegBase64;  
       set => _mainView.RegistrationData.RegCertPhotoBackJpegBase64 = value; 

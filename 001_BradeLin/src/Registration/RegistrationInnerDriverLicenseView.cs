@@ -19,7 +19,7 @@ namespace BradeLin.Registration
             DataDriverRegistration data = mainView.RegistrationData;
 
             // блок регистрации
-            UILinearLayout block = new UILinearLayout(mainView, Constants.WrapContent) { };
+            UILinearLayout block = new UILinearLayout(mainView, UIConstants.WrapContent) { };
 
             // водительское удостоверение
             block.AddView(new UILabelField(mainView, Resource.String.RegistrationDrvLic));
@@ -35,11 +35,11 @@ namespace BradeLin.Registration
             _edtDrvCategory = new UINameEditBox(mainView, data.DrvCategory, 10);
             block.AddView(_edtDrvCategory);
 
-            UIScrollView scrollView = new UIScrollView(mainView, Constants.MatchParent);
+            UIScrollView scrollView = new UIScrollView(mainView, UIConstants.MatchParent);
             scrollView.AddView(block);
 
             // само представление
-            _view = new UILinearLayout(mainView, Constants.WrapContent, Constants.MatchParent) { };
+            _view = new UILinearLayout(mainView, UIConstants.WrapContent, UIConstants.MatchParent) { };
             _view.AddView(scrollView);
         }
 

@@ -32,7 +32,7 @@ namespace BradeLin.Registration
             DataDriverRegistration data = mainView.RegistrationData;
 
             // блок регистрации
-            UILinearLayout block = new UILinearLayout(mainView, Constants.WrapContent) { };
+            UILinearLayout block = new UILinearLayout(mainView, UIConstants.WrapContent) { };
 
             // дата рождения
             block.AddView(new UILabelField(mainView, Resource.String.RegistrationBirthdate));
@@ -40,7 +40,7 @@ namespace BradeLin.Registration
             block.AddView(_edtBirthdate);
 
             // серия/номер документа
-            UILinearLayout panel = new UILinearLayout(mainView, Constants.WrapContent)
+            UILinearLayout panel = new UILinearLayout(mainView, UIConstants.WrapContent)
             {
                 Orientation = Orientation.Horizontal
             };
@@ -53,8 +53,7 @@ namespace BradeLin.Registration
                 // For Kazakhstan the whole stored PspSN goes into one numeric box of up to 16
                 // characters, with no split into series and number.
                 _edtPspN =
-                    new UINumberEditBox(mainView, data.PspSN, 16,
-                        isNegativeAllowed: true);
+                    new UINumberEditBox(mainView, data.PspSN, 16);
                 panel.AddView(_edtPspN);
             }
             else
@@ -67,7 +66,7 @@ namespace BradeLin.Registration
                     && data.PspSN.Length >= 2
                     && !data.PspSN.Substring(0, 2).All(char.IsDigit)
                         ? data.PspSN.Substring(0, 2) : null, 2)
-                { LayoutParameters = new ViewGroup.LayoutParams(UIActivity.WorkWidthPX / 4, Constants.WrapContent) };
+                { LayoutParameters = new ViewGroup.LayoutParams(UIActivity.WorkWidthPX / 4, UIConstants.WrapContent) };
                 panel.AddView(_edtPspS);
                 // The number box gets the rest after a two-letter series ("AB123456" gives
                 // "123456"), or the whole value when it starts with digits; values shorter than
@@ -79,8 +78,7 @@ namespace BradeLin.Registration
                             ? (!data.PspSN.Substring(0, 2).All(char.IsDigit)
                                 ? data.PspSN.Substring(2)
                                 : data.PspSN)
-                            : null, 14,
-                        isNegativeAllowed: true);
+                            : null, 14);
                 panel.AddView(_edtPspN);
             }
             block.AddView(panel);
@@ -105,11 +103,11 @@ namespace BradeLin.Registration
             _edtRealAddr = new UINameWrappedEditBox(mainView, data.RealAddr, 256);
             block.AddView(_edtRealAddr);
 
-            UIScrollView scrollView = new UIScrollView(mainView, Constants.MatchParent);
+            UIScrollView scrollView = new UIScrollView(mainView, UIConstants.MatchParent);
             scrollView.AddView(block);
 
             // само представление
-            _view = new UILinearLayout(mainView, Constants.WrapContent, Constants.MatchParent) { };
+            _view = new UILinearLayout(mainView, UIConstants.WrapContent, UIConstants.MatchParent) { };
             _view.AddView(scrollView);
         }
 

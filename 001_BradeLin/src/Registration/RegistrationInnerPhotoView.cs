@@ -47,7 +47,7 @@ namespace BradeLin.Registration
         {
             _mainView = mainView;
 
-            UILinearLayout panelMain = new UILinearLayout(mainView, Constants.WrapContent);
+            UILinearLayout panelMain = new UILinearLayout(mainView, UIConstants.WrapContent);
             panelMain.SetGravity(GravityFlags.Bottom);
 
             // заголовок фотографии
@@ -62,11 +62,11 @@ namespace BradeLin.Registration
                     ? UIActivity.WorkWidthPX * 3 / 4
                     : UIActivity.WorkHeightPX * 3 / 4
                 ;
-            _imageView = new UIImageView(mainView, width, Constants.MatchParent);
+            _imageView = new UIImageView(mainView, width, UIConstants.MatchParent);
             panelMain.AddView(_imageView);
 
             // панель с кнопками для работы
-            UILinearLayout panelButtons = new UILinearLayout(mainView, Constants.MatchParent);
+            UILinearLayout panelButtons = new UILinearLayout(mainView, UIConstants.MatchParent);
             panelButtons.SetGravity(GravityFlags.Bottom);
             _btnTakePhoto = new UIButton(mainView, Resource.String.RegistrationTakePhoto, TakeAPhoto);
             panelButtons.AddView(_btnTakePhoto);
@@ -82,11 +82,11 @@ namespace BradeLin.Registration
             panelMain.AddView(panelButtons);
 
             // добавление прокурутки
-            UIScrollView panelParent = new UIScrollView(mainView, Constants.MatchParent);
+            UIScrollView panelParent = new UIScrollView(mainView, UIConstants.MatchParent);
             panelParent.AddView(panelMain);
 
             // собственно окно
-            _view = new UILinearLayout(mainView, Constants.WrapContent, Constants.MatchParent) { };
+            _view = new UILinearLayout(mainView, UIConstants.WrapContent, UIConstants.MatchParent) { };
             _view.AddView(panelParent);
         }
 

@@ -6,6 +6,7 @@ using Android.Widget;
 using System;
 using BradeLin.Common;
 using BradeLin.UI;
+using static BradeLin.UI.UIConstants;
 using BradeLin.UI.Application;
 using WelviRex.Xchg;
 using NorviVik;
@@ -102,7 +103,7 @@ namespace BradeLin.Settings
       tvError.Text = null;
 
       // проверить корректность нового пароля
-      switch (WelviRex.App.PasswordRestrictions.Check(SessionData.I?.Profile?.LOGINNM, tbNewPwd.Text, ServiceSettings.I?.DriverPasswordsStrictRequirements ?? false, Constants.TestingMode))
+      switch (WelviRex.App.PasswordRestrictions.Check(SessionData.I?.Profile?.LOGINNM, tbNewPwd.Text, ServiceSettings.I?.DriverPasswordsStrictRequirements ?? false, NorviVik.Constants.TestingMode))
       {
         // Each failed rule shows its message, focuses the new password box and stops, so nothing
         // is sent until the new password passes every check.
@@ -210,7 +211,7 @@ namespace BradeLin.Settings
       tvError.Text = null;
 
       // проверить корректность нового пароля
-      switch (WelviRex.App.PasswordRestrictions.Check(SessionData.I?.Profile?.LOGINNM, Global.I?.Password, ServiceSettings.I?.DriverPasswordsStrictRequirements ?? false, Constants.TestingMode))
+      switch (WelviRex.App.PasswordRestrictions.Check(SessionData.I?.Profile?.LOGINNM, Global.I?.Password, ServiceSettings.I?.DriverPasswordsStrictRequirements ?? false, NorviVik.Constants.TestingMode))
       {
         case WelviRex.App.Enums.PasswordCheckResult.isLess:
           tvError.SetText(Resource.String.PasswordVeryShort);

@@ -4,7 +4,6 @@ using WelviRex.Xchg;
 using MelneRia;
 using MelneRia.Collections;
 using MelneRia.Cryptography;
-using MelneRia.Patterns.Delegates;
 
 namespace SolvoTia
 {

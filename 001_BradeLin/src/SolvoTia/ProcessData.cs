@@ -44,76 +44,76 @@ namespace BradeLin.SolvoTia
             DataTransport result;
             switch (tagName)
             {
-                case Tags.CONFIRMATIONPROCEEDED:
+                case Tags.ConfirmationProceeded:
                     result = new Processors.ConfirmationProceededProcessor().Run(message);
                     break;
-                case Tags.DRIVERAUTHENTICATIONRESULT:
+                case Tags.DriverAuthenticationResult:
                     result = new Processors.DriverAuthenticationResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERMANAGESHIFTSRESULT:
+                case Tags.DriverManageShiftsResult:
                     result = new Processors.DriverManageShiftsResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERINFOACQUISITIONRESULT:
+                case Tags.DriverInfoAcquisitionResult:
                     result = new Processors.DriverInfoAcquisitionResultProcessor().Run(message);
                     break;
-                case Tags.ORDERBROADCASTEDTODRIVER:
+                case Tags.OrderBroadcastedToDriver:
                     result = new Processors.OrderBroadcastedToDriverProcessor().Run(message);
                     break;
-                case Tags.REGISTERSDATA:
+                case Tags.RegistersData:
                     result = new Processors.RegistersDataProcessor().Run(message);
                     break;
-                case Tags.ORDERINFOACQUISITIONRESULT:
+                case Tags.OrderInfoAcquisitionResult:
                     result = new Processors.OrderInfoAcquisitionResultProcessor().Run(message);
                     break;
-                case Tags.ORDERAPPOINTEDTODRIVER:
+                case Tags.OrderAppointedToDriver:
                     result = new Processors.OrderAppointedToDriverProcessor().Run(message);
                     break;
-                case Tags.ORDERDISAPPOINTEDFROMDRIVER:
+                case Tags.OrderDisappointedFromDriver:
                     result = new Processors.OrderDisappointedFromDriverProcessor().Run(message);
                     break;
-                case Tags.ORDERASSIGNMENTTODRIVERRESULT:
+                case Tags.OrderAssignmentToDriverResult:
                     result = new Processors.OrderAssignmentToDriverResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERMANAGESTOPSRESULT:
+                case Tags.DriverManageStopsResult:
                     result = new Processors.DriverManageStopsResultProcessor().Run(message);
                     break;
-                case Tags.ORDERARCHIVEACQUISITIONRESULT:
+                case Tags.OrderArchiveAcquisitionResult:
                     result = new Processors.OrderArchiveAcquisitionResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERCALCSACQUISITIONRESULT:
+                case Tags.DriverCalcsAcquisitionResult:
                     result = new Processors.DriverCalcsAcquisitionResultProcessor().Run(message);
                     break;
-                case Tags.ORDERDRIVERCOMMANDRESULT:
+                case Tags.OrderDriverCommandResult:
                     result = new Processors.OrderDriverCommandResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERCHANGEPASSWORDRESULT:
+                case Tags.DriverChangePasswordResult:
                     result = new Processors.DriverChangePasswordResultProcessor().Run(message);
                     break;
-                case Tags.UTILITIESRESULT:
+                case Tags.UtilitiesResult:
                     result = new Processors.UtilitiesResultProcessor().Run(message);
                     break;
-                case Tags.SERVERMESSAGE:
+                case Tags.ServerMessage:
                     result = new Processors.ServerMessageProcessor().Run(message);
                     break;
-                case Tags.DRIVERSHIFTINFOACQUISITIONRESULT:
+                case Tags.DriverShiftInfoAcquisitionResult:
                     result = new Processors.DriverShiftInfoAcquisitionResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERCHATDATAACQUISITIONRESULT:
+                case Tags.DriverChatDataAcquisitionResult:
                     result = new Processors.DriverChatDataAcquisitionResultProcessor().Run(message);
                     break;
-                case Tags.PARAMETERSBROADCASTEDTODRIVER:
+                case Tags.ParametersBroadcastedToDriver:
                     result = new Processors.ParametersBroadcastedToDriverProcessor().Run(message);
                     break;
-                case Tags.DRIVERPAYMENTSYSTEMREGISTRATIONRESULT:
+                case Tags.DriverPaymentSystemRegistrationResult:
                     result = new Processors.DriverPaymentSystemRegistrationResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERPAYMENTBALANCEREPLENISHMENTRESULT:
+                case Tags.DriverPaymentBalanceReplenishmentResult:
                     result = new Processors.DriverPaymentBalanceReplenishmentResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERCOMMANDRESULT:
+                case Tags.DriverCommandResult:
                     result = new Processors.DriverCommandResultProcessor().Run(message);
                     break;
-                case Tags.DRIVERMESSAGEFEEDBACK:
+                case Tags.DriverMessageFeedback:
                     result = new Processors.DriverMessageFeedbackProcessor().Run(message);
                     break;
                 // A tag that parses but has no processor here was still confirmed and stored

@@ -6,8 +6,6 @@ using System.Threading;
 using WelviRex.Xchg;
 using WelviRex.App;
 using WelviRex.App.Enums;
-using WelviRex.UI;
-using EvbeBexConfig.Enums;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -817,7 +815,7 @@ namespace BradeLin.Taximeter
             SelectTariffDialog.Show(this, l, _taximeter.Start);
         }
 
-        void StopTaximeter()
+        internal void StopTaximeter()
         {
             // Stopping while moving is refused unless location emulation is on.
             if (Global.I?.Location?.IsInMotion ?? false)

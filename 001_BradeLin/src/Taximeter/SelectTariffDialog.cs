@@ -162,7 +162,7 @@ namespace BradeLin.Taximeter
                 var size = UIActivity.WorkWidthPX / 7;
                 // The radio button forwards its click to the row through CallOnClick, so it
                 // reaches _eventHandler only while the row is attached.
-                var rb = new UIRadioButton(context, height: -1, (s, a) => { CallOnClick(); })
+                var rb = new UIRadioButton(context, -1, (s, a) => { CallOnClick(); })
                 {
                     LayoutParameters = new ViewGroup.LayoutParams(size, size),
                     Checked = selected

@@ -6,6 +6,9 @@ namespace BradeLin.UI
     public enum ButtonType
     {
         Standard,
-        RedBackground
+        RedBackground,
+        ActiveTaxi,
+        WaitingTime,
+        Cancel
     }
 }

@@ -74,7 +74,7 @@ namespace BradeLin.UI
 
         public static bool AutoRotationEnabled
             {
-            get { return Settings.System.GetInt(Android.App.Application.Context.ContentResolver, Settings.System.AccelerometerRotation, 0) == 1; }
+            get { return Android.Provider.Settings.System.GetInt(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.System.AccelerometerRotation, 0) == 1; }
             }
 
         public virtual int CurrentStatusResourceId
@@ -122,7 +122,7 @@ namespace BradeLin.UI
                     // With system auto-rotate on, free rotation is allowed only once Config is
                     // initialized; before that the screen stays portrait. With auto-rotate off,
                     // the system decides.
-                    RequestedOrientation = AutoRotationEnabled ? Config.Initialized ? ScreenOrientation.Sensor : ScreenOrientation.SensorPortrait : ScreenOrientation.Unspecified;
+                    RequestedOrientation = AutoRotationEnabled ? EvbeBexConfig.Config.Initialized ? ScreenOrientation.Sensor : ScreenOrientation.SensorPortrait : ScreenOrientation.Unspecified;
                     break;
                     }
                 }
@@ -150,7 +150,7 @@ namespace BradeLin.UI
             WorkWidthPX = (CurrentOrientation == Orientation.Landscape ? Math.Max(TotalHeightPX, TotalWidthPX) : Math.Min(TotalHeightPX, TotalWidthPX)) - (UIConstants.BaseLayoutHorizontalIndentPX * 2);
             // The status line height is subtracted here and again in SetupView, so WorkHeightPX
             // ends up reduced by more than the status line itself.
-            WorkHeightPX = (CurrentOrientation == Orientation.Landscape ? Math.Min(TotalHeightPX, TotalWidthPX) : Math.Max(TotalHeightPX, TotalWidthPX)) - Config.StatusBarHeightPX - (_StatusContainer?.LayoutParameters.Height ?? 0);
+            WorkHeightPX = (CurrentOrientation == Orientation.Landscape ? Math.Min(TotalHeightPX, TotalWidthPX) : Math.Max(TotalHeightPX, TotalWidthPX)) - EvbeBexConfig.Config.StatusBarHeightPX - (_StatusContainer?.LayoutParameters.Height ?? 0);
 
             IsStarting = true;
 
@@ -303,7 +303,7 @@ namespace BradeLin.UI
                         {
                         String message = extras.GetString("android.content.pm.extra.STATUS_MESSAGE");
 
-                        Global.I?.SetStatusAndShowMessage(RegisterMessages.MessageBuilder.ErrorClientUpdateString($"{status}, {message}"), true);
+                        Global.I?.SetStatusAndShowMessage(SolvoTia.RegisterMessages.MessageBuilder.ErrorClientUpdateString($"{status}, {message}"), true);
                         break;
                         }
                     }
@@ -361,7 +361,7 @@ namespace BradeLin.UI
 
                 _StatusContainer = new FrameLayout(this)
                     {
-                    LayoutParameters = new FrameLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, Config.DP2PX(_StatusText.TextSize))
+                    LayoutParameters = new FrameLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, EvbeBexConfig.Config.DP2PX(_StatusText.TextSize))
                     };
 
                 _StatusContainer.SetPadding(UIConstants.StatusHorizontalIndentPX, 0, UIConstants.StatusHorizontalIndentPX, 0);

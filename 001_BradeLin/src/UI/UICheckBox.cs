@@ -9,7 +9,6 @@ using BradeLin.Common;
 
 using WelviRex;
 
-using UIStyle = UI.Styles.Style;
 
 namespace BradeLin.UI
 {

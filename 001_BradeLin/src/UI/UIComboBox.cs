@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 
-using UI.Styles;
 
 namespace BradeLin.UI
 {

@@ -619,7 +619,7 @@ namespace BradeLin.UI
 		}
 	}
 
-	public class UIScrollView : ScrollView
+	public class UIScrollView : ScrollView, System.Collections.IEnumerable
 	{
 		public UIScrollView (Context context, int height = -1)
 			: base (context)
@@ -628,6 +628,21 @@ namespace BradeLin.UI
 				height < 0 ? global::Android.Views.ViewGroup.LayoutParams.WrapContent : height);
 			VerticalScrollBarEnabled = true;
 			HorizontalScrollBarEnabled = false;
+		}
+
+		/// <summary>
+		/// Adds the view as the child and returns this view, for collection initialisers.
+		/// </summary>
+		public UIScrollView Add (View view)
+		{
+			AddView (view);
+			return this;
+		}
+
+		public System.Collections.IEnumerator GetEnumerator ()
+		{
+			for (var i = 0; i < ChildCount; i++)
+				yield return GetChildAt (i);
 		}
 	}
 }

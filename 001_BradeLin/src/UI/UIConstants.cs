@@ -64,6 +64,22 @@ namespace BradeLin.UI
 
         public const string FieldLabelDelimiter = ":";
 
+        /// <summary>
+        /// Layout size codes, the same numbers as ViewGroup.LayoutParams.MatchParent and WrapContent.
+        /// </summary>
+        public const int MatchParent = -1;
+        public const int WrapContent = -2;
+        public const int MATCH_PARENT = MatchParent;
+        public const int WRAP_CONTENT = WrapContent;
+
+        public enum NonStandardSizes
+            {
+            MatchParent = UIConstants.MatchParent,
+            WrapContent = UIConstants.WrapContent
+            }
+
+        public const int SilverDelimiterPX = 1;
+
         public static readonly Color PopupMenuBackgroundColor = Color.DimGray;
         public static readonly Color PopupMenuBorderColor = Color.White;
         public static readonly Color PopupMenuAvailableColor = Color.White;

@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.Content;
 using BradeLin.Platform;
-using BradeLin.Platform.Client;
 using EvbeBexConfig;
 
 namespace BradeLin.UI

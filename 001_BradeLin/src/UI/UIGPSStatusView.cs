@@ -11,7 +11,7 @@ namespace BradeLin.UI
         private volatile Platform.GPSStatus _gpsStatus;
         private bool _attached;
 
-        public UIGPSStatusView(UIActivity context, Android.Views.ViewGroup.LayoutParams layoutParams = null) : base(context, resourceId: Resource.Drawable.target, hasPaddings: true, layoutParams: layoutParams)
+        public UIGPSStatusView(UIActivity context, Android.Views.ViewGroup.LayoutParams layoutParams = null) : base(context, imageResource: Resource.Drawable.target, layoutParams: layoutParams)
         {
             _gpsStatusChangeEvent = new Platform.GPSStatusChangeNotifier(delegate (Platform.GPSStatus status)
             {

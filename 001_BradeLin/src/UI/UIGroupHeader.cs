@@ -7,7 +7,6 @@ using BradeLin.Common;
 
 using WelviRex;
 
-using UIStyle = UI.Styles.Style;
 
 namespace BradeLin.UI
 {

@@ -9,6 +9,7 @@ namespace BradeLin.UI
     public class UIHorizontalDelimiter : Android.Views.View, UIStyle.IStylized
     {
         private bool _attached;
+        private int _resourceId = -1;
 
         public UIHorizontalDelimiter(Context context, int height = 1) : base(context)
         {
@@ -17,12 +18,26 @@ namespace BradeLin.UI
 
         #region public methods
 
+        /// <summary>
+        /// Colour resource used instead of the theme text colour; negative means none.
+        /// </summary>
+        public int ResourceId
+        {
+            set { _resourceId = value; ApplyStyle(); }
+        }
+
         public void ApplyStyle()
         {
             // Style changes are ignored while detached; attaching applies the current colour
             // anyway.
             if (!_attached)
             {
+                return;
+            }
+
+            if (_resourceId >= 0)
+            {
+                SetBackgroundColor(Resources.GetColor(_resourceId));
                 return;
             }
 

@@ -11,7 +11,6 @@ using BradeLin.Common;
 
 using WelviRex;
 
-using UIStyle = UI.Styles.Style;
 
 namespace BradeLin.UI
 {

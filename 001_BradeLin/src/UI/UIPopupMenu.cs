@@ -334,7 +334,7 @@ namespace BradeLin.UI
                     // The icon square is the icon size plus vertical padding on both sides, so it
                     // matches the padded text height.
                     var iconSize = UIConstants.PopupMenuIconSizePX + UIConstants.MenuVerticalIndentPX * 2;
-                    _icon = new UIImageView(container._context, resourceId: item.IconResource >= 0 ? item.IconResource : Resource.Drawable.popup_menu_item_icon, layoutParams: new ViewGroup.LayoutParams(iconSize, iconSize));
+                    _icon = new UIImageView(container._context, imageResource: item.IconResource >= 0 ? item.IconResource : Resource.Drawable.popup_menu_item_icon, layoutParams: new ViewGroup.LayoutParams(iconSize, iconSize));
                     _view.AddView(_icon);
                 }
 

@@ -6,7 +6,6 @@ using Android.Graphics.Drawables;
 
 using BradeLin.Common;
 using BradeLin.SolvoTia.RegisterChats;
-using BradeLin.SolvoTia.StatusMessages;
 using WelviRex.App.Enums;
 using WelviRex.Xchg;
 using EvbeBexConfig;
@@ -276,7 +275,7 @@ namespace BradeLin.UI
         {
             // Counts as assigned either when the status says appointed or when the driver has
             // claimed the order.
-            return OrderAssignmentColor (order.SubStt == StatusOrder2Act.APPOINTED || order.DriverClaimed);
+            return OrderAssignmentColor (order.SubStt == OrderSubStt.CarSearchByDispatcher || order.DriverClaimed);
         }
 
         public static Color OrderAssignmentColor (bool appointment)

@@ -106,7 +106,7 @@ namespace BradeLin.UI
     /// The default height of -2 is wrap content and the default width of -1 is match parent, the
     /// Android values for these settings.
     /// </summary>
-    public class UILinearLayout : LinearLayout
+    public class UILinearLayout : LinearLayout, System.Collections.IEnumerable
     {
         public UILinearLayout(Context context, int height = -2, int width = -1)
           : base(context)
@@ -145,6 +145,22 @@ namespace BradeLin.UI
         {
             base.RemoveView(view);
             view?.Dispose();
+        }
+
+        /// <summary>
+        /// Adds the view as the last child and returns this layout, so calls can be chained and
+        /// collection initialisers can list the children.
+        /// </summary>
+        public UILinearLayout Add(View view)
+        {
+            AddView(view);
+            return this;
+        }
+
+        public System.Collections.IEnumerator GetEnumerator()
+        {
+            for (var i = 0; i < ChildCount; i++)
+                yield return GetChildAt(i);
         }
     }
 

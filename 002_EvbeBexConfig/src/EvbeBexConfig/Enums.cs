@@ -24,34 +24,96 @@ namespace EvbeBexConfig
 		InvalidOperation,
 		SpeedLimitViolation,
 		NoGPS,
-		PopUpDialog
+		PopUpDialog,
+		Alarm,
+		BarabumBoom,
+		BoomTz,
+		Demonstration,
+		Dontbethatway,
+		Offer,
+		OrderUpdAlarm,
+		Rush,
+		Serenity,
+		SiWi,
+		Skyline,
+		Spring,
+		Taxi,
+		Tick,
+		Vanished,
+		Walking,
+		ExclamationCommon,
+		Exiting,
+		OrderDeleted,
+		SendPosition,
+		Ontime,
+		OutstreetZone,
+		Appointment,
+		OrderAssigned,
+		DriverChatAlert,
+		DriverSOSAlert,
+		PutOnAnyStop,
+		PutOnStop,
+		AccidentWarning,
+		ClientInOrder,
+		UserActionRequired,
+		WarningCritical,
+		ErrorOnCommunication,
+		RegistrationSuccessful,
+		None,
+		System,
+		availableNavigationIsOff,
+		NewOrder,
+		D_CHAT_SOS_EXT,
+		TaximeterNotAvailable,
+		Speaker,
+		Signal2,
+		Message,
+		Notification,
+		AccessApiBlocked,
+		receivedMessageIsDelivered,
+		error,
+		Offered_the_order,
+		Vibrator
 	}
 
 	public enum PutOnAutoStopTypes
 	{
 		Ask,
 		Auto,
-		Manual
+		Manual,
+		AlwaysAsk,
+		AutoInRoute,
+		AutoStay,
+		Never
 	}
 
 	public enum MessageGroups
 	{
 		FromDriver,
 		Information,
-		Important
+		Important,
+		OutputMessage,
+		TrivialMessage,
+		Comfort,
+		ErrorStatus,
+		RegularStatus,
+		ImportantMessage = Important
 	}
 
 	public enum ScreenOrientations
 	{
 		Auto,
 		Portrait,
-		Landscape
+		Landscape,
+		Sensor = Auto
 	}
 
 	public enum ColorSchemes
 	{
 		Night,
-		Day
+		Day,
+		Dark = Night,
+		Light = Day
 	}
 
 	/// <summary>
@@ -67,6 +129,13 @@ namespace EvbeBexConfig
 		HereWeGo,
 		AzNav,
 		Waze,
-		GeoNET
+		GeoNET,
+		Apple,
+		Citymapper,
+		GoogleMaps,
+		N3,
+		Osmand,
+		Yandex2,
+		GeoNet = GeoNET
 	}
 }

@@ -213,7 +213,7 @@ namespace WelviRex
 		public const int PreorderMaxPostponeDays = 60; // in days
 		public const int OrderCarSearchPeriodMin = 15; // in seconds
 		public const int OrderCarSearchPeriodMax = 24 * 60 * 60; // in seconds
-		public const SysLangs DefaultLanguage = SysLangs.English;
+		public const SysLangs DefaultLanguage = SysLangs.EN;
 		public const int DriverConfirmOrderProcessingTimeMin = 5; // in seconds
 		/// <summary>
 		/// 15 * 20 = 300 seconds, five minutes.

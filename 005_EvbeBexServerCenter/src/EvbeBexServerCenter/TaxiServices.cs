@@ -271,10 +271,10 @@ namespace EvbeBexServerCenter
 
                 //имя атрибута, отвечающего за язык
                 var lang = NorviVik.Platform.Language.ToString();
-                var defaultLang = WelviRex.Constants.SysDefaultLang.ToString();
+                var defaultLang = WelviRex.Constants.DefaultLanguage.ToString();
 
                 var lx = $"name{NorviVik.Platform.Language}";
-                var dx = $"name{WelviRex.Constants.SysDefaultLang}";
+                var dx = $"name{WelviRex.Constants.DefaultLanguage}";
 
                 TaxiServices = new TaxiServicesList();
 

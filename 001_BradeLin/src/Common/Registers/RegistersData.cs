@@ -94,7 +94,7 @@ namespace BradeLin.Common.Registers
         {
             ManageRegisters.Tariff result = (data == null ? null : Array.Find(data, x => x.RID == recordId));
             if (result == null)
-                ManageRegistersStore.SendRegisterAcquireDataIfCan(RegisterTypes.Tariffes);
+                ManageRegistersStore.SendRegisterAcquireDataIfCan(RegisterTypes.Tariffs);
 
             return (result);
         }
@@ -253,7 +253,7 @@ namespace BradeLin.Common.Registers
                             }
                         }
                         break;
-                    case RegisterTypes.Tariffes:
+                    case RegisterTypes.Tariffs:
                         ManageRegistersStore.StoreRegister(reqReg, Tariffs = data.Tariffs, hashes);
                         ManageRegistersStore.SetHash(reqReg, hashes);
                         break;
@@ -303,15 +303,15 @@ namespace BradeLin.Common.Registers
             SysLangs lang = Global.Language;
             // Car colours, makers, models and tariffs are always read in the Russian copy,
             // whatever the user's language.
-            CarColors = ManageRegistersStore.LoadRegister<ManageRegisters.CarColor[]>(RegisterTypes.CarColors, SysLangs.Russian, null, true);
-            CarMakers = ManageRegistersStore.LoadRegister<ManageRegisters.CarMaker[]>(RegisterTypes.CarMakers, SysLangs.Russian, null, true);
-            CarModels = ManageRegistersStore.LoadRegister<ManageRegisters.CarModel[]>(RegisterTypes.CarModels, SysLangs.Russian, null, true);
+            CarColors = ManageRegistersStore.LoadRegister<ManageRegisters.CarColor[]>(RegisterTypes.CarColors, SysLangs.RU, null, true);
+            CarMakers = ManageRegistersStore.LoadRegister<ManageRegisters.CarMaker[]>(RegisterTypes.CarMakers, SysLangs.RU, null, true);
+            CarModels = ManageRegistersStore.LoadRegister<ManageRegisters.CarModel[]>(RegisterTypes.CarModels, SysLangs.RU, null, true);
             CarClasses = ManageRegistersStore.LoadRegister<ManageDictionaries.CarClass[]>(RegisterTypes.CarClasses, lang, null, true);
             OrderTypes = ManageRegistersStore.LoadRegister<ManageDictionaries.OrderType[]>(RegisterTypes.OrderTypes, lang, null, true);
             Towns = ManageRegistersStore.LoadRegister<ManageDictionaries.Town[]>(RegisterTypes.Towns, lang, null, true);
             // Streets and stands are stored per town; the current town id is the storage key.
             Streets = ManageRegistersStore.LoadRegister<ManageDictionaries.Street[]>(RegisterTypes.Streets, lang, ServiceSettings.I?.Town.ToString(), true);
-            Tariffs = ManageRegistersStore.LoadRegister<ManageRegisters.Tariff[]>(RegisterTypes.Tariffes, SysLangs.Russian, null, true);
+            Tariffs = ManageRegistersStore.LoadRegister<ManageRegisters.Tariff[]>(RegisterTypes.Tariffs, SysLangs.RU, null, true);
             AutoStops = ManageRegistersStore.LoadRegister<ManageRegisters.AutoStop[]>(RegisterTypes.AutoStops, lang, ServiceSettings.I?.Town.ToString(), true);
         }
 

@@ -14,7 +14,7 @@ namespace BradeLin.SolvoTia.Processors
         public override DataTransport Run(DataTransport message)
         {
             base.Run(message);
-            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(o => Process()));
+            global::System.Threading.ThreadPool.QueueUserWorkItem(new global::System.Threading.WaitCallback(o => Process()));
             return null;
         }
 

@@ -49,7 +49,7 @@ namespace BradeLin.SolvoTia.Processors
                         ManageChats.I?.SetupChatPostingDisabledNotification();  // сообщение о запрете водителю передачи диспетчеру
                                                                                 // сохраняем полученные параметры
                         StoredUserDataManager.LoadFromCentralStorage(_queryData.Parameters);
-                        if (Constants.DebugNetwork)
+                        if (NorviVik.Constants.DebugNetwork)
                         {   // в тесте интервалы увеличить
                             Config.MobileClientParams.Set(
                                 Config.MobileClientParams.PingTimeout,

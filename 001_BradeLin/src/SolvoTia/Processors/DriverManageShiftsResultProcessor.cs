@@ -111,7 +111,7 @@ namespace BradeLin.SolvoTia.Processors
                         // STT differs from the previous shift.
                         if (prevShift == null || prevShift.STT != SessionData.I?.Shift?.STT)
                         {
-                            if (Constants.TestingMode && Constants.DebugGPSEmulation)
+                            if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation)
                                 if (SessionData.I?.Shift?.STT == DriverShiftStt.Work &&
                                     SessionData.I?.CurrentOrder?.Stt >= OrderStt.Done &&
                                     SessionData.I?.CurrentOrder?.Stt < OrderStt.Blocked)

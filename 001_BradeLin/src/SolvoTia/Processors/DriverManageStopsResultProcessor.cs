@@ -4,7 +4,6 @@ using BradeLin.Common;
 using BradeLin.SolvoTia.RegisterMessages;
 
 using WelviRex.App.Enums;
-using WelviRex.Utils;
 using WelviRex.Xchg;
 
 using EvbeBexConfig;

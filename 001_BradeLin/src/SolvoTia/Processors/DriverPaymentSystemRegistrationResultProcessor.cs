@@ -34,7 +34,7 @@ namespace BradeLin.SolvoTia.Processors
                             using (var intent = new Intent(Intent.ActionView).SetData(Uri.Parse(_queryData.RegistrationUrl)))
                                 activity?.StartActivity(intent);
                         }
-                        catch (System.Exception ex)
+                        catch (global::System.Exception ex)
                         {
                             Exception(ex);
                             Global.I?.SetStatusAndShowMessage(BradeLin.Resource.String.paymentsRegistrationErrorAlert, true);

@@ -1,7 +1,4 @@
 using BradeLin.Common;
-using BradeLin.SolvoTia.ShiftInfo;
-using BradeLin.SolvoTia.State;
-using BradeLin.SolvoTia.OrderHistory;
 using static EvbeBexConfig.Logger;
 using WelviRex.Xchg;
 using System.Reflection;

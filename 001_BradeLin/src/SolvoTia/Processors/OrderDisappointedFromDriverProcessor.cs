@@ -5,7 +5,6 @@ using BradeLin.Desktop;
 using BradeLin.SolvoTia.RegisterMessages;
 
 using WelviRex.App.Enums;
-using WelviRex.Utils;
 using WelviRex.Xchg;
 
 using EvbeBexConfig;
@@ -60,7 +59,7 @@ namespace BradeLin.SolvoTia.Processors
                     // While the order is still being offered, a sound and the status line are
                     // enough; in any other state the message is logged and shown as a dialog.
                     if (order.Stt == OrderStt.SearchIsInProgress &&
-                        order.SubStt == (int)OrderStt_SearchIsInProgress.OrderAssignmentProcess)
+                        order.SubStt == OrderSubStt.CarSearchAuto)
                     {
                         Platform.AudioPlayer.I?.Play(EvbeBexConfig.Songs.Offered_the_order, false, false);
 

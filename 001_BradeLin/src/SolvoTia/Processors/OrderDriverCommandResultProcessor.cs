@@ -8,7 +8,6 @@ using BradeLin.Desktop;
 using BradeLin.SolvoTia.RegisterMessages;
 
 using WelviRex.App.Enums;
-using WelviRex.Utils;
 using WelviRex.Xchg;
 
 using EvbeBexConfig;

@@ -1,5 +1,4 @@
 using BradeLin.Common;
-using BradeLin.SolvoTia.ProviderParameters;
 using WelviRex.Xchg;
 
 namespace BradeLin.SolvoTia.Processors

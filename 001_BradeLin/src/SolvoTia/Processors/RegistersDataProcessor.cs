@@ -1,3 +1,4 @@
+using BradeLin.Common;
 using BradeLin.Common.Registers;
 using WelviRex.Xchg;
 

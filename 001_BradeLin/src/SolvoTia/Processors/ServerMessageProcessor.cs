@@ -1,6 +1,5 @@
 using System;
 using BradeLin.Common;
-using BradeLin.SolvoTia.ProviderParameters;
 using WelviRex.Xchg;
 using Java.Lang;
 

@@ -2,13 +2,11 @@ using BradeLin.Common;
 using BradeLin.Desktop;
 using BradeLin.Platform;
 using BradeLin.SolvoTia.RegisterMessages;
-using BradeLin.SolvoTia.Utilities;
 using BradeLin.SolvoTia;
 using WelviRex.Xchg;
 using static EvbeBexConfig.Logger;
 using System.Reflection;
 using System.Linq;
-using BradeLin.SolvoTia.LogPassProposal;
 
 namespace BradeLin.SolvoTia.Processors
 {

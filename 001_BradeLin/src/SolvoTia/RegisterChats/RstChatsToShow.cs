@@ -1,4 +1,3 @@
-using BradeLin.SolvoTia.RegisterOrders;
 using BradeLin.SolvoTia.RegisterMessages;
 using WelviRex.App.Enums;
 using Newtonsoft.Json;

@@ -234,13 +234,13 @@ namespace BradeLin.SolvoTia.RegisterMessages
 
         public static string ActivityLoginDlgConfirmClientUpdateString(string serverVersion)
         {
-            var result = string.Format(Global.ResourceGetString(Resource.String.ActivityLoginConfirmClientUpdate), Platform.AppVersion, serverVersion);
+            var result = string.Format(Global.ResourceGetString(Resource.String.ActivityLoginConfirmClientUpdate), NorviVik.Platform.AppVersion, serverVersion);
             return result;
         }
 
         public static string ActivityLoginDlgOfferClientUpdateString(string serverVersion)
         {
-            var result = string.Format(Global.ResourceGetString(Resource.String.ActivityLoginOfferClientUpdate), Platform.AppVersion, serverVersion);
+            var result = string.Format(Global.ResourceGetString(Resource.String.ActivityLoginOfferClientUpdate), NorviVik.Platform.AppVersion, serverVersion);
             return result;
         }
 

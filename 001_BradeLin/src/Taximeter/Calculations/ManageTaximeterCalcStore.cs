@@ -464,7 +464,7 @@ where PROVIDER = ?
                         .Select(item => new DataOrderInfoAcquisition
                         {
                             Archived = false,
-                            Lang = Platform.Language,
+                            Lang = NorviVik.Platform.Language,
                             OrderId = item.ORDERID
                         });
                     if (data == null)

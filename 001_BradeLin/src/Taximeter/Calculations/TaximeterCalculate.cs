@@ -326,13 +326,13 @@ namespace BradeLin.Taximeter.Calculations
           _seg.CostByProvisions += x.Cost;
         });
 
-        if(_seg.Type == SegmentType.AddingProvision)
+        if(_seg.Type == SegmentType.ProvisionAddition)
         {
           OrderTaximeterProvision cp = _seg.Provisions.LastOrDefault(x => x.Provision == _seg.ChangedProvision && !x.Deleted);
           if(cp != null)
           {
-            OrderTaximeterCalcSegment seg = _calc?.Segments?.LastOrDefault(x => x.Type == SegmentType.AddingProvision && x.ChangedProvision == _seg.ChangedProvision);
-            OrderTaximeterCalcSegment deleteSeg = _calc?.Segments?.LastOrDefault(x => x.Type == SegmentType.DeletingProvision && x.ChangedProvision == _seg.ChangedProvision);
+            OrderTaximeterCalcSegment seg = _calc?.Segments?.LastOrDefault(x => x.Type == SegmentType.ProvisionAddition && x.ChangedProvision == _seg.ChangedProvision);
+            OrderTaximeterCalcSegment deleteSeg = _calc?.Segments?.LastOrDefault(x => x.Type == SegmentType.ProvisionDeletion && x.ChangedProvision == _seg.ChangedProvision);
             // The absolute fee is charged again on an add when the provision allows it more than
             // once, when it is added for the first time, or after it was deleted before.
             if(cp.Multiply || seg == null || deleteSeg != null)
@@ -343,14 +343,14 @@ namespace BradeLin.Taximeter.Calculations
             }
           }
         }
-        else if(_seg.Type == SegmentType.DeletingProvision)
+        else if(_seg.Type == SegmentType.ProvisionDeletion)
         {
           OrderTaximeterProvision cp = _seg.Provisions.FirstOrDefault(x => x.Provision == _seg.ChangedProvision && x.Deleted);
           // Deleting a reversible provision takes back the absolute fee charged by the most recent
           // add of the same provision, so the segment's provision cost can go negative.
           if(cp != null && cp.Reversable)
           {
-            OrderTaximeterCalcSegment prevSeg = _calc?.Segments?.LastOrDefault(x => x.Type == SegmentType.AddingProvision && x.ChangedProvision == _seg.ChangedProvision);
+            OrderTaximeterCalcSegment prevSeg = _calc?.Segments?.LastOrDefault(x => x.Type == SegmentType.ProvisionAddition && x.ChangedProvision == _seg.ChangedProvision);
             OrderTaximeterProvision plusCp = prevSeg?.Provisions.LastOrDefault(x => x.Provision == _seg.ChangedProvision && !x.Deleted);
             if(plusCp != null)
             {
@@ -624,7 +624,7 @@ namespace BradeLin.Taximeter.Calculations
     {
       lock(_lock)
       {
-        if(_seg.Type != SegmentType.Finish)
+        if(_seg.Type != SegmentType.Stop)
           return;
 
         OrderTaximeterCalcSegment firstSeg = _calc?.First;
@@ -1024,7 +1024,7 @@ namespace BradeLin.Taximeter.Calculations
           if(_seg != null)
           {
             // Auto-select cannot be changed on the Finish segment.
-            if(_seg.Type != SegmentType.Finish)
+            if(_seg.Type != SegmentType.Stop)
               _seg.AutoSelectTariffDisabled = !value;
             return;
           }
@@ -1564,7 +1564,7 @@ namespace BradeLin.Taximeter.Calculations
 
         // When resuming a stored calculation, the open segment continues from a copy of the last
         // segment. A finished calculation leaves no open segment.
-        if(_calc.Last.Type != SegmentType.Finish)
+        if(_calc.Last.Type != SegmentType.Stop)
         {
           _seg = _calc.Last.Clone();
           PrepareNewSegment();
@@ -1578,7 +1578,7 @@ namespace BradeLin.Taximeter.Calculations
     {
       lock(_lock)
       {
-        _seg.Type = SegmentType.Finish;
+        _seg.Type = SegmentType.Stop;
         ApplySupplyPayment();
         CalculateTotals();
         _calc.Segments.Add(_seg);
@@ -1901,7 +1901,7 @@ namespace BradeLin.Taximeter.Calculations
           for(int i = _calc.Segments.Count - 1; !first && i >= 0; i--)
           {
             OrderTaximeterCalcSegment s = _calc.Segments[i];
-            if(s.Type == SegmentType.Undefined || s.Type == SegmentType.Start || s.Type == SegmentType.Finish ||
+            if(s.Type == SegmentType.Undefined || s.Type == SegmentType.Start || s.Type == SegmentType.Stop ||
                s.Type == SegmentType.Pause || s.Type == SegmentType.Riding || s.Type == SegmentType.Standby)
             {
               _seg.Type = s.Type;
@@ -1969,7 +1969,7 @@ namespace BradeLin.Taximeter.Calculations
             return TaximeterState.NotRunning;
 
           OrderTaximeterCalcSegment seg = taximeter._calc.Last;
-          if(seg.Type == SegmentType.Finish)
+          if(seg.Type == SegmentType.Stop)
             return TaximeterState.Finished;
 
           if(taximeter._seg == null)
@@ -2449,7 +2449,7 @@ namespace BradeLin.Taximeter.Calculations
         // A stored, unfinished calculation is resumed and its thread restarted. A finished one is
         // stopped below.
         if(_calc?.Last != null)
-          if(_calc.Last.Type != SegmentType.Finish)
+          if(_calc.Last.Type != SegmentType.Stop)
           {
             CreateCalculation();
             _started = true;
@@ -3015,7 +3015,7 @@ namespace BradeLin.Taximeter.Calculations
 
         // A zero-length ChangingTariff segment marks the switch. Null turns auto-select back on.
         CompletePreviousSegment(false);
-        _seg.Type = SegmentType.ChangingTariff;
+        _seg.Type = SegmentType.TariffManualSelection;
         if(tariffId != null)
         {
           _seg.TariffId = tariffId;
@@ -3044,7 +3044,7 @@ namespace BradeLin.Taximeter.Calculations
           return;
 
         CompletePreviousSegment(false);
-        _seg.Type = SegmentType.AddingProvision;
+        _seg.Type = SegmentType.ProvisionAddition;
         if(_seg.Provisions == null)
           _seg.Provisions = new List<OrderTaximeterProvision>();
         // A deleted entry of the same provision is restored rather than added twice.
@@ -3075,7 +3075,7 @@ namespace BradeLin.Taximeter.Calculations
         if(op != null)
         {
           op.Deleted = true;
-          _seg.Type = SegmentType.DeletingProvision;
+          _seg.Type = SegmentType.ProvisionDeletion;
           _seg.ChangedProvision = provision;
           CompletePreviousSegment();
         }
@@ -3167,31 +3167,6 @@ namespace BradeLin.Taximeter.Calculations
   //> ORDER TAXIMETER CALCULATIONS
 
   //< TARIFFS AND SERVICE PREPARATION AND VALIDATION
-  public enum TaximeterState
-  {
-    /// <summary>
-    /// The numeric values are explicit, and NotRunning is 0, the default.
-    /// </summary>
-    CannotRunning = 1,
-    NotRunning = 0,
-    Running = 2,
-    Paused = 3,
-    Finished = 4
-  }
-
-  public enum TaximeterAvailability
-  {
-    Available,
-    DriverNotLoggedIn,
-    GPSTurnedOff,
-    TariffsAbsent,
-    DriverNotOnShift,
-    NoCurrentOrder,
-    CurrentOrderNotExecuted,
-    CurrentOrderTaximeterForbidden,
-    CurrentOrderNotCalculatingByTaximeter
-  }
-
   public delegate void TaximeterDataChangeNotifier(bool orderChanged);
 
   public delegate void TaximeterTariffSelectionNotifier(bool manualSelect, TariffAndRule tariffId, string tariffNameAndRuleName);

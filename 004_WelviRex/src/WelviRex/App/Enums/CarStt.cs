@@ -13,6 +13,7 @@ namespace WelviRex.App.Enums
 		Repair,
 		LongTimeRepair,
 		ShortTimeRepair,
-		NoDriver
+		NoDriver,
+		Unknown
 	}
 }

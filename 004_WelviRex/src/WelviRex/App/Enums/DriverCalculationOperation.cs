@@ -13,6 +13,7 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// увеличение
 		/// </summary>
-		Acquisition = 1
+		Acquisition = 1,
+		Withdrawal
 	}
 }

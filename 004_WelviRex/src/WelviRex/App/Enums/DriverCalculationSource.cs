@@ -63,6 +63,21 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// начисления по агентскому вознаграждению по параллельным заказам
 		/// </summary>
-		AgentFeeAccrual
+		AgentFeeAccrual,
+		Administration,
+		AdminOrder,
+		DriverOrder,
+		Encashment,
+		Penaltyforrefuse,
+		SMSCharge,
+		StatusBonus,
+		Systemerror,
+		TollRoad,
+		Transfer,
+		Withdrawal,
+		DriverShift,
+		DriverShiftNotConfirmed,
+		Order,
+		OrderNotConfirmed
 	}
 }

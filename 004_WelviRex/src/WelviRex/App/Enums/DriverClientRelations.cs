@@ -18,6 +18,10 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// Желательные для водителя клиенты
 		/// </summary>
-		Preferable
+		Preferable,
+		Friend,
+		Pilgrim,
+		Relative,
+		APPROVED
 	}
 }

@@ -18,6 +18,17 @@ namespace WelviRex.App.Enums
         /// <summary>
         /// На стопе
         /// </summary>
-        Dining
+        Dining,
+        BreakTime,
+        Free,
+        None,
+        Undefined,
+        WorkingBreak,
+        Break,
+        ExecutingOrder,
+        NoOrder,
+        NotWork,
+        Work,
+        Unknown
     }
 }

@@ -18,6 +18,8 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// Женский
 		/// </summary>
-		Female = 2
+		Female = 2,
+		unknown = Unspecified,
+		NotDef = Unspecified
 	}
 }

@@ -23,6 +23,15 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// Тревожное сообщение
 		/// </summary>
-		SOS
+		SOS,
+		DriverNotification,
+		DriverSOSMessage,
+		OperatorMessage,
+		Text,
+		DESPATCH_PANIC,
+		DESPATCH_TO_DRIVER,
+		DRIVER_PANIC,
+		REGULAR,
+		CHAT_SOS
 	}
 }

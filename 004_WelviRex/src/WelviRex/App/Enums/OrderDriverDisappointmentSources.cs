@@ -23,6 +23,11 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// от диспетчера по таймауту
 		/// </summary>
-		Timeout
+		Timeout,
+		Admin,
+		Passenger,
+		Undefined,
+		Driver = ByDriver,
+		Dispatcher = ByDispatcher
 	}
 }

@@ -199,6 +199,9 @@ namespace WelviRex.App.Enums
         /// <summary>
         /// Отправить push-сообщение водителю
         /// </summary>
-        SendPushMessage
+        SendPushMessage,
+        Canceling,
+        Completed,
+        Closed = Closure
     }
 }

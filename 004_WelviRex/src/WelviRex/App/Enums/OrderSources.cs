@@ -10,6 +10,11 @@ namespace WelviRex.App.Enums
 		/// </summary>
 		Phone,
 		Software,
-		Driver
+		Driver,
+		Sites,
+		DesktopDispatch,
+		Fast,
+		Dispatcher,
+		InStreet_External
 	}
 }

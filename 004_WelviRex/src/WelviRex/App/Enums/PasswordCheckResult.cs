@@ -38,6 +38,25 @@ namespace WelviRex.App.Enums
         /// <summary>
         /// Слишком слабый
         /// </summary>
-        Weakness
+        Weakness,
+        isNoDifLetters,
+        isNoDifNumbers,
+        isNoSpecChars,
+        PasswordContainsCommonPatterns,
+        SpecialCharsNotAllowed,
+        Edited,
+        Expired,
+        Expiring,
+        Initial,
+        None,
+        Unchanged,
+        ok = Success,
+        isLess = TooShort,
+        isEqualsLogin = MatchesLogin,
+        isSimple123_ = Weakness,
+        PasswordTooShort = TooShort,
+        PasswordTooLong = TooLong,
+        PasswordContainsLogin = MatchesLogin,
+        PasswordTooSimple = Weakness
     }
 }

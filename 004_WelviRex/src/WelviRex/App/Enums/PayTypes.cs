@@ -18,6 +18,12 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// Безналичные счётом
 		/// </summary>
-		NonCash
+		NonCash,
+		ServiceWallet,
+		Cash = Currency,
+		CASH_ON_ARRIVAL = Currency,
+		Card = BankCard,
+		Cashless = NonCash,
+		NONCASH_ON_ARRIVAL = NonCash
 	}
 }

@@ -58,7 +58,7 @@ namespace WelviRex.App.Enums
         /// <summary>
         /// False when the system is null, missing from AccountTypes, or mapped to a null list.
         /// </summary>
-        public static bool AccountTypeSupported(PaymentSystems? paymentSystem, PaymentAccountTypes accountType)
+        public static bool AccountTypeSupported(this PaymentSystems? paymentSystem, PaymentAccountTypes accountType)
         {
             if (!paymentSystem.HasValue)
             {

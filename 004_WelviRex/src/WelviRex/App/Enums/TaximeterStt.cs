@@ -18,6 +18,7 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// остановлен
 		/// </summary>
-		Stopped
+		Stopped,
+		Finished = Stopped
 	}
 }

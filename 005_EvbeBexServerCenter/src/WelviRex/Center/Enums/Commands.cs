@@ -10,6 +10,7 @@ namespace WelviRex.Center.Enums
         GetPage,
         StoreClientLog,
         StoreClientFeedback,
-        GetClientInfo
+        GetClientInfo,
+        ClientUpdate
     }
 }
