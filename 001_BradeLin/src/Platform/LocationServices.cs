@@ -983,21 +983,21 @@ namespace BradeLin.Platform
         }
 
         /// <summary>
-        /// Returns true when GPS may be off, when acquisition is running or starting, and otherwise
-        /// whether GPS is currently usable.
+        /// Returns false when GPS may be off or when acquisition is running or starting, and otherwise
+        /// whether GPS is currently not usable.
         /// </summary>
         public bool CheckGPSIsNotAccessible()
         {
             if (ServiceSettings.I?.DriverCanTurnOffGPS == true)
-                return true;
+                return false;
 
             lock (CurrentLocation)
             {
                 if (_started || _starting)
-                    return true;
+                    return false;
             }
 
-            return GPSIsOn;
+            return !GPSIsOn;
         }
 
         private void SetAndCheckSpeedLimit()

@@ -200,7 +200,7 @@ namespace Android.App
 
         public virtual bool DispatchTouchEvent(MotionEvent ev)
         {
-            return false;
+            return ev != null && ev.StandInDispatch();
         }
 
         internal void StandInCreate(Bundle b) => OnCreate(b);

@@ -10,14 +10,16 @@ namespace Android.Graphics
     public sealed class Bitmap : Java.Lang.Object
     {
         private readonly byte[] _encoded;
-        private readonly int[] _pixels;
+        private readonly bool _sourceSize;
+        private int[] _pixels;
 
-        internal Bitmap(int width, int height, byte[] encoded, int[] pixels)
+        /// <summary>sourceSize: the bitmap has the size and orientation of the encoded image, so its pixels are those of the image.</summary>
+        internal Bitmap(int width, int height, byte[] encoded, bool sourceSize)
         {
             Width = width;
             Height = height;
             _encoded = encoded;
-            _pixels = pixels;
+            _sourceSize = sourceSize;
         }
 
         public int Width { get; }
@@ -27,6 +29,7 @@ namespace Android.Graphics
         public int GetPixel(int x, int y)
         {
             if (x < 0 || y < 0 || x >= Width || y >= Height) throw new ArgumentException("pixel outside the bitmap");
+            if (_pixels == null && _sourceSize) _pixels = BitmapFactory.PngPixels(_encoded, Width, Height);
             return _pixels == null ? 0 : _pixels[y * Width + x];
         }
 
@@ -42,13 +45,13 @@ namespace Android.Graphics
         {
             var turned = m != null && (m.StandInRotation == 90 || m.StandInRotation == 270);
             var whole = x == 0 && y == 0 && width == source.Width && height == source.Height;
-            return new Bitmap(turned ? height : width, turned ? width : height, source._encoded, whole && !turned && (m == null || m.StandInRotation == 0) ? source._pixels : null) { Density = source.Density };
+            return new Bitmap(turned ? height : width, turned ? width : height, source._encoded, source._sourceSize && whole && (m == null || m.StandInRotation == 0)) { Density = source.Density };
         }
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
         {
             var same = dstWidth == src.Width && dstHeight == src.Height;
-            return new Bitmap(dstWidth, dstHeight, src._encoded, same ? src._pixels : null) { Density = src.Density };
+            return new Bitmap(dstWidth, dstHeight, src._encoded, src._sourceSize && same) { Density = src.Density };
         }
 
         public sealed class CompressFormat : Java.Lang.Object
@@ -99,25 +102,31 @@ namespace Android.Graphics
 
         public static Bitmap DecodeResource(Resources res, int id)
         {
-            var path = Resources.FindFile(id);
-            return path == null ? null : DecodeFile(path, null);
+            try
+            {
+                var path = Resources.FindFile(id);
+                return path == null ? null : DecodeFile(path, null);
+            }
+            catch (Resources.NotFoundException)
+            {
+                return null;
+            }
         }
 
         private static Bitmap Decode(byte[] bytes, Options opts)
         {
             int width, height;
-            int[] pixels = null;
             if (IsPng(bytes))
             {
                 width = BigEndian(bytes, 16);
                 height = BigEndian(bytes, 20);
-                if (opts == null || !opts.InJustDecodeBounds) pixels = PngPixels(bytes, width, height);
             }
             else if (!JpegSize(bytes, out width, out height))
             {
                 if (opts != null) opts.OutWidth = opts.OutHeight = -1;
                 return null;
             }
+            var sourceSize = true;
             if (opts != null)
             {
                 opts.OutWidth = width;
@@ -129,12 +138,12 @@ namespace Android.Graphics
                 {
                     width = Math.Max(1, width / sample);
                     height = Math.Max(1, height / sample);
-                    pixels = null;
+                    sourceSize = false;
                     opts.OutWidth = width;
                     opts.OutHeight = height;
                 }
             }
-            return new Bitmap(width, height, bytes, pixels);
+            return new Bitmap(width, height, bytes, sourceSize);
         }
 
         private static bool IsPng(byte[] b)
@@ -171,8 +180,9 @@ namespace Android.Graphics
         }
 
         /// <summary>Pixels of a non-interlaced 8-bit PNG (grey, grey+alpha, RGB, RGBA); null for other kinds.</summary>
-        private static int[] PngPixels(byte[] b, int width, int height)
+        internal static int[] PngPixels(byte[] b, int width, int height)
         {
+            if (!IsPng(b)) return null;
             int depth = b[24], type = b[25], interlace = b[28];
             var channels = type switch { 0 => 1, 2 => 3, 4 => 2, 6 => 4, _ => 0 };
             if (depth != 8 || channels == 0 || interlace != 0) return null;

@@ -130,6 +130,8 @@ namespace Android.StandIn
             AppAssembly = appAssembly ?? throw new ArgumentNullException(nameof(appAssembly));
             PackageName ??= appAssembly.GetName().Name.ToLowerInvariant();
             VersionName ??= (appAssembly.GetName().Version ?? new Version(1, 0, 0)).ToString(3);
+            // The app's private files folder (on a device it always exists): Personal, as the app reads it.
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create);
             Invoke(() =>
             {
                 var appType = appAssembly.GetTypes().FirstOrDefault(t => typeof(Android.App.Application).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<ApplicationAttribute>() != null);

@@ -73,12 +73,15 @@ namespace Android.StandIn
                     button.Press();
                     return;
                 }
-                for (var view = (View)item; view != null; view = view.StandInParent)
-                {
-                    if (!view.OnTouchEvent(new MotionEvent(MotionEventActions.Down, 0, 0))) continue;
-                    view.OnTouchEvent(new MotionEvent(MotionEventActions.Up, 0, 0));
-                    return;
-                }
+                var target = (View)item;
+                var root = target;
+                while (root.StandInParent != null) root = root.StandInParent;
+                // Touches on the activity's content pass through its DispatchTouchEvent; a popup is a window of its own.
+                var activity = AndroidHost.Top;
+                Func<MotionEvent, bool> dispatch = activity != null && activity.ContentView == root ? activity.DispatchTouchEvent : e => e.StandInDispatch();
+                var down = new MotionEvent(MotionEventActions.Down, 0, 0) { StandInTarget = target };
+                if (!dispatch(down) || down.StandInHandledBy == null) return;
+                dispatch(new MotionEvent(MotionEventActions.Up, 0, 0) { StandInTarget = down.StandInHandledBy });
             });
         }
 

@@ -26,10 +26,6 @@ namespace Android.Views
             _context = context;
         }
 
-        protected View(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer)
-        {
-        }
-
         public Context Context
         {
             get { return _context; }
@@ -342,12 +338,15 @@ namespace Android.Views
 
         internal override void StandInAttachChildren()
         {
-            foreach (var child in _children.ToArray()) child.StandInAttach();
+            // A child that an attach handler has removed meanwhile stays detached.
+            foreach (var child in _children.ToArray())
+                if (child.StandInParent == this) child.StandInAttach();
         }
 
         internal override void StandInDetachChildren()
         {
-            foreach (var child in _children.ToArray()) child.StandInDetach();
+            foreach (var child in _children.ToArray())
+                if (child.StandInParent == this) child.StandInDetach();
         }
 
         public class LayoutParams : Java.Lang.Object

@@ -31,7 +31,7 @@ namespace Android.Views
         Back = 4,
     }
 
-    public enum KeyEventActions
+    internal enum KeyEventActions
     {
         Down = 0,
         Up = 1,
@@ -61,7 +61,7 @@ namespace Android.Views
 
     public class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(KeyEventActions action, Keycode code)
+        internal KeyEvent(KeyEventActions action, Keycode code)
         {
             Action = action;
             KeyCode = code;
@@ -85,6 +85,22 @@ namespace Android.Views
         }
 
         public MotionEventActions Action { get; }
+
+        /// <summary>The view under the finger, and the one that took the touch.</summary>
+        internal View StandInTarget { get; set; }
+        internal View StandInHandledBy { get; set; }
+
+        /// <summary>The touch goes to the target, then up its parents until one takes it.</summary>
+        internal bool StandInDispatch()
+        {
+            for (var view = StandInTarget; view != null; view = view.StandInParent)
+            {
+                if (!view.OnTouchEvent(this)) continue;
+                StandInHandledBy = view;
+                return true;
+            }
+            return false;
+        }
 
         public float GetX()
         {

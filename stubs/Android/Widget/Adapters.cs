@@ -233,7 +233,8 @@ namespace Android.Widget
             for (var i = 0; i < count; i++)
             {
                 var row = adapter.GetView(i, null, this);
-                if (row == null) continue;
+                // A row view given for two positions shows once.
+                if (row == null || row.StandInParent != null) continue;
                 row.StandInRowPosition = i;
                 StandInAddView(row, -1, null);
             }

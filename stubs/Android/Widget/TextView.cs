@@ -142,7 +142,8 @@ namespace Android.Widget
 
         internal override string StandInDescribe()
         {
-            return _text;
+            // A password transformation shows each character as a dot, as on a device.
+            return TransformationMethod is Android.Text.Method.PasswordTransformationMethod && _text != null ? new string('\u2022', _text.Length) : _text;
         }
 
         public class EditorActionEventArgs : EventArgs
@@ -276,7 +277,8 @@ namespace Android.Widget
         public void SetImageResource(int resId)
         {
             StandInImageResource = resId;
-            Drawable = new ColorDrawable(Color.Transparent);
+            var bitmap = BitmapFactory.DecodeResource(Resources, resId);
+            Drawable = bitmap == null ? null : new BitmapDrawable(Resources, bitmap);
         }
 
         public void SetImageBitmap(Bitmap bm)

@@ -1,0 +1,237 @@
+// Stands in for the service-list center (HTTP, /BradeLinCenter/EvbeBexHdCommon): service list, client logs, feedback, update info.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+
+namespace Servers
+{
+    /// <summary>
+    /// A plain HTTP/1.1 server on 127.0.0.1: one request per connection. Requests come in origin form
+    /// or, through http_proxy, in absolute form; only path and query count, the host is ignored.
+    /// </summary>
+    public class Center
+    {
+        private readonly string _dataDir;
+        private readonly string _storeDir;
+        private readonly Func<int> _dispatchPort;
+        private readonly TcpListener _listener;
+
+        public Center(string dataDir, string storeDir, int port, Func<int> dispatchPort)
+        {
+            _dataDir = dataDir;
+            _storeDir = storeDir;
+            _dispatchPort = dispatchPort;
+            _listener = new TcpListener(IPAddress.Loopback, port);
+        }
+
+        public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
+
+        public void Start()
+        {
+            _listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var client = _listener.AcceptTcpClient();
+                    ThreadPool.QueueUserWorkItem(_ => Serve(client));
+                }
+            }) { IsBackground = true, Name = "center" }.Start();
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            using (var stream = client.GetStream())
+            {
+                try
+                {
+                    stream.ReadTimeout = 30000;
+                    var requestLine = ReadLine(stream);
+                    if (string.IsNullOrEmpty(requestLine))
+                        return;
+                    var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    string line;
+                    while (!string.IsNullOrEmpty(line = ReadLine(stream)))
+                    {
+                        var colon = line.IndexOf(':');
+                        if (colon > 0)
+                            headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+                    }
+                    if (headers.TryGetValue("Expect", out var expect) && expect.Equals("100-continue", StringComparison.OrdinalIgnoreCase))
+                        Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
+                    var body = ReadBody(stream, headers);
+
+                    var parts = requestLine.Split(' ');
+                    var target = parts.Length > 1 ? parts[1] : "/";
+                    if (target.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || target.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                    {
+                        var slash = target.IndexOf('/', target.IndexOf("//", StringComparison.Ordinal) + 2);
+                        target = slash < 0 ? "/" : target.Substring(slash);
+                    }
+                    var q = target.IndexOf('?');
+                    var path = q < 0 ? target : target.Substring(0, q);
+                    var query = ParseQuery(q < 0 ? "" : target.Substring(q + 1));
+
+                    int status;
+                    string contentType;
+                    var reply = Answer(parts[0], path, query, body, out status, out contentType);
+                    Console.WriteLine($"center: {parts[0]} {target} -> {status} ({reply.Length} B)");
+                    var head = $"HTTP/1.1 {status} {(status == 200 ? "OK" : "Not Found")}\r\nContent-Type: {contentType}\r\nContent-Length: {reply.Length}\r\nConnection: close\r\n\r\n";
+                    Write(stream, Encoding.ASCII.GetBytes(head));
+                    Write(stream, reply);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("center: " + ex.Message);
+                }
+            }
+        }
+
+        private byte[] Answer(string method, string path, Dictionary<string, string> query, byte[] body, out int status, out string contentType)
+        {
+            status = 200;
+            contentType = "application/octet-stream";
+            if (path.EndsWith("/EvbeBexHdCommon", StringComparison.OrdinalIgnoreCase))
+            {
+                query.TryGetValue("command", out var command);
+                query.TryGetValue("params", out var parameters);
+                switch (command)
+                {
+                    case "GetResource":
+                    case "GetResourceCompressed":
+                        var resource = Resource(parameters);
+                        if (resource == null)
+                            break;
+                        if (command == "GetResource")
+                        {
+                            contentType = "text/xml; charset=utf-8";
+                            return resource;
+                        }
+                        return Gzip.Pack(resource);
+                    case "StoreClientLog":
+                    case "StoreClientFeedback":
+                        if (body.Length == 0)
+                            break;
+                        Directory.CreateDirectory(_storeDir);
+                        var file = Path.Combine(_storeDir, $"{command}_{DateTime.Now:yyyyMMdd_HHmmss_fff}.txt");
+                        File.WriteAllBytes(file, MelneRia.CompressionUtils.Decompress(body) ?? body);
+                        Console.WriteLine($"center: stored {file}");
+                        contentType = "text/plain";
+                        return Encoding.UTF8.GetBytes("OK");
+                    case "ClientUpdate":
+                    case "GetClientInfo":
+                        // The newest client the center offers, as the update check reads it.
+                        var info = Path.Combine(_dataDir, "ClientInfo.json");
+                        if (!File.Exists(info))
+                            break;
+                        contentType = "application/json";
+                        return File.ReadAllBytes(info);
+                }
+            }
+            status = 404;
+            contentType = "text/plain";
+            return Encoding.UTF8.GetBytes("Not Found");
+        }
+
+        /// <summary>
+        /// The named XML data file; each service's Server names the dispatch server actually running.
+        /// </summary>
+        private byte[] Resource(string name)
+        {
+            if (string.IsNullOrEmpty(name) || name.Any(c => !char.IsLetterOrDigit(c) && c != '_' && c != '-'))
+                return null;
+            var file = Path.Combine(_dataDir, name + ".xml");
+            if (!File.Exists(file))
+                return null;
+            var xml = XDocument.Load(file);
+            foreach (var server in xml.Descendants().Where(e => e.Name.LocalName == "Server"))
+            {
+                server.SetAttributeValue("address", IPAddress.Loopback.ToString());
+                server.SetAttributeValue("port", _dispatchPort().ToString());
+            }
+            using (var mem = new MemoryStream())
+            {
+                using (var writer = new StreamWriter(mem, new UTF8Encoding(false)))
+                    xml.Save(writer);
+                return mem.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The query as the center's clients write it: not URL-encoded, so a value runs to the next '&'.
+        /// </summary>
+        private static Dictionary<string, string> ParseQuery(string query)
+        {
+            var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var pair in query.Split('&', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var eq = pair.IndexOf('=');
+                var key = eq < 0 ? pair : pair.Substring(0, eq);
+                if (!result.ContainsKey(key))
+                    result[key] = eq < 0 ? "" : pair.Substring(eq + 1);
+            }
+            return result;
+        }
+
+        private static byte[] ReadBody(Stream stream, Dictionary<string, string> headers)
+        {
+            var mem = new MemoryStream();
+            if (headers.TryGetValue("Transfer-Encoding", out var te) && te.IndexOf("chunked", StringComparison.OrdinalIgnoreCase) >= 0)
+            {
+                while (true)
+                {
+                    var sizeLine = ReadLine(stream).Split(';')[0].Trim();
+                    var size = Convert.ToInt32(sizeLine, 16);
+                    if (size == 0)
+                    {
+                        while (!string.IsNullOrEmpty(ReadLine(stream))) { }
+                        break;
+                    }
+                    Copy(stream, mem, size);
+                    ReadLine(stream);
+                }
+            }
+            else if (headers.TryGetValue("Content-Length", out var cl) && int.TryParse(cl, out var length))
+            {
+                Copy(stream, mem, length);
+            }
+            return mem.ToArray();
+        }
+
+        private static void Copy(Stream from, Stream to, int count)
+        {
+            var buffer = new byte[8192];
+            while (count > 0)
+            {
+                var n = from.Read(buffer, 0, Math.Min(buffer.Length, count));
+                if (n <= 0)
+                    throw new EndOfStreamException();
+                to.Write(buffer, 0, n);
+                count -= n;
+            }
+        }
+
+        private static string ReadLine(Stream stream)
+        {
+            var bytes = new List<byte>();
+            int b;
+            while ((b = stream.ReadByte()) >= 0 && b != '\n')
+                bytes.Add((byte)b);
+            if (b < 0 && bytes.Count == 0)
+                return null;
+            return Encoding.ASCII.GetString(bytes.ToArray()).TrimEnd('\r');
+        }
+
+        private static void Write(Stream stream, byte[] bytes)
+        {
+            stream.Write(bytes, 0, bytes.Length);
+        }
+    }
+}

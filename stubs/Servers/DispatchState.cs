@@ -1,0 +1,285 @@
+// Stands in for the dispatch server's database: drivers, shifts, orders, stops, registers, chat, archive and calculations, loaded from the data files.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ManageDriverShifts;
+using ManageRegisters;
+using Newtonsoft.Json;
+using WelviRex.App.Enums;
+using WelviRex.Xchg;
+
+namespace Servers
+{
+    /// <summary>
+    /// One driver of the service as its data file gives it: the password in plain text (the app
+    /// sends only a seeded hash of it; a changed password is kept as that hash).
+    /// </summary>
+    public class DriverRecord
+    {
+        public string Login;
+        public string Password;
+        public string PasswordSeed;
+        public string PasswordHash;
+        public Driver Profile;
+        public Car[] Cars;
+        public DriverHome[] Homes;
+        public DriverOrderTypes[] OrderTypes;
+        public CarClasses[] OwnOrderCarClasses;
+        public double RateTotal;
+        public string UserData;
+
+        [JsonIgnore] public DriverShift Shift;
+        [JsonIgnore] public WelviRex.Point Location;
+        [JsonIgnore] public Dictionary<int, DriverClientRelations?> Relations = new Dictionary<int, DriverClientRelations?>();
+    }
+
+    /// <summary>
+    /// What a command or a dispatcher's action does to an order. Stt/SubStt: the new state, if any;
+    /// Release: the driver drops it (free again); Close: it goes to the archive; Pay: the fact
+    /// payment is taken from the command.
+    /// </summary>
+    public class OrderStep
+    {
+        public OrderStt? Stt;
+        public OrderSubStt? SubStt;
+        public bool Release;
+        public bool Close;
+        public bool Pay;
+    }
+
+    /// <summary>
+    /// The service's rules, in the app's own vocabulary (enum names), from rules.json.
+    /// </summary>
+    public class Rules
+    {
+        /// <summary>Shift operation → Begin, State, Car, End, Open (a session starts: Info, then the
+        /// driver's orders are pushed) or Info (also anything not listed).</summary>
+        public Dictionary<DriverManageShiftsOperations, string> ShiftOperations = new Dictionary<DriverManageShiftsOperations, string>();
+        public DriverShiftStt ShiftBeginState;
+        /// <summary>The Operation a shift result pushed unasked carries.</summary>
+        public DriverManageShiftsOperations ShiftPushOperation;
+        /// <summary>Stop operation → Join, Leave or Last (to the end of the queue).</summary>
+        public Dictionary<DriverManageStopsOperations, string> StopOperations = new Dictionary<DriverManageStopsOperations, string>();
+        public OrderStep OrderOffered = new OrderStep();
+        public OrderStep OrderAssigned = new OrderStep();
+        public OrderStep OrderAppointed = new OrderStep();
+        public OrderStep OrderCancelled = new OrderStep();
+        public OrderStep OwnOrder = new OrderStep();
+        public Dictionary<OrderDriverCommands, OrderStep> OrderCommands = new Dictionary<OrderDriverCommands, OrderStep>();
+        public OrderDriverDisappointmentSources CancelSource;
+        /// <summary>Utility asked → the answer type the app's processor expects.</summary>
+        public Dictionary<UtilityTypes, UtilityTypes> UtilityAnswers = new Dictionary<UtilityTypes, UtilityTypes>();
+        public int NearestStopsRadius = 1000;
+        /// <summary>Register asked for → the register that answers it.</summary>
+        public Dictionary<RegisterTypes, RegisterTypes> RegisterAnswers = new Dictionary<RegisterTypes, RegisterTypes>();
+        public MessageType DispatcherMessageType;
+        public MessageClasses PushClass = MessageClasses.Mandatory;
+
+        public DriverAuthenticationResult AuthenticationOk = DriverAuthenticationResult.Success;
+        public DriverAuthenticationResult AuthenticationRefused = DriverAuthenticationResult.InvalidUserOrPassword;
+        public DriverAuthenticationResult AuthenticationInactive = DriverAuthenticationResult.Inactive;
+        public DriverRegistrationParametersQueryResult RegistrationParametersOk = DriverRegistrationParametersQueryResult.Success;
+        public DriverRegistrationParametersQueryResult RegistrationParametersUnknownProvider = DriverRegistrationParametersQueryResult.Forbidden;
+        public DriverRegistrationResult RegistrationAccepted = DriverRegistrationResult.Registering;
+        public DriverRegistrationResult RegistrationLoginUsed = DriverRegistrationResult.LoginAlreadyUsed;
+        public DriverInfoAcquisitionResult InfoOk = DriverInfoAcquisitionResult.Success;
+        public DriverManageShiftsResult ShiftOk = DriverManageShiftsResult.Success;
+        public DriverManageShiftsResult ShiftNoActiveShift = DriverManageShiftsResult.DriverIsNotOnShift;
+        public DriverManageShiftsResult ShiftHasOrder = DriverManageShiftsResult.OpenedOrdersPresent;
+        public DriverManageShiftsResult ShiftCarUnknown = DriverManageShiftsResult.CarIsNotRegistered;
+        public DriverManageStopsResult StopOk = DriverManageStopsResult.Success;
+        public DriverManageStopsResult StopNotOnShift = DriverManageStopsResult.DriverIsNotOnShift;
+        public DriverManageStopsResult StopNotPossible = DriverManageStopsResult.DriverCanNotPerformOperation;
+        public OrderInfoAcquisitionResult OrderInfoOk = OrderInfoAcquisitionResult.Success;
+        public OrderInfoAcquisitionResult OrderInfoNotFound = OrderInfoAcquisitionResult.OrderIsAbsent;
+        public OrderAssignmentToDriverResult AssignmentOk = OrderAssignmentToDriverResult.Success;
+        public OrderAssignmentToDriverResult AssignmentOrderAbsent = OrderAssignmentToDriverResult.OrderIsAbsent;
+        public OrderAssignmentToDriverResult AssignmentNotOnShift = OrderAssignmentToDriverResult.DriverIsNotOnShift;
+        public OrderAssignmentToDriverResult AssignmentTaken = OrderAssignmentToDriverResult.AnotherDriverAssigned;
+        public OrderAssignmentToDriverResult AssignmentOnOrder = OrderAssignmentToDriverResult.DriverIsOnOrder;
+        public OrderDriverCommandResult CommandOk = OrderDriverCommandResult.Success;
+        public OrderDriverCommandResult CommandOrderAbsent = OrderDriverCommandResult.OrderIsAbsent;
+        public OrderDriverCommandResult CommandNotOnShift = OrderDriverCommandResult.DriverIsNotOnShift;
+        public OrderDriverCommandResult CommandNotAllowed = OrderDriverCommandResult.DriverCanNotPerformOperation;
+        public OrderArchiveAcquisitionResult ArchiveOk = OrderArchiveAcquisitionResult.Success;
+        public DriverCalcsAcquisitionResult CalcsOk = DriverCalcsAcquisitionResult.Success;
+        public DriverShiftInfoAcquisitionResult ShiftInfoOk = DriverShiftInfoAcquisitionResult.Success;
+        public DriverShiftInfoAcquisitionResult ShiftInfoAbsent = DriverShiftInfoAcquisitionResult.DriverShiftIsAbsent;
+        public DriverChangePasswordResult PasswordOk = DriverChangePasswordResult.Success;
+        public DriverChangePasswordResult PasswordRefused = DriverChangePasswordResult.InvalidUserOrPassword;
+        public UtilitiesQueryResult UtilitiesOk = UtilitiesQueryResult.Success;
+        public DriverChatDataAcquisitionResult ChatOk = DriverChatDataAcquisitionResult.Success;
+        public DriverChatDataAcquisitionResult ChatRecipientAbsent = DriverChatDataAcquisitionResult.InvalidRecipient;
+        public DriverChatDataAcquisitionResult ChatForbidden = DriverChatDataAcquisitionResult.Forbidden;
+        public DriverCommandResult DriverCommandOk = DriverCommandResult.Success;
+        public DriverPaymentSystemRegistrationResult PaymentRegistrationUnpaid = DriverPaymentSystemRegistrationResult.Refused;
+        public DriverPaymentBalanceReplenishmentResult ReplenishmentUnpaid = DriverPaymentBalanceReplenishmentResult.AccountCannotBeUsed;
+        public DataRegistersQueryResult RegistersOk = DataRegistersQueryResult.Success;
+    }
+
+    /// <summary>
+    /// Service-wide settings from parameters.json.
+    /// </summary>
+    public class ServiceParameters
+    {
+        public string ProviderId;
+        public DataDriverProviderParameters Parameters;
+        public MobileClientParams MobileClientParams;
+        public bool DriverSimplifiedRegistration;
+        public string ServerVersion;
+    }
+
+    public class CalcRecord
+    {
+        public string Login;
+        public DataDriverCalc Calc;
+    }
+
+    public class DispatchState
+    {
+        public Rules Rules;
+        public ServiceParameters Service;
+        public List<DriverRecord> Drivers;
+        public List<DataOrder> Orders;
+        public List<DataOrder> Archive;
+        public List<AutoStop> Stops;
+        public DataRegistersData Registers;
+        public List<DriverChatMessage> Chat;
+        public List<CalcRecord> Calcs;
+        public List<DriverShift> Shifts;
+        /// <summary>Drivers' queues on stops, by stop id, in queue order.</summary>
+        public Dictionary<int, List<DriverRecord>> StopQueues = new Dictionary<int, List<DriverRecord>>();
+        public Dictionary<int, HashSet<string>> ChatRead = new Dictionary<int, HashSet<string>>();
+
+        public static DispatchState Load(string dir)
+        {
+            var state = new DispatchState
+            {
+                Rules = Read<Rules>(dir, "rules.json") ?? new Rules(),
+                Service = Read<ServiceParameters>(dir, "parameters.json") ?? new ServiceParameters(),
+                Drivers = Read<List<DriverRecord>>(dir, "drivers.json") ?? new List<DriverRecord>(),
+                Orders = Read<List<DataOrder>>(dir, "orders.json") ?? new List<DataOrder>(),
+                Archive = Read<List<DataOrder>>(dir, "archive.json") ?? new List<DataOrder>(),
+                Stops = Read<List<AutoStop>>(dir, "stops.json") ?? new List<AutoStop>(),
+                Registers = Read<DataRegistersData>(dir, "registers.json") ?? new DataRegistersData(),
+                Chat = Read<List<DriverChatMessage>>(dir, "chat.json") ?? new List<DriverChatMessage>(),
+                Calcs = Read<List<CalcRecord>>(dir, "calcs.json") ?? new List<CalcRecord>(),
+                Shifts = Read<List<DriverShift>>(dir, "shifts.json") ?? new List<DriverShift>(),
+            };
+            foreach (var stop in state.Stops)
+                state.StopQueues[stop.RID] = new List<DriverRecord>();
+            return state;
+        }
+
+        private static T Read<T>(string dir, string name) where T : class
+        {
+            var file = Path.Combine(dir, name);
+            if (!File.Exists(file))
+                return null;
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(File.ReadAllText(file));
+            }
+            catch (Exception ex)
+            {
+                throw new InvalidDataException($"{file}: {ex.Message}", ex);
+            }
+        }
+
+        public DriverRecord Driver(string login)
+        {
+            return Drivers.FirstOrDefault(d => string.Equals(d.Login, login, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public DriverRecord DriverById(int rid)
+        {
+            return Drivers.FirstOrDefault(d => d.Profile?.RID == rid);
+        }
+
+        public DriverRecord DriverBySign(int sign)
+        {
+            return Drivers.FirstOrDefault(d => d.Profile?.DRVSIGN == sign);
+        }
+
+        public DataOrder Order(int id)
+        {
+            return Orders.FirstOrDefault(o => o.OrderId == id);
+        }
+
+        public int NextOrderId()
+        {
+            return Orders.Concat(Archive).Select(o => o.OrderId).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        public int NextShiftId()
+        {
+            return Shifts.Select(s => s.RID).Concat(Drivers.Where(d => d.Shift != null).Select(d => d.Shift.RID)).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        public int NextChatId()
+        {
+            return Chat.Select(c => c.MessageId).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        /// <summary>
+        /// Free orders are those no driver has and whose state is the offered one.
+        /// </summary>
+        public bool IsFree(DataOrder order)
+        {
+            return order.DriverId == 0 && (Rules.OrderOffered.Stt == null || order.Stt == Rules.OrderOffered.Stt);
+        }
+
+        public void Apply(DataOrder order, OrderStep step)
+        {
+            if (step.Stt != null)
+                order.Stt = step.Stt.Value;
+            if (step.SubStt != null)
+                order.SubStt = step.SubStt.Value;
+        }
+
+        public void Close(DataOrder order)
+        {
+            order.FactCompleted = order.FactCompleted ?? DateTime.Now;
+            Orders.Remove(order);
+            Archive.Add(order);
+        }
+
+        public void LeaveStop(DriverRecord driver)
+        {
+            foreach (var queue in StopQueues.Values)
+                queue.Remove(driver);
+            Renumber();
+        }
+
+        /// <summary>
+        /// Writes each driver's place on his stop into his shift and each stop's car count.
+        /// </summary>
+        public void Renumber()
+        {
+            foreach (var stop in Stops)
+            {
+                var queue = StopQueues[stop.RID];
+                stop.NUMBEROFCARS = queue.Count;
+                for (var i = 0; i < queue.Count; i++)
+                {
+                    queue[i].Shift.STOPID = stop.RID;
+                    queue[i].Shift.STOPORDER = i + 1;
+                }
+            }
+            foreach (var driver in Drivers.Where(d => d.Shift != null && !StopQueues.Values.Any(q => q.Contains(d))))
+            {
+                driver.Shift.STOPID = 0;
+                driver.Shift.STOPORDER = 0;
+            }
+        }
+
+        public static double Distance(double lat1, double lon1, double lat2, double lon2)
+        {
+            const double R = 6371000;
+            double dLat = (lat2 - lat1) * Math.PI / 180, dLon = (lon2 - lon1) * Math.PI / 180;
+            var a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(lat1 * Math.PI / 180) * Math.Cos(lat2 * Math.PI / 180) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
+            return 2 * R * Math.Asin(Math.Sqrt(a));
+        }
+    }
+}
