@@ -1,14 +1,19 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Threading;
 using Android.StandIn;
 
 namespace BradeLin.Tests
 {
-    /// <summary>Starts the app once per test run on the Android stand-in, as stubs/Host does.</summary>
+    /// <summary>Starts the stand-in servers and then the app once per test run on the Android stand-in, as the README's start commands do.</summary>
     public static class AppHost
     {
         private static readonly object Sync = new object();
         private static bool _started;
+
+        /// <summary>Where the stand-in servers read their data (drivers, service list, rules).</summary>
+        public static string ServersData { get { return Path.Combine(AppContext.BaseDirectory, "data"); } }
 
         public static void EnsureStarted()
         {
@@ -19,9 +24,34 @@ namespace BradeLin.Tests
                 var home = Path.Combine(Path.GetTempPath(), "bradelin-tests-" + Environment.ProcessId);
                 Directory.CreateDirectory(home);
                 Environment.SetEnvironmentVariable("HOME", home);
+
+                // The app's own compression, as in a process of its own (other tests may have put in theirs).
+                BradeLin.Platform.CompressionUtils.Setup();
+
+                // The servers on free ports (0), in this process.
+                var dispatch = new Servers.Dispatch(Servers.DispatchState.Load(ServersData), 0);
+                dispatch.Start();
+                var center = new Servers.Center(ServersData, Path.Combine(home, "received"), 0, () => dispatch.Port);
+                center.Start();
+
+                // The center's host reaches the stand-in through http_proxy; the process may have read its proxy already.
+                var proxy = "http://127.0.0.1:" + center.Port;
+                Environment.SetEnvironmentVariable("http_proxy", proxy);
+                WebRequest.DefaultWebProxy = new WebProxy(proxy);
+
                 AndroidHost.Start(typeof(BradeLin.Resource).Assembly);
                 _started = true;
+
+                // The splash loads the service list and opens sign-in: what that screen first showed is kept.
+                for (var waited = 0; waited < 30000 && !(AndroidHost.Top is ActivityLogin); waited += 100)
+                    Thread.Sleep(100);
+                var screen = new StringWriter();
+                Screen.Describe(screen);
+                FirstScreen = screen.ToString();
             }
         }
+
+        /// <summary>The screen after the splash (sign-in, once the service list has loaded).</summary>
+        public static string FirstScreen { get; private set; }
     }
 }

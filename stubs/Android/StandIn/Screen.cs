@@ -171,17 +171,33 @@ namespace Android.StandIn
             }
         }
 
+        /// <summary>What a picture shows, told by its drawable's name (e.g. phone_dark_hdpi).</summary>
+        private static string ImageName(int id)
+        {
+            try
+            {
+                var file = Android.Content.Res.Resources.FindFile(id);
+                return file == null ? "#" + id : Path.GetFileNameWithoutExtension(file);
+            }
+            catch (Android.Content.Res.Resources.NotFoundException)
+            {
+                return "#" + id;
+            }
+        }
+
         /// <summary>The line of a view a user can read or act on; null for a plain container.</summary>
         private static string Line(View view)
         {
             var text = view.StandInDescribe();
             var row = view.StandInRowPosition >= 0;
-            var acts = view.Clickable || row || view is TextView || view is Spinner || view is ProgressBar;
+            // An empty label shows nothing to a user; an empty edit box is still a place to type.
+            var acts = view.Clickable || row || view is EditText || view is Spinner || view is ProgressBar;
             if (!acts && string.IsNullOrEmpty(text)) return null;
             var line = view.GetType().Name;
             if (row) line += " row " + view.StandInRowPosition;
             if (!string.IsNullOrEmpty(text)) line += " \"" + text.Replace("\n", "\\n") + "\"";
             if (view is TextView textView && string.IsNullOrEmpty(text) && textView.StandInHint != null) line += " hint \"" + textView.StandInHint + "\"";
+            if (view is ImageView image && image.StandInImageResource != 0) line += " image " + ImageName(image.StandInImageResource);
             if (view is CompoundButton button) line += button.Checked ? " [x]" : " [ ]";
             if (view is Spinner spinner)
             {

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using Android.StandIn;
+using BradeLin.UI;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("BradeLin.Tests.JobsFirst", "BradeLin.Tests")]
+
+namespace BradeLin.Tests
+{
+    /// <summary>The first jobs are the app's start (one app per test process): they run before the other collections.</summary>
+    [CollectionDefinition("Jobs", DisableParallelization = true)]
+    public class JobsCollection
+    {
+    }
+
+    public class JobsFirst : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName == "Jobs" ? 0 : 1).ThenBy(c => c.UniqueID);
+        }
+    }
+
+    /// <summary>Issue 10: the first jobs through ActivityMain and ActivityLogin, against the stand-in servers.</summary>
+    [Collection("Jobs")]
+    public class JobTests
+    {
+        [Fact]
+        public void SplashLoadsTheServiceListAndOpensSignIn()
+        {
+            AppHost.EnsureStarted();
+            var screen = AppHost.FirstScreen;
+            Assert.StartsWith("activity: " + nameof(ActivityLogin), screen);
+
+            // The region and service the center's list names.
+            Assert.Contains("UIComboBox \"" + Region + "\"", screen);
+            Assert.Contains("UIComboBox \"" + Service + "\"", screen);
+        }
+
+        private static XElement RegionElement
+        {
+            get { return XDocument.Load(Path.Combine(AppHost.ServersData, "BradeLinServices.xml")).Descendants("Region").First(); }
+        }
+
+        private static string Region { get { return (string)RegionElement.Attribute("nameEN"); } }
+
+        private static string Service { get { return (string)RegionElement.Element("Service").Attribute("nameEN"); } }
+
+        [Fact]
+        public void SignInOpensTheDesktopOrShowsTheRefusal()
+        {
+            AppHost.EnsureStarted();
+            var driver = JArray.Parse(File.ReadAllText(Path.Combine(AppHost.ServersData, "drivers.json")))[0];
+
+            // An empty login: the app's own check, nothing sent.
+            SignIn("", "x");
+            Assert.True(WaitFor(() => Describe().Text.Contains(Global.ResourceGetString(Resource.String.ActivityLoginWrnEmptyLogin))), "no empty-login check");
+
+            // A wrong password: the server's refusal in a dialog, the sign-in screen stays.
+            SignIn((string)driver["Login"], (string)driver["Password"] + "-wrong");
+            var refusal = Global.ResourceGetString(Resource.String.MsgAuthenticationResultDriverNotAuth);
+            Assert.True(WaitFor(() => Describe().Text.Contains(refusal)), "no refusal: " + Describe().Text);
+            Assert.IsType<ActivityLogin>(AndroidHost.Top);
+            var ok = Regex.Match(Describe().Text, @"\[(\d+)\] button ""OK""");
+            Screen.Tap(int.Parse(ok.Groups[1].Value));
+
+            // The right password: the desktop on its Status page with the driver's balance, online.
+            SignIn((string)driver["Login"], (string)driver["Password"]);
+            Assert.True(WaitFor(() => AndroidHost.Top is ActivityDesktop && Describe().Text.Contains("UILabelValue")), "desktop did not open: " + Describe().Text);
+            var desktop = Describe().Text;
+            Assert.Contains("UIViewPagerPageHeader \"" + Global.ResourceGetString(Resource.String.desk_Title) + "\"", desktop);
+            Assert.Contains("UILabelValue \"" + ((long)driver["Profile"]["BALANCE"] / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "\"", desktop);
+            Assert.Contains("UILabelValue \"" + Global.ResourceGetString(Resource.String.ydrv_shift_status_no_shift___________________online) + "\"", desktop);
+        }
+
+        /// <summary>Chooses the center's region and service, types login and password and taps Sign in, as a user does.</summary>
+        private static void SignIn(string login, string password)
+        {
+            Assert.True(WaitFor(() => Describe().Items.OfType<UIButton>().Any(b => b.Enabled)), "sign-in screen busy: " + Describe().Text);
+            var items = Describe().Items.ToList();
+            Screen.Type(items.FindIndex(i => i is UIComboBox) + 1, Region);
+            items = Describe().Items.ToList();
+            Screen.Type(items.FindLastIndex(i => i is UIComboBox) + 1, Service);
+            Screen.Type(items.FindIndex(i => i is UINameEditBox) + 1, login);
+            Screen.Type(items.FindIndex(i => i is UIPasswordEditBox) + 1, password);
+            var enter = Global.ResourceGetString(Resource.String.ActivityLoginBtnEnter);
+            Screen.Tap(items.FindIndex(i => i is UIButton b && b.Text == enter) + 1);
+        }
+
+        private static (string Text, IReadOnlyList<object> Items) Describe()
+        {
+            var w = new StringWriter();
+            var items = Screen.Describe(w);
+            return (w.ToString(), items);
+        }
+
+        private static bool WaitFor(Func<bool> condition, int milliseconds = 15000)
+        {
+            for (var waited = 0; waited < milliseconds; waited += 100)
+            {
+                if (condition())
+                    return true;
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+    }
+}
