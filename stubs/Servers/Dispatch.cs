@@ -315,7 +315,7 @@ namespace Servers
                 Login = request.Login,
                 PasswordSeed = request.PasswordSeed,
                 PasswordHash = request.PasswordHash,
-                Profile = new Driver { RID = rid, LOGINNM = request.Login, FIRSTNM = request.FirstName, LASTNM = request.LastName, MIDNM = request.MiddleName, WORKPHONE = request.WorkPhone ?? request.ContactPhone, DRVSIGN = _state.Drivers.Select(d => d.Profile.DRVSIGN).DefaultIfEmpty(0).Max() + 1, DEFAULTCAR = carId, CHATENABLED = 1, ACTIVE = 0, CREATED = DateTime.Now },
+                Profile = new Driver { RID = rid, LOGINNM = request.Login, FIRSTNM = request.FirstName, LASTNM = request.LastName, MIDNM = request.MiddleName, WORKPHONE = request.WorkPhone ?? request.ContactPhone, DRVSIGN = _state.Drivers.Select(d => d.Profile.DRVSIGN).DefaultIfEmpty(0).Max() + 1, DEFAULTCAR = carId, CHATENABLED = 0, ACTIVE = 0, CREATED = DateTime.Now },
                 Cars = new[] { new Car { RID = carId, NUM = request.CarNumber, MODELCD = request.CarModel, MODELNM = model?.NM, MAKERNM = maker?.NM, MODELYEAR = request.CarYear, COLOR = request.CarColor, COLORNM = color?.NM, NOTE = request.CarNote, ACTIVE = 1, CREATED = DateTime.Now } },
                 Homes = new DriverHome[0],
                 OrderTypes = new DriverOrderTypes[0],
@@ -658,7 +658,7 @@ namespace Servers
             if (request.NewMessage != null)
             {
                 var recipient = request.NewMessageRecipientDriverSign != 0 ? _state.DriverBySign(request.NewMessageRecipientDriverSign) : null;
-                if (driver.Profile.CHATENABLED == 0)
+                if (driver.Profile.CHATENABLED != 0)
                     result.Result = Rules.ChatForbidden;
                 else if (request.NewMessageRecipientDriverSign != 0 && recipient == null)
                 {

@@ -62,9 +62,6 @@ namespace Android.StandIn
             set { _dataDirectory = value; }
         }
 
-        /// <summary>Toast texts in the order shown.</summary>
-        public static List<string> Toasts { get; } = new List<string>();
-
         /// <summary>Intents that left the app (other apps, broadcasts), in order.</summary>
         public static List<Intent> OutsideIntents { get; } = new List<Intent>();
 
@@ -227,7 +224,6 @@ namespace Android.StandIn
 
         public static void Toast(string text)
         {
-            lock (Toasts) Toasts.Add(text);
             Output.WriteLine("[toast] " + text);
         }
 
@@ -649,19 +645,6 @@ namespace Android.StandIn
                     Connections.Remove(service);
                 }
                 service.OnDestroy();
-            });
-        }
-
-        /// <summary>The user swipes the app's task away: each running service hears OnTaskRemoved with the task's root intent.</summary>
-        public static void RemoveTask()
-        {
-            Invoke(() =>
-            {
-                var stack = Stack;
-                var rootIntent = stack.Count == 0 ? null : stack[0].StandInIntent;
-                Service[] running;
-                lock (Services) running = Services.Values.ToArray();
-                foreach (var service in running) service.OnTaskRemoved(rootIntent);
             });
         }
 
