@@ -185,7 +185,8 @@ namespace BradeLin.Tests
             Assert.Equal(orderId, SessionData.I.CurrentOrder?.OrderId);
 
             // As the current-order card does on a tap.
-            AndroidHost.Invoke(() => Global.I.CurrentActivity.StartActivityForResult(typeof(ActivityCommandsOrder), 0));
+            Assert.True(AppSession.WaitFor(() => Global.I.CurrentActivity != null), "no activity in front");
+            AndroidHost.Invoke(() => (Global.I.CurrentActivity ?? AndroidHost.Top).StartActivityForResult(typeof(ActivityCommandsOrder), 0));
             Assert.True(AppSession.WaitFor(() => AndroidHost.Top is ActivityCommandsOrder && ActivityCommandsOrder.Running), "commands screen did not open");
 
             // The user taps the tile's icon.
@@ -214,7 +215,7 @@ namespace BradeLin.Tests
                 Assert.Equal(orderId, SessionData.I.CurrentOrder?.OrderId);
                 Assert.True(TaximeterCalculate.Available, "taximeter not available: " + TaximeterCalculate.Availability);
 
-                AndroidHost.Invoke(() => Global.I.CurrentActivity.StartActivity(typeof(Taximeter.ActivityTaximeter)));
+                AndroidHost.Invoke(() => (Global.I.CurrentActivity ?? AndroidHost.Top).StartActivity(typeof(Taximeter.ActivityTaximeter)));
                 Assert.True(AppSession.WaitFor(() => AndroidHost.Top is Taximeter.ActivityTaximeter), "taximeter screen did not open");
 
                 OpenTaximeterCommands();
