@@ -152,5 +152,24 @@ namespace BradeLin.Desktop
         internal delegate bool CanActivateDelegate(CommandButton sender);
 
         internal delegate void ClickDelegate(CommandButton sender);
+
+		/// <summary>Lays the tiles out in rows on a command screen: four per row in landscape, three in portrait.</summary>
+		internal static void AddRows(UIActivity activity, UILinearLayout view, System.Collections.Generic.List<CommandButton> buttons, bool landscape)
+		{
+			int perRow = landscape ? 4 : 3;
+			for (var i = 0; i < buttons.Count; i += perRow)
+			{
+				var page = new UILinearLayout(activity, -2, -1)
+				{
+					Orientation = Android.Widget.Orientation.Horizontal
+				};
+				for (var j = i; j < buttons.Count && j < i + perRow; j++)
+				{
+					buttons[j].SetPadding(0, 0, 0, 0);
+					page.AddView(buttons[j]);
+				}
+				view.AddView(page);
+			}
+		}
     }
 }

@@ -252,21 +252,7 @@ namespace BradeLin.Taximeter
 
 		private void SetupButtons()
 		{
-			// Four tiles per row in landscape and three in portrait.
-			int perRow = CurrentOrientation == Android.Content.Res.Orientation.Landscape ? 4 : 3;
-			for (var i = 0; i < this._buttons.Count; i += perRow)
-			{
-				var page = new UILinearLayout(this, -2, -1)
-				{
-					Orientation = Android.Widget.Orientation.Horizontal
-				};
-				foreach (var b in this._buttons.Skip(i).Take(perRow))
-				{
-					b.SetPadding(0, 0, 0, 0);
-					page.AddView(b);
-				}
-				this._view.AddView(page);
-			}
+			CommandButton.AddRows(this, this._view, this._buttons, CurrentOrientation == Android.Content.Res.Orientation.Landscape);
 			ActivateButtons();
 		}
 	}
