@@ -1,3 +1,5 @@
+extern alias ServersA;
+
 using System;
 using System.IO;
 using System.Net;
@@ -29,9 +31,9 @@ namespace BradeLin.Tests
                 BradeLin.Platform.CompressionUtils.Setup();
 
                 // The servers on free ports (0), in this process.
-                var dispatch = new Servers.Dispatch(Servers.DispatchState.Load(ServersData), 0);
+                var dispatch = new ServersA::Servers.Dispatch(ServersA::Servers.DispatchState.Load(ServersData), 0);
                 dispatch.Start();
-                var center = new Servers.Center(ServersData, Path.Combine(home, "received"), 0, () => dispatch.Port);
+                var center = new ServersA::Servers.Center(ServersData, Path.Combine(home, "received"), 0, () => dispatch.Port);
                 center.Start();
 
                 // The center's host reaches the stand-in through http_proxy; the process may have read its proxy already.

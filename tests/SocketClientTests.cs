@@ -16,40 +16,13 @@ namespace BradeLin.Tests
 {
     public class SocketClientTests : IDisposable
     {
-        /// <summary>
-        /// Gzip as the app sets it up at start (BradeLin.Platform.CompressionUtils); the
-        /// Accumulator reads frames through it.
-        /// </summary>
-        private class GZip : ICompressionUtils
-        {
-            public bool IsCompressed(byte[] data, int index = 0, int count = -1) { return count > 2 && data[index] == 0x1F && data[index + 1] == 0x8B; }
-            public byte[] Compress(byte[] data)
-            {
-                using (var output = new MemoryStream())
-                {
-                    using (var gzip = new GZipStream(output, CompressionMode.Compress))
-                        gzip.Write(data, 0, data.Length);
-                    var result = output.ToArray();
-                    return result.Length < data.Length ? result : data;
-                }
-            }
-            public byte[] Decompress(byte[] data, int index = 0, int count = -1) { return Decompress(new MemoryStream(data, index, count)).ToArray(); }
-            public MemoryStream Decompress(Stream data)
-            {
-                var output = new MemoryStream();
-                using (var gzip = new GZipStream(data, CompressionMode.Decompress))
-                    gzip.CopyTo(output);
-                return output;
-            }
-        }
-
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly SocketClient _client = new SocketClient();
 
         public SocketClientTests()
         {
             if (!CompressionUtils.Initialized)
-                CompressionUtils.Setup(new GZip());
+                CompressionUtils.Setup(new BradeLin.Platform.CompressionUtils());
             _listener.Start();
             var port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             _client.Start(new EvbeBexServerCenter.TaxiService { ServerAddress = "127.0.0.1", ServerPort = port.ToString() }, 2000);

@@ -14,7 +14,7 @@ namespace Servers
             var dataDir = Option(args, "--data", "SERVERS_DATA", Path.Combine(AppContext.BaseDirectory, "data"));
             var storeDir = Option(args, "--store", "SERVERS_STORE", Path.Combine(AppContext.BaseDirectory, "received"));
 
-            MelneRia.CompressionUtils.Setup(new Gzip());
+            MelneRia.CompressionUtils.Setup(new BradeLin.Platform.CompressionUtils());
             var state = DispatchState.Load(dataDir);
             var dispatch = new Dispatch(state, dispatchPort);
             dispatch.Start();
