@@ -31,7 +31,7 @@ namespace BradeLin.Tests
                 BradeLin.Platform.CompressionUtils.Setup();
 
                 // The servers on free ports (0), in this process.
-                var dispatch = new ServersA::Servers.Dispatch(ServersA::Servers.DispatchState.Load(ServersData), 0);
+                var dispatch = Dispatch = new ServersA::Servers.Dispatch(ServersA::Servers.DispatchState.Load(ServersData), 0);
                 dispatch.Start();
                 var center = new ServersA::Servers.Center(ServersData, Path.Combine(home, "received"), 0, () => dispatch.Port);
                 center.Start();
@@ -52,6 +52,9 @@ namespace BradeLin.Tests
                 FirstScreen = screen.ToString();
             }
         }
+
+        /// <summary>The stand-in dispatch server the app is joined to (its Dispatcher takes the console's lines).</summary>
+        public static ServersA::Servers.Dispatch Dispatch { get; private set; }
 
         /// <summary>The screen after the splash (sign-in, once the service list has loaded).</summary>
         public static string FirstScreen { get; private set; }

@@ -15,7 +15,10 @@ using Xunit.Abstractions;
 
 namespace BradeLin.Tests
 {
-    /// <summary>The first jobs are the app's start (one app per test process): they run before the other collections.</summary>
+    /// <summary>
+    /// The first jobs are the app's start (one app per test process): they run before the other collections; then the
+    /// other "Jobs ..." collections (one a part of the app), by name, on the same signed-in app.
+    /// </summary>
     [CollectionDefinition("Jobs", DisableParallelization = true)]
     public class JobsCollection
     {
@@ -25,7 +28,7 @@ namespace BradeLin.Tests
     {
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
         {
-            return testCollections.OrderBy(c => c.DisplayName == "Jobs" ? 0 : 1).ThenBy(c => c.UniqueID);
+            return testCollections.OrderBy(c => c.DisplayName == "Jobs" ? 0 : c.DisplayName.StartsWith("Jobs ") ? 1 : 2).ThenBy(c => c.DisplayName).ThenBy(c => c.UniqueID);
         }
     }
 
@@ -33,6 +36,12 @@ namespace BradeLin.Tests
     [Collection("Jobs")]
     public class JobTests
     {
+        private static (string Text, IReadOnlyList<object> Items) Describe() { return Phone.Describe(); }
+
+        private static bool WaitFor(Func<bool> condition) { return Phone.WaitFor(condition); }
+
+        private static void SignIn(string login, string password) { Phone.SignIn(login, password); }
+
         [Fact]
         public void SplashLoadsTheServiceListAndOpensSignIn()
         {
@@ -50,9 +59,9 @@ namespace BradeLin.Tests
             get { return XDocument.Load(Path.Combine(AppHost.ServersData, "BradeLinServices.xml")).Descendants("Region").First(); }
         }
 
-        private static string Region { get { return (string)RegionElement.Attribute("nameEN"); } }
+        internal static string Region { get { return (string)RegionElement.Attribute("nameEN"); } }
 
-        private static string Service { get { return (string)RegionElement.Element("Service").Attribute("nameEN"); } }
+        internal static string Service { get { return (string)RegionElement.Element("Service").Attribute("nameEN"); } }
 
         [Fact]
         public void SignInOpensTheDesktopOrShowsTheRefusal()
@@ -79,38 +88,6 @@ namespace BradeLin.Tests
             Assert.Contains("UIViewPagerPageHeader \"" + Global.ResourceGetString(Resource.String.desk_Title) + "\"", desktop);
             Assert.Contains("UILabelValue \"" + ((long)driver["Profile"]["BALANCE"] / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "\"", desktop);
             Assert.Contains("UILabelValue \"" + Global.ResourceGetString(Resource.String.ydrv_shift_status_no_shift___________________online) + "\"", desktop);
-        }
-
-        /// <summary>Chooses the center's region and service, types login and password and taps Sign in, as a user does.</summary>
-        private static void SignIn(string login, string password)
-        {
-            Assert.True(WaitFor(() => Describe().Items.OfType<UIButton>().Any(b => b.Enabled)), "sign-in screen busy: " + Describe().Text);
-            var items = Describe().Items.ToList();
-            Screen.Type(items.FindIndex(i => i is UIComboBox) + 1, Region);
-            items = Describe().Items.ToList();
-            Screen.Type(items.FindLastIndex(i => i is UIComboBox) + 1, Service);
-            Screen.Type(items.FindIndex(i => i is UINameEditBox) + 1, login);
-            Screen.Type(items.FindIndex(i => i is UIPasswordEditBox) + 1, password);
-            var enter = Global.ResourceGetString(Resource.String.ActivityLoginBtnEnter);
-            Screen.Tap(items.FindIndex(i => i is UIButton b && b.Text == enter) + 1);
-        }
-
-        private static (string Text, IReadOnlyList<object> Items) Describe()
-        {
-            var w = new StringWriter();
-            var items = Screen.Describe(w);
-            return (w.ToString(), items);
-        }
-
-        private static bool WaitFor(Func<bool> condition, int milliseconds = 15000)
-        {
-            for (var waited = 0; waited < milliseconds; waited += 100)
-            {
-                if (condition())
-                    return true;
-                Thread.Sleep(100);
-            }
-            return condition();
         }
     }
 }

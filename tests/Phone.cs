@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Android.StandIn;
+using Android.Widget;
+using BradeLin.UI;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace BradeLin.Tests
+{
+    /// <summary>What a user does on the phone the host runs, and what the dispatcher types: shared by the job tests.</summary>
+    public static class Phone
+    {
+        /// <summary>The stand-in's driver N (0: driver1) from drivers.json.</summary>
+        public static JToken Driver(int index = 0)
+        {
+            return JArray.Parse(File.ReadAllText(Path.Combine(AppHost.ServersData, "drivers.json")))[index];
+        }
+
+        /// <summary>The text of a string resource, as the app shows it.</summary>
+        public static string Text(int id)
+        {
+            return Global.ResourceGetString(id);
+        }
+
+        /// <summary>The screen as the host prints it, with its numbered items.</summary>
+        public static (string Text, IReadOnlyList<object> Items) Describe()
+        {
+            var w = new StringWriter();
+            var items = Screen.Describe(w);
+            return (w.ToString(), items);
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 15000)
+        {
+            for (var waited = 0; waited < milliseconds; waited += 100)
+            {
+                if (condition())
+                    return true;
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        /// <summary>Waits until the screen shows the text; fails with the screen otherwise.</summary>
+        public static string WaitForText(string text, int milliseconds = 15000)
+        {
+            Assert.True(WaitFor(() => Describe().Text.Contains(text), milliseconds), "no \"" + text + "\" on: " + Describe().Text);
+            return Describe().Text;
+        }
+
+        /// <summary>The number of the first item whose printed line holds the text (a view's text, a dialog button), as `tap N` takes it.</summary>
+        public static int Find(string text)
+        {
+            WaitForText(text);
+            var n = Describe().Text.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\].*" + Regex.Escape(text))).FirstOrDefault(m => m.Success);
+            Assert.True(n != null, "no item \"" + text + "\" on: " + Describe().Text);
+            return int.Parse(n.Groups[1].Value);
+        }
+
+        public static void Tap(string text)
+        {
+            Screen.Tap(Find(text));
+        }
+
+        public static void Hold(string text)
+        {
+            Screen.LongTap(Find(text));
+        }
+
+        /// <summary>Types into the n-th item of the type given (0: the first).</summary>
+        public static void Type<T>(string text, int which = 0)
+        {
+            var items = Describe().Items.ToList();
+            var boxes = items.Where(i => i is T).ToList();
+            Assert.True(boxes.Count > which, "no " + typeof(T).Name + " on: " + Describe().Text);
+            Screen.Type(items.IndexOf(boxes[which]) + 1, text);
+        }
+
+        /// <summary>A dispatcher's console line on the stand-in dispatch server; what it printed.</summary>
+        public static string Dispatcher(string line)
+        {
+            return AppHost.Dispatch.Dispatcher(line);
+        }
+
+        /// <summary>Chooses the center's region and service, types login and password and taps Sign in, as a user does.</summary>
+        public static void SignIn(string login, string password)
+        {
+            Assert.True(WaitFor(() => Describe().Items.OfType<UIButton>().Any(b => b.Enabled)), "sign-in screen busy: " + Describe().Text);
+            var items = Describe().Items.ToList();
+            Screen.Type(items.FindIndex(i => i is UIComboBox) + 1, JobTests.Region);
+            items = Describe().Items.ToList();
+            Screen.Type(items.FindLastIndex(i => i is UIComboBox) + 1, JobTests.Service);
+            Screen.Type(items.FindIndex(i => i is UINameEditBox) + 1, login);
+            Screen.Type(items.FindIndex(i => i is UIPasswordEditBox) + 1, password);
+            Tap(Text(Resource.String.ActivityLoginBtnEnter));
+        }
+
+        /// <summary>The desktop of driver1, signed in: open popups and screens above it are closed with Back.</summary>
+        public static void Desktop()
+        {
+            AppHost.EnsureStarted();
+            for (var i = 0; i < 10 && !(AndroidHost.Top is ActivityDesktop && AndroidHost.Popups.Count == 0); i++)
+            {
+                if (AndroidHost.Top is ActivityLogin && AndroidHost.Popups.Count == 0)
+                {
+                    SignIn((string)Driver()["Login"], (string)Driver()["Password"]);
+                    WaitFor(() => AndroidHost.Top is ActivityDesktop && Describe().Text.Contains("UILabelValue"));
+                    continue;
+                }
+                AndroidHost.Back();
+                Thread.Sleep(300);
+            }
+            Assert.True(AndroidHost.Top is ActivityDesktop, "no desktop: " + Describe().Text);
+        }
+    }
+}
