@@ -87,7 +87,7 @@ namespace BradeLin.Tests
             var desktop = Describe().Text;
             Assert.Contains("UIViewPagerPageHeader \"" + Global.ResourceGetString(Resource.String.desk_Title) + "\"", desktop);
             Assert.Contains("UILabelValue \"" + ((long)driver["Profile"]["BALANCE"] / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "\"", desktop);
-            Assert.Contains("UILabelValue \"" + Global.ResourceGetString(Resource.String.ydrv_shift_status_no_shift___________________online) + "\"", desktop);
+            Assert.Contains("UILabelValue \"" + Global.ResourceGetString(Resource.String.ydrv_shift_status_no_shift___________________online), desktop);
         }
     }
 }

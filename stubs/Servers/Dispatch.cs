@@ -198,7 +198,8 @@ namespace Servers
                             var carId = JsonConvert.DeserializeObject<DataDriverParameters>(message.Data).DefaultCarId;
                             if (driver.Cars?.Any(c => c.RID == carId) ?? false)
                                 driver.Profile.DEFAULTCAR = carId;
-                            break;
+                            // The changed driver data goes back as the answer to a driver info request.
+                            goto case Tags.DriverInfoAcquisition;
                         case Tags.DriverUserData:
                             driver.UserData = JsonConvert.DeserializeObject<DataDriverUserData>(message.Data).UserData;
                             break;

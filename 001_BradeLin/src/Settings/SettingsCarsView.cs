@@ -76,8 +76,8 @@ namespace BradeLin.Settings
 				Car = car;
 				Orientation = Orientation.Horizontal;
 				// Unchecking a box passes 0, which asks to clear the default rather than pick
-				// another car.
-				_cbDefault = new UICheckBox(context, car.RID == SessionData.I?.Profile?.DEFAULTCAR, ViewGroup.LayoutParams.MatchParent, (s, a) => container.SetDefaultCar(context, _cbDefault.Checked ? car.RID : 0, car.NUM));
+				// another car. A box set to mirror _defaultCar (CheckAll) asks nothing.
+				_cbDefault = new UICheckBox(context, car.RID == SessionData.I?.Profile?.DEFAULTCAR, ViewGroup.LayoutParams.MatchParent, (s, a) => { if (_cbDefault.Checked != (car.RID == container._defaultCar)) container.SetDefaultCar(context, _cbDefault.Checked ? car.RID : 0, car.NUM); });
 				UITextView tvCarMakeModel = new UITextView(context, car.MAKERNM + " " + car.MODELNM + (car.MODELYEAR <= 0 ? "" : " (" + car.MODELYEAR + ")"), false);
 				UITextView tvCarNumNote = new UITextView(context, car.NUM + (string.IsNullOrWhiteSpace(car.COLORNM) ? "" : " (" + car.COLORNM + ")") + (string.IsNullOrWhiteSpace(car.NOTE) ? "" : " " + car.NOTE), false);
 				tvCarNumNote.SetTextSize(ComplexUnitType.Sp, 14f);

@@ -142,7 +142,7 @@ namespace BradeLin.Settings
         {
             using (var intent = new Intent(RingtoneManager.ActionRingtonePicker)
                 .PutExtra(RingtoneManager.ExtraRingtoneType, (int)RingtoneType.All)
-                .PutExtra(RingtoneManager.ExtraRingtoneTitle, BradeLin.Common.GlobalResources.SongStringResource(Song))
+                .PutExtra(RingtoneManager.ExtraRingtoneTitle, Global.ResourceGetString(BradeLin.Common.GlobalResources.SongStringResource(Song)))
                 .PutExtra(RingtoneManager.ExtraRingtoneShowDefault, false))
             {
                 // Only a real uri is passed as the current choice; the default and silent markers

@@ -81,10 +81,10 @@ namespace EvbeBexConfig
 		Ask,
 		Auto,
 		Manual,
-		AlwaysAsk,
-		AutoInRoute,
-		AutoStay,
-		Never
+		AlwaysAsk = Ask,
+		AutoInRoute = Manual,
+		AutoStay = Auto,
+		Never = Manual
 	}
 
 	public enum MessageGroups

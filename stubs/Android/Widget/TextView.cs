@@ -188,10 +188,12 @@ namespace Android.Widget
         }
     }
 
-    /// <summary>A two-state button: a click toggles it and every change raises CheckedChange.</summary>
+    /// <summary>A two-state button: a click toggles it and every change raises CheckedChange, except a change made
+    /// from inside its own CheckedChange (as Android's setChecked avoids recursion).</summary>
     public abstract class CompoundButton : Button
     {
         private bool _checked;
+        private bool _broadcasting;
 
         protected CompoundButton(Context context) : base(context)
         {
@@ -205,7 +207,12 @@ namespace Android.Widget
                 if (_checked == value) return;
                 _checked = value;
                 StandInCheckedChanged(value);
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                if (!_broadcasting)
+                {
+                    _broadcasting = true;
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                    _broadcasting = false;
+                }
                 AndroidHost.NotifyChanged();
             }
         }
