@@ -47,7 +47,6 @@ namespace WelviRex.Xchg
         DriverAndLicenseExistButIncomplete,
         DriverDenyListed,
         DriverDoesNotExist,
-        DriverExistsButBlocked,
         DriverExistsButPhotoDoesNotMatchObsolete,
         DriverExistsWithNegativePseudoBalance,
         DriverExistsWithPositivePseudoBalance,
@@ -59,6 +58,7 @@ namespace WelviRex.Xchg
         LicenseIdExistsButNotValidTill,
         ServerInternalError,
         NewAppVersion,
+        DriverExistsButBlocked = Inactive,
         OK = Success,
         Ok = Success,
         AuthenticationSucceeded = Success

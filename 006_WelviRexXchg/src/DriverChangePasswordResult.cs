@@ -8,7 +8,7 @@ namespace WelviRex.Xchg
         ServerError,
         Success,
         InvalidUserOrPassword,
-        NoSuchDriver,
-        Error = ServerError
+        Error = ServerError,
+        NoSuchDriver = InvalidUserOrPassword
     }
 }

@@ -10,9 +10,9 @@ namespace WelviRex.Xchg
         InvalidRecipient,
         NotAuthenticated,
         Forbidden,
-        ForbiddenToRead,
-        Unauthorized,
-        SendMessageFailError_DriverSignIsAbsent,
-        Error = ServerError
+        Error = ServerError,
+        ForbiddenToRead = Forbidden,
+        Unauthorized = NotAuthenticated,
+        SendMessageFailError_DriverSignIsAbsent = InvalidRecipient
     }
 }

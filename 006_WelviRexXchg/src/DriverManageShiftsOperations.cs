@@ -13,17 +13,17 @@ namespace WelviRex.Xchg
         ApplicationClosed,
         GpsTurnedOff,
         ApplicationOpened,
-        Finish,
         PutOnStop,
         ToWork,
         ShiftClosing,
         ShiftOpening,
-        End,
-        Set,
         OpenStore,
         change_car,
-        ReceiveInfo,
         AcquiringShiftAvocation,
-        RegisterShiftStopDriverAppGpsOff
+        RegisterShiftStopDriverAppGpsOff,
+        Finish = EndShift,
+        End = EndShift,
+        Set = SetState,
+        ReceiveInfo = GetState
     }
 }

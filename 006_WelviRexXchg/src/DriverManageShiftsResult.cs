@@ -21,13 +21,13 @@ namespace WelviRex.Xchg
         Banned,
         ClientSideError,
         DriverBlocked,
-        HasUnfinishedOrder,
-        NoActiveShift,
         NotCorrectParams,
         OkWithoutSignature,
-        ServerSideError,
         WithoutBlackBox,
         Ok = Success,
-        CanNotPerformOperation = DriverCanNotPerformOperation
+        CanNotPerformOperation = DriverCanNotPerformOperation,
+        HasUnfinishedOrder = OpenedOrdersPresent,
+        NoActiveShift = DriverIsNotOnShift,
+        ServerSideError = ServerError
     }
 }

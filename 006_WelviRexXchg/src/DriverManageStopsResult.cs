@@ -14,9 +14,9 @@ namespace WelviRex.Xchg
         DriverCanNotPerformOperation,
         BalanceIsTooLowToStop,
         ChangedBySystem,
-        DriverIsAlreadyOnTheStopOrder,
         StopIsNotPossible,
         OK = Success,
-        DriverCanNotPerform = DriverCanNotPerformOperation
+        DriverCanNotPerform = DriverCanNotPerformOperation,
+        DriverIsAlreadyOnTheStopOrder = DriverIsAlreadyOnStop
     }
 }

@@ -8,7 +8,7 @@ namespace WelviRex.Xchg
         ServerError,
         Forbidden,
         Success,
-        UnknownProvider,
-        OK = Success
+        OK = Success,
+        UnknownProvider = Forbidden
     }
 }

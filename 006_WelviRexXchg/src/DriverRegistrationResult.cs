@@ -23,9 +23,9 @@ namespace WelviRex.Xchg
         PhoneIsFrequentlyUsed,
         ServerInternalError,
         SmsIsSentButAccountIsBlocked,
-        Accepted,
-        Suspended,
-        WaitingForModerator,
+        Accepted = Success,
+        Suspended = Inactive,
+        WaitingForModerator = Registering,
         Ok = Success
     }
 }

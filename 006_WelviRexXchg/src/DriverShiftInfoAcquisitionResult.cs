@@ -8,7 +8,7 @@ namespace WelviRex.Xchg
         ServerError,
         Success,
         DriverShiftIsAbsent,
-        NoData,
-        Error = ServerError
+        Error = ServerError,
+        NoData = DriverShiftIsAbsent
     }
 }

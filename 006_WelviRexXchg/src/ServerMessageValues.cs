@@ -8,8 +8,8 @@ namespace WelviRex.Xchg
         Description,
         BalanceAddition,
         BonusesAddition,
-        BalanceChange,
         CreditChange,
-        Details
+        BalanceChange = BalanceAddition,
+        Details = Description
     }
 }

@@ -788,7 +788,7 @@ namespace Servers
                         driver.Profile.BALANCE += amount;
                         var details = string.Join(" ", words.Skip(3));
                         _state.Calcs.Add(new CalcRecord { Login = driver.Login, Calc = new DataDriverCalc { OperDateTime = DateTime.Now, BalanceAddition = amount, BalanceAfter = driver.Profile.BALANCE, BonusesAfter = driver.Profile.BONUSES, Description = details, DriverShiftId = driver.Shift?.RID ?? 0, OperType = amount >= 0 ? DriverCalculationOperation.Acquisition : DriverCalculationOperation.Spending, OperSource = DriverCalculationSource.BalanceCorrection } });
-                        Push(driver, new DataServerMessage { Type = ServerMessageTypes.DriverBalanceChange, Values = new Dictionary<ServerMessageValues, string> { { ServerMessageValues.BalanceChange, driver.Profile.BALANCE.ToString() }, { ServerMessageValues.CreditChange, amount.ToString() }, { ServerMessageValues.Details, details } } });
+                        Push(driver, new DataServerMessage { Type = ServerMessageTypes.DriverBalanceChange, Values = new Dictionary<ServerMessageValues, string> { { ServerMessageValues.BalanceAddition, amount.ToString() }, { ServerMessageValues.Description, details } } });
                         return $"{driver.Login} balance {driver.Profile.BALANCE}";
                     }
                     case "activate":

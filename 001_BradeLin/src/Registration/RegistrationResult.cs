@@ -20,6 +20,8 @@ namespace BradeLin.Registration
             switch (result)
             {
                 case DriverRegistrationResult.Ok:
+                case DriverRegistrationResult.WaitingForModerator:
+                case DriverRegistrationResult.Suspended:
                     _resourceId = Resource.String.MsgRegistrationResultOk;
                     break;
                 case DriverRegistrationResult.BadParameters:

@@ -80,6 +80,7 @@ namespace BradeLin.UI
                         {
                             {MessageType.REGULAR, new Color (0, 51, 204).ToArgb ()},
                             {MessageType.DESPATCH_TO_DRIVER, new Color (0, 76, 26).ToArgb ()},
+                            {MessageType.DriverNotification, new Color (0, 76, 26).ToArgb ()},
                             {MessageType.DESPATCH_PANIC, new Color (230, 138, 0).ToArgb ()},
                             {MessageType.DRIVER_PANIC, new Color (204, 0, 0).ToArgb ()},
                         }
@@ -88,6 +89,7 @@ namespace BradeLin.UI
                         {
                             {MessageType.REGULAR, new Color (199, 237, 252).ToArgb ()},
                             {MessageType.DESPATCH_TO_DRIVER, new Color (204, 255, 102).ToArgb ()},
+                            {MessageType.DriverNotification, new Color (204, 255, 102).ToArgb ()},
                             {MessageType.DESPATCH_PANIC, new Color (222, 174, 54).ToArgb ()},
                             {MessageType.DRIVER_PANIC, new Color (255, 112, 77).ToArgb ()},
                         }
@@ -106,6 +108,8 @@ namespace BradeLin.UI
                         new Dictionary<PayTypes, int>
                             {
                                 {PayTypes.Cashless, new Color(100, 95, 232).ToArgb()},
+                                {PayTypes.Card, new Color(100, 95, 232).ToArgb()},
+                                {PayTypes.ServiceWallet, new Color(100, 95, 232).ToArgb()},
                                 {PayTypes.Cash, Color.DimGray.ToArgb()},
                             }
                     },
@@ -114,6 +118,8 @@ namespace BradeLin.UI
                         new Dictionary<PayTypes, int>
                             {
                                 {PayTypes.Cashless, new Color(204, 229, 239).ToArgb()},
+                                {PayTypes.Card, new Color(204, 229, 239).ToArgb()},
+                                {PayTypes.ServiceWallet, new Color(204, 229, 239).ToArgb()},
                                 {PayTypes.Cash, new Color(232, 224, 199).ToArgb()},
                             }
                     }

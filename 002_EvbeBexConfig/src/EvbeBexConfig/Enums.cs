@@ -92,11 +92,11 @@ namespace EvbeBexConfig
 		FromDriver,
 		Information,
 		Important,
-		OutputMessage,
-		TrivialMessage,
-		Comfort,
-		ErrorStatus,
-		RegularStatus,
+		OutputMessage = FromDriver,
+		TrivialMessage = Information,
+		Comfort = FromDriver,
+		ErrorStatus = Important,
+		RegularStatus = Information,
 		ImportantMessage = Important
 	}
 
@@ -132,10 +132,10 @@ namespace EvbeBexConfig
 		GeoNET,
 		Apple,
 		Citymapper,
-		GoogleMaps,
 		N3,
 		Osmand,
 		Yandex2,
-		GeoNet = GeoNET
+		GeoNet = GeoNET,
+		GoogleMaps = Google
 	}
 }

@@ -14,6 +14,6 @@ namespace WelviRex.App.Enums
 		LongTimeRepair,
 		ShortTimeRepair,
 		NoDriver,
-		Unknown
+		Unknown = Active
 	}
 }

@@ -64,9 +64,7 @@ namespace WelviRex.App.Enums
 		/// начисления по агентскому вознаграждению по параллельным заказам
 		/// </summary>
 		AgentFeeAccrual,
-		Administration,
 		AdminOrder,
-		DriverOrder,
 		Encashment,
 		Penaltyforrefuse,
 		SMSCharge,
@@ -75,9 +73,11 @@ namespace WelviRex.App.Enums
 		TollRoad,
 		Transfer,
 		Withdrawal,
-		DriverShift,
 		DriverShiftNotConfirmed,
-		Order,
-		OrderNotConfirmed
+		OrderNotConfirmed,
+		Administration = BalanceCorrection,
+		DriverOrder = ClosingOrder,
+		DriverShift = ClosingShift,
+		Order = ClosingOrder
 	}
 }

@@ -22,6 +22,6 @@ namespace WelviRex.App.Enums
 		Friend,
 		Pilgrim,
 		Relative,
-		APPROVED
+		APPROVED = Preferable
 	}
 }

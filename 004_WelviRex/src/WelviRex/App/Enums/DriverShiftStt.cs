@@ -19,16 +19,16 @@ namespace WelviRex.App.Enums
         /// На стопе
         /// </summary>
         Dining,
-        BreakTime,
-        Free,
         None,
         Undefined,
-        WorkingBreak,
-        Break,
-        ExecutingOrder,
-        NoOrder,
-        NotWork,
-        Work,
-        Unknown
+        Unknown,
+        BreakTime = Dining,
+        Free = Available,
+        WorkingBreak = Dining,
+        Break = Dining,
+        ExecutingOrder = OnOrder,
+        NoOrder = Available,
+        NotWork = Available,
+        Work = OnOrder
     }
 }

@@ -25,13 +25,13 @@ namespace WelviRex.App.Enums
 		/// </summary>
 		SOS,
 		DriverNotification,
-		DriverSOSMessage,
 		OperatorMessage,
-		Text,
 		DESPATCH_PANIC,
-		DESPATCH_TO_DRIVER,
-		DRIVER_PANIC,
-		REGULAR,
-		CHAT_SOS
+		DriverSOSMessage = SOS,
+		Text = Normal,
+		DESPATCH_TO_DRIVER = OperatorMessage,
+		DRIVER_PANIC = SOS,
+		REGULAR = Normal,
+		CHAT_SOS = SOS
 	}
 }

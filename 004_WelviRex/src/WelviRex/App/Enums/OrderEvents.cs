@@ -200,8 +200,8 @@ namespace WelviRex.App.Enums
         /// Отправить push-сообщение водителю
         /// </summary>
         SendPushMessage,
-        Canceling,
-        Completed,
-        Closed = Closure
+        Closed = Closure,
+        Canceling = Closure,
+        Completed = Closure
     }
 }
