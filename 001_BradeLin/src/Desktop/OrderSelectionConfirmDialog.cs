@@ -265,8 +265,8 @@ namespace BradeLin.Desktop
 			layoutRow.SetPadding(UIConstants.BaseLayoutHorizontalIndentPX, UIConstants.BaseLayoutHorizontalIndentPX * 2,
 				UIConstants.BaseLayoutHorizontalIndentPX, UIConstants.BaseLayoutHorizontalIndentPX * 2);
 
-			// A new preorder gets just two buttons: take now (-1) and decline (-100).
-			if (order.Preorder && order.Stt == OrderStt.New)
+			// A preliminary order gets just two buttons: take now (-1) and decline (-100).
+			if (order.Preorder && order.Stt == OrderStt.Preliminary)
 			{
 				layoutRow.LayoutParameters = new RelativeLayout.LayoutParams(-1,
 					UIConstants.OrderDialogButtonsHeightPX + UIConstants.BaseLayoutHorizontalIndentPX * 4);

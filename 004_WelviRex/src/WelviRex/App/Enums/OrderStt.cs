@@ -7,7 +7,10 @@ namespace WelviRex.App.Enums
 	{
 		/// <summary>
 		/// Values are implicit and follow declaration order; states are compared with &lt; and &gt;,
-		/// so append new members only. The first nine are the states OrdersHelper knows.
+		/// so append new members only. The first nine are the states OrdersHelper knows. Free and
+		/// preliminary orders lie below DriverReady; an order the driver has runs DriverReady &lt;
+		/// ClientMeet &lt; InProgress &lt; ClientDeparture &lt; Archive, below the closing states, so
+		/// a closed order is no candidate for the current order while another is running.
 		/// </summary>
 		Created,
 		CarSearch,
@@ -19,17 +22,16 @@ namespace WelviRex.App.Enums
 		CompleteSuccessfully,
 		CompleteUnsuccessfully,
 		FailedByAdmin,
-		Preliminary,
 
 		// Other spellings of the same states, as callers name them
+		Preliminary = Created,
 		Confirmed = CarSearch,
-		New = CarSearch,
 		Opened = CarSearch,
 		Free = CarSearch,
 		SearchIsInProgress = CarSearch,
-		DriverReady = CarSearch,
+		DriverReady = CarOnRoad,
+		New = CarOnRoad,
 		OnLine = CarOnRoad,
-		ClientDeparture = CarOnRoad,
 		DriverToClient = CarOnRoad,
 		KcAccepted = CarOnRoad,
 		WasAssigned = CarOnRoad,
@@ -46,10 +48,11 @@ namespace WelviRex.App.Enums
 		OrderExecuting = InProgress,
 		ClientGotOut = Complete,
 		OrderFinished = Complete,
-		Archive = Complete,
+		ClientDeparture = Complete,
 		Blocked = Complete,
 		FailedByClient = Cancelled,
 		OrderCanceled = Cancelled,
+		Archive = Cancelled,
 		CompletedPayed = CompleteSuccessfully,
 		Successfully = CompleteSuccessfully,
 		FinishedSuccessfully = CompleteSuccessfully,

@@ -50,8 +50,6 @@ namespace WelviRex.App.Enums
 		YandexCarSearchNextOffer,
 		YandexCarSearchBackToStart,
 		YandexCarNotFound,
-		DriverArriving,
-		DriverStartSearchNearOrders,
 		DriverCanContinueProcessOrderAfterStarts,
 		Preinformed,
 		Late,
@@ -71,9 +69,12 @@ namespace WelviRex.App.Enums
 		Free,
 		KcExecuteCarEntered,
 		KcExecuteOnPlace,
-		BeforeStartWaiting,
 
-		// Other spellings of the same sub-states, as callers name them
+		// Other spellings of the same sub-states, as callers name them; the driver's way to the
+		// client starts at DriverArriving, and the thresholds on it compare within CarOnRoad
+		DriverArriving = CarOnRoadDriverConfirmed,
+		BeforeStartWaiting = CarOnRoadDriverConfirmed,
+		DriverStartSearchNearOrders = CarOnRoadDriverStarts,
 		DriverWaiting = CarWaitingDriverArrived,
 		DriverCarWaiting = CarWaitingDriverArrived,
 		ExecWithClient = InProgressWithClient,
