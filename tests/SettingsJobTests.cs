@@ -1,0 +1,172 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Android.StandIn;
+using BradeLin.Common;
+using BradeLin.UI;
+using Xunit;
+
+namespace BradeLin.Tests
+{
+    [CollectionDefinition("Jobs 19 settings", DisableParallelization = true)]
+    public class SettingsJobsCollection
+    {
+    }
+
+    /// <summary>Issue 19: settings kept after Apply, the order filter, auto-capture and the rating on the Status page.</summary>
+    [Collection("Jobs 19 settings")]
+    public class SettingsJobTests
+    {
+        private static string T(int id) { return Phone.Text(id); }
+
+        /// <summary>Pages the open pager with its arrows until its header starts with the title.</summary>
+        private static void Page(string title)
+        {
+            for (var i = 0; i < 20 && !Phone.Describe().Text.Contains("PageHeader \"" + title); i++)
+                Phone.Tap(i < 10 ? "ic_arrow_right" : "ic_arrow_left");
+            Phone.WaitForText("PageHeader \"" + title);
+        }
+
+        private static void OpenSettings()
+        {
+            Phone.Desktop();
+            Phone.Tap(T(Resource.String.commands));
+            Screen.Tap(Phone.Find(T(Resource.String.settings)) - 1);
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivitySettings), Phone.Describe().Text);
+        }
+
+        /// <summary>The state ("x" or " ") of the first check box or radio button printed after the text.</summary>
+        private static string Box(string text)
+        {
+            return Regex.Match(Phone.Describe().Text, Regex.Escape(text) + @"""? \[(.)\]").Groups[1].Value;
+        }
+
+        /// <summary>Driver1 on shift at his home, with filter and capture as given, on the Orders page.</summary>
+        private static void OrdersWith(bool filter, bool capture)
+        {
+            Phone.Desktop();
+            if (SessionData.I?.IsOnShift != true)
+            {
+                var items = Phone.Describe().Items.ToList();
+                Screen.Tap(items.IndexOf(items.Where(i => i.GetType().Name == "DesktopStatusListItem").ElementAt(1)) + 1);
+                // Two cars: the car choice (the default car chosen), else a yes/no question.
+                Assert.True(Phone.WaitFor(() => AndroidHost.Popups.Count > 0), Phone.Describe().Text);
+                Phone.Tap(Phone.Describe().Text.Contains(T(Resource.String.sSelectCar)) ? T(Resource.String.sAccept) : "\"" + T(Resource.String.generic_yes));
+                Assert.True(Phone.WaitFor(() => SessionData.I?.IsOnShift == true), "no shift: " + Phone.Describe().Text);
+            }
+            AndroidHost.FeedLocation(50.4476, 30.5226, 0);
+            Page(T(Resource.String.CDOrders));
+            Phone.Tap(T(Resource.String.sFilter));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityFilterSettings), Phone.Describe().Text);
+            if (Box(T(Resource.String.stringSettingsFilterEnabled)) != (filter ? "x" : " "))
+                Phone.Tap(T(Resource.String.stringSettingsFilterEnabled));
+            if (Box(T(Resource.String.stringSettingsFilterShowUnsuitable)) == "x")
+                Phone.Tap(T(Resource.String.stringSettingsFilterShowUnsuitable));
+            Phone.Type<UIFloatNumberEditBox>("1");
+            Page(T(Resource.String.capture_title));
+            if (Box(T(Resource.String.capture_enable)) != (capture ? "x" : " "))
+                Phone.Tap(T(Resource.String.capture_enable));
+            Phone.Type<UIFloatNumberEditBox>("1");
+            Phone.Tap(T(Resource.String.APPLY));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityDesktop), Phone.Describe().Text);
+        }
+
+        /// <summary>A new free order at the point; its id.</summary>
+        private static int NewOrder(string where, int payment, string street)
+        {
+            return int.Parse(Regex.Match(Phone.Dispatcher("new " + where + " " + payment + " " + street + " 19"), @"order (\d+)").Groups[1].Value);
+        }
+
+        /// <summary>On the open settings: the automation choice after an order and the default car (the box's number).</summary>
+        private static void Choose(string choice, string carBox)
+        {
+            Page(T(Resource.String.LabelAutomation));
+            Phone.Tap(choice);
+            Page(T(Resource.String.stringCars));
+            if (Phone.Describe().Text.Contains("[" + carBox + "] UICheckBox [x]"))
+                return;
+            Screen.Tap(int.Parse(carBox));
+            // One question for one tap; Yes moves the default to this car.
+            Phone.WaitForText(T(Resource.String.stringSetCarAsDefault));
+            Assert.Single(AndroidHost.Popups);
+            Phone.Tap("\"" + T(Resource.String.generic_yes));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Popups.Count == 0), Phone.Describe().Text);
+            Phone.WaitForText("[" + carBox + "] UICheckBox [x]");
+        }
+
+        private static void AssertChosen(string choice, string carBox)
+        {
+            OpenSettings();
+            Page(T(Resource.String.LabelAutomation));
+            Assert.Equal("x", Box(choice));
+            Page(T(Resource.String.stringCars));
+            Phone.WaitForText("[" + carBox + "] UICheckBox [x]");
+        }
+
+        [Fact]
+        public void SettingsAreKeptAfterApplyAndDiscardedByCancel()
+        {
+            OpenSettings();
+            Page(T(Resource.String.LabelAutomation));
+            // One choice of the three is always shown as selected, a fresh install's default too.
+            var was = Regex.Match(Phone.Describe().Text, @"UIRadioButton ""([^""]*)"" \[x\]").Groups[1].Value;
+            Assert.Equal(2, Regex.Matches(Phone.Describe().Text, @"UIRadioButton ""[^""]*"" \[x\]").Count);
+            var choice = was == T(Resource.String.StrRouteAutoStopsAfterOrderClose) ? T(Resource.String.StrStayAutoStopsAfterOrderClose) : T(Resource.String.StrRouteAutoStopsAfterOrderClose);
+            Page(T(Resource.String.stringCars));
+            var boxes = Regex.Matches(Phone.Describe().Text, @"\[(\d+)\] UICheckBox \[(.)\]").ToList();
+            var car = boxes.First(m => m.Groups[2].Value == "x").Groups[1].Value;
+            var other = boxes.First(m => m.Groups[2].Value == " ").Groups[1].Value;
+
+            Choose(choice, other);
+            Phone.Tap(T(Resource.String.APPLY));
+            AssertChosen(choice, other);
+
+            // Changes left with Cancel are not kept; Apply puts the first ones back.
+            Choose(was, car);
+            Phone.Tap(T(Resource.String.CANCEL));
+            AssertChosen(choice, other);
+            Choose(was, car);
+            Phone.Tap(T(Resource.String.APPLY));
+            AssertChosen(was, car);
+            Phone.Desktop();
+        }
+
+        [Fact]
+        public void TheFilterHidesOrdersBeyondItsRadius()
+        {
+            OrdersWith(true, false);
+            NewOrder("50.4485 30.5230", 150, "Blyzhnia");
+            NewOrder("50.4600 30.5500", 300, "Dalnia");
+            Phone.WaitForText("19, Blyzhnia");
+            Assert.DoesNotContain("19, Dalnia", Phone.Describe().Text);
+
+            // Without the filter the far order shows too.
+            OrdersWith(false, false);
+            Phone.WaitForText("19, Dalnia");
+            Phone.Desktop();
+        }
+
+        [Fact]
+        public void AutoCaptureTakesAMatchingOrderOnly()
+        {
+            OrdersWith(false, true);
+            var far = NewOrder("50.4600 30.5500", 300, "Daleka");
+            var near = NewOrder("50.4480 30.5228", 200, "Blyzka");
+            Phone.WaitForText(T(Resource.String.label_order_selected));
+            var orders = Phone.Dispatcher("orders");
+            Assert.Matches(near + @" \S+ driver=" + Phone.Driver()["Profile"]["RID"], orders);
+            Assert.Matches(far + @" \S+ driver=0", orders);
+
+            OrdersWith(false, false);
+            Phone.Dispatcher("cancel " + near);
+            Phone.Desktop();
+        }
+
+        [Fact]
+        public void TheStatusPageShowsTheRating()
+        {
+            Phone.Desktop();
+            Page(T(Resource.String.desk_Title));
+            Phone.WaitForText("(" + ((double)Phone.Driver()["RateTotal"]).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + ")\"");
+        }
+    }
+}
