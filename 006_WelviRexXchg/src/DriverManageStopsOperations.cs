@@ -8,13 +8,13 @@ namespace WelviRex.Xchg
         SetToStop,
         LeaveStop,
         BalkTurn,
-        DeleteFromQueue,
-        MoveToQueueEnd,
-        PutInQueue,
         RequestStop,
         SetAutoStopOff,
         SetAutoStopOn,
-        Remove,
-        PutOnAutoStop
+        PutOnAutoStop,
+        PutInQueue = SetToStop,
+        DeleteFromQueue = LeaveStop,
+        Remove = LeaveStop,
+        MoveToQueueEnd = BalkTurn
     }
 }

@@ -9,9 +9,9 @@ namespace WelviRex.Xchg
         CallRequest,
         OrderCommand,
         DriverCommand,
-        OrderChange,
         OrderReject,
-        ProviderChange,
-        ServiceChange
+        ServiceChange,
+        OrderChange = OrderCommand,
+        ProviderChange = DriverCommand
     }
 }

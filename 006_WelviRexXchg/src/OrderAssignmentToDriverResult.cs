@@ -19,13 +19,13 @@ namespace WelviRex.Xchg
         ClientDriverDisabled,
         AlreadyConfirmed,
         DeclinedByServer,
-        DeclinedORderHasNoRecipient,
         DeclinedOrderRecipientCondition,
         DeclinedStartTimeElapsed,
         NoAssignmentToAnyHomes,
         OrderCanceled,
         Confirmed = Success,
         AssignedToOtherDrv = AnotherDriverAssigned,
-        DeclinedBalanceTooLow = DriverBalanceIsTooLow
+        DeclinedBalanceTooLow = DriverBalanceIsTooLow,
+        DeclinedORderHasNoRecipient = OrderIsAbsent
     }
 }

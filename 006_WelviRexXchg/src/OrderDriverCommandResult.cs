@@ -26,8 +26,6 @@ namespace WelviRex.Xchg
         CommandNotAllowed,
         DriverRatingBelowTheClass,
         DriverRatingIsLow,
-        IsAlreadyTaken,
-        NotEnoughBalance,
         OKAndAutoStop,
         OKWithoutData,
         OrderAlreadyAssigned,
@@ -36,6 +34,8 @@ namespace WelviRex.Xchg
         RefusedAndOrderDeleted,
         OK = Success,
         DriverCanNotPerform = DriverCanNotPerformOperation,
-        OrderNotFound = OrderIsAbsent
+        OrderNotFound = OrderIsAbsent,
+        NotEnoughBalance = DriverBalanceIsTooLow,
+        IsAlreadyTaken = AnotherDriverAssigned
     }
 }

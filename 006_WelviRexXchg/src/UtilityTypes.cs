@@ -7,9 +7,9 @@ namespace WelviRex.Xchg
     {
         BelongAutoStop,
         PointByAddress,
-        AutostopList,
-        RoadQualityEvaluation,
-        NearestStop,
-        Coordinates
+        AutostopList = BelongAutoStop,
+        NearestStop = BelongAutoStop,
+        RoadQualityEvaluation = PointByAddress,
+        Coordinates = PointByAddress
     }
 }

@@ -83,9 +83,9 @@ namespace BradeLin.Settings
 
             BradeLin.UI.UILinearLayout songsLayout = new BradeLin.UI.UILinearLayout(mainView, UIConstants.WrapContent, UIConstants.MatchParent);
 
-            // System and None get no row; every other Songs value gets one, with a delimiter after
-            // it.
-            var songs = Enum.GetValues(typeof(Songs)).Cast<Songs>().Where(song => song != Songs.System && song != Songs.None);
+            // System and None get no row; every other Songs value gets one (an alias shares its
+            // value's row), with a delimiter after it.
+            var songs = Enum.GetValues(typeof(Songs)).Cast<Songs>().Distinct().Where(song => song != Songs.System && song != Songs.None);
             foreach (var song in songs)
             {
                 var songItem = new UISongItem(mainView, this, song);

@@ -7,8 +7,8 @@ namespace BradeLin.UI
     {
         Standard,
         RedBackground,
-        ActiveTaxi,
-        WaitingTime,
-        Cancel
+        ActiveTaxi = Standard,
+        WaitingTime = RedBackground,
+        Cancel = RedBackground
     }
 }
