@@ -117,5 +117,22 @@ namespace BradeLin.Tests
             }
             Assert.True(AndroidHost.Top is ActivityDesktop, "no desktop: " + Describe().Text);
         }
+
+        /// <summary>The desktop's page, as a swipe brings it (ActivityDesktop.PageNumbers).</summary>
+        public static void Page(int page)
+        {
+            AndroidHost.Invoke(() => (AndroidHost.Top as ActivityDesktop)?.SetPage(page));
+        }
+
+        /// <summary>Begins driver1's shift from the Status tile, as a user does, unless one is open; the desktop stays on Status.</summary>
+        public static void OnShift()
+        {
+            Page(ActivityDesktop.PageNumbers.Status);
+            if (BradeLin.Common.SessionData.I?.IsOnShift == true)
+                return;
+            Tap(Text(Resource.String.desk_lbl_DrvStatus) + ":");
+            Tap(Text(Resource.String.generic_yes));
+            Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
+        }
     }
 }

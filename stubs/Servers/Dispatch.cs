@@ -588,19 +588,22 @@ namespace Servers
                 order.TaximeterCalculations = JsonConvert.SerializeObject(request.TaximeterCalculations, Settings);
             if (request.WaitingDuration != 0)
                 order.AppointmentDuration = request.WaitingDuration;
-            session.Answer(answer);
 
+            // The changed order goes out before the answer, so the app names the new state.
             if (step?.Release ?? false)
             {
                 order.DriverId = 0;
-                _state.Apply(order, Rules.OrderOffered);
+                _state.Apply(order, _state.Offered(order));
                 foreach (var other in OnShift())
                     Push(other, As<DataOrderBroadcastedToDriver>(order));
-                return;
             }
-            if (step?.Close ?? false)
-                _state.Close(order);
-            Push(driver, As<DataOrderBroadcastedToDriver>(order));
+            else
+            {
+                if (step?.Close ?? false)
+                    _state.Close(order);
+                Push(driver, As<DataOrderBroadcastedToDriver>(order));
+            }
+            session.Answer(answer);
         }
 
         private DataUtilitiesResult Utilities(DataUtilitiesQuery request)
@@ -709,7 +712,7 @@ namespace Servers
 
         #region dispatcher
 
-        public const string Help = "drivers | orders | stops | new LAT LON PAYMENT STREET HOUSE (a free order) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
+        public const string Help = "drivers | orders | stops | new LAT LON PAYMENT STREET HOUSE (a free order for now, PAYMENT in hundredths) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
 
         /// <summary>
         /// One typed line of the dispatcher; returns what to print.
@@ -726,7 +729,7 @@ namespace Servers
                     case "drivers":
                         return string.Join("\n", _state.Drivers.Select(d => $"{d.Login} rid={d.Profile.RID} sign={d.Profile.DRVSIGN} active={d.Profile.ACTIVE} online={_sessions.ContainsKey(d)} shift={(d.Shift == null ? "-" : $"{d.Shift.RID} {d.Shift.STT} car={d.Shift.CARID} stop={d.Shift.STOPID}/{d.Shift.STOPORDER}")} balance={d.Profile.BALANCE}"));
                     case "orders":
-                        return string.Join("\n", _state.Orders.Select(o => $"{o.OrderId} {o.Stt}/{o.SubStt} driver={o.DriverId} from={o.From?.StreetName} {o.From?.House} pay={o.PlannedPayment} preorder={o.Preorder}"));
+                        return string.Join("\n", _state.Orders.Select(o => $"{o.OrderId} {o.Stt}/{o.SubStt} driver={o.DriverId} from={o.From?.StreetName} {o.From?.House} pay={o.FactPayment} wait={o.FactWait} preorder={o.Preorder}"));
                     case "stops":
                         _state.Renumber();
                         return string.Join("\n", _state.Stops.Select(s => $"{s.RID} {s.NM} cars={s.NUMBEROFCARS}: {string.Join(", ", _state.StopQueues[s.RID].Select(d => d.Login))}"));
@@ -735,8 +738,7 @@ namespace Servers
                         var order = new DataOrder
                         {
                             OrderId = _state.NextOrderId(),
-                            PlannedBegin = DateTime.Now,
-                            PlannedPayment = int.Parse(words[3]),
+                            FactPayment = int.Parse(words[3]),
                             Source = OrderSources.Phone,
                             From = new ObjectPointFrom { Coordinates = new WelviRex.Point(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture)), StreetName = words.ElementAtOrDefault(4), House = words.ElementAtOrDefault(5) },
                         };
@@ -826,7 +828,7 @@ namespace Servers
                 Push(driver, withdrawn);
             }
             order.DriverId = 0;
-            _state.Apply(order, Rules.OrderOffered);
+            _state.Apply(order, _state.Offered(order));
             var drivers = OnShift().ToList();
             foreach (var d in drivers)
                 Push(d, As<DataOrderBroadcastedToDriver>(order));

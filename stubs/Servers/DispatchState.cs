@@ -62,6 +62,7 @@ namespace Servers
         /// <summary>Stop operation → Join, Leave or Last (to the end of the queue).</summary>
         public Dictionary<DriverManageStopsOperations, string> StopOperations = new Dictionary<DriverManageStopsOperations, string>();
         public OrderStep OrderOffered = new OrderStep();
+        public OrderStep PreorderOffered = new OrderStep();
         public OrderStep OrderAssigned = new OrderStep();
         public OrderStep OrderAppointed = new OrderStep();
         public OrderStep OrderCancelled = new OrderStep();
@@ -227,7 +228,16 @@ namespace Servers
         /// </summary>
         public bool IsFree(DataOrder order)
         {
-            return order.DriverId == 0 && (Rules.OrderOffered.Stt == null || order.Stt == Rules.OrderOffered.Stt);
+            var offered = Offered(order);
+            return order.DriverId == 0 && (offered.Stt == null || order.Stt == offered.Stt);
+        }
+
+        /// <summary>
+        /// The state an order is offered in: a preorder's or any other order's.
+        /// </summary>
+        public OrderStep Offered(DataOrder order)
+        {
+            return order.Preorder ? Rules.PreorderOffered : Rules.OrderOffered;
         }
 
         public void Apply(DataOrder order, OrderStep step)

@@ -1,0 +1,152 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Android.StandIn;
+using BradeLin.Common;
+using BradeLin.Desktop;
+using BradeLin.UI;
+using WelviRex.App.Enums;
+using Xunit;
+
+namespace BradeLin.Tests
+{
+    [CollectionDefinition("Jobs 14 orders", DisableParallelization = true)]
+    public class OrderJobsCollection
+    {
+    }
+
+    /// <summary>Issue 14: orders on air, the dispatcher's assignment and the commands on the current order, as driver1 on shift does them.</summary>
+    [Collection("Jobs 14 orders")]
+    public class OrderJobTests
+    {
+        private static int DriverId { get { return (int)Phone.Driver()["Profile"]["RID"]; } }
+
+        /// <summary>The desktop, on shift, with none of driver1's orders left at the dispatcher.</summary>
+        private static void OnShiftWithoutOrders()
+        {
+            Phone.Desktop();
+            Phone.OnShift();
+            foreach (var line in Phone.Dispatcher("orders").Split('\n').Where(l => l.Contains(" driver=" + DriverId + " ")))
+                Withdraw(int.Parse(line.Split(' ')[0]));
+        }
+
+        /// <summary>The dispatcher cancels the order; the app's notice of it is closed.</summary>
+        private static void Withdraw(int id)
+        {
+            Phone.Dispatcher("cancel " + id);
+            Phone.WaitFor(() => AndroidHost.Popups.Count > 0, 5000);
+            Phone.Desktop();
+        }
+
+        /// <summary>A free order for now from the dispatcher's console (amount in hundredths); its id.</summary>
+        private static int NewOrder(string street, int payment)
+        {
+            return int.Parse(Regex.Match(Phone.Dispatcher("new 50.4480 30.5230 " + payment + " " + street + " 5"), @"order (\d+)").Groups[1].Value);
+        }
+
+        /// <summary>The dispatcher's `orders` line of the order ("" once it is archived).</summary>
+        private static string OrdersLine(int id)
+        {
+            return Phone.Dispatcher("orders").Split('\n').FirstOrDefault(l => l.StartsWith(id + " ")) ?? "";
+        }
+
+        private static string State(OrderStt stt, OrderSubStt subStt)
+        {
+            return " " + stt + "/" + subStt + " driver=" + DriverId + " ";
+        }
+
+        /// <summary>Takes a new free order from the Orders page with "take in 5 min"; its id.</summary>
+        private static int TakeFromTheList(string street, int payment)
+        {
+            var id = NewOrder(street, payment);
+            Phone.Page(ActivityDesktop.PageNumbers.Orders);
+            Phone.WaitForText((payment / 100) + ".00");
+            Phone.Tap("5, " + street);
+            Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 5));
+            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id && SessionData.I.CurrentOrder.Stt == OrderStt.DriverReady));
+            return id;
+        }
+
+        /// <summary>The current order's card opens ActivityCommandsOrder; the command tile with the label is tapped.</summary>
+        private static void Command(string street, int text)
+        {
+            Phone.Desktop();
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
+            Phone.Tap("5, " + street);
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityCommandsOrder), Phone.Describe().Text);
+            // The tile's icon, printed just before its label.
+            Screen.Tap(Phone.Find(Phone.Text(text)) - 1);
+        }
+
+        /// <summary>A command tile on the current order (and what its menu asks); the dispatcher's line and the app's current order follow to the state.</summary>
+        private static void Step(int id, int tile, OrderStt stt, OrderSubStt subStt, System.Action then = null)
+        {
+            Command("Chainstreet", tile);
+            then?.Invoke();
+            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(State(stt, subStt))), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.Stt == stt && SessionData.I.CurrentOrder.SubStt == subStt));
+        }
+
+        /// <summary>Types into the box of the type once the dialog holding it is shown.</summary>
+        private static void TypeOnceShown<T>(string text)
+        {
+            Phone.WaitFor(() => Phone.Describe().Items.OfType<T>().Any());
+            Phone.Type<T>(text);
+        }
+
+        [Fact]
+        public void AFreeOrderIsTakenFromTheList()
+        {
+            OnShiftWithoutOrders();
+            var id = TakeFromTheList("Takenstreet", 6500);
+
+            // The card shows the taken order on its way, with its price.
+            Phone.WaitForText(Phone.Text(Resource.String.txt_data_state_on_line));
+            Phone.WaitForText("65.00");
+
+            Withdraw(id);
+        }
+
+        [Fact]
+        public void TheDispatchersAssignmentIsConfirmedWithAnArrivalTime()
+        {
+            OnShiftWithoutOrders();
+            var id = NewOrder("Assignedstreet", 7000);
+            Phone.Dispatcher("assign " + id + " " + (string)Phone.Driver()["Login"]);
+
+            // An order for now: the assignment offers arrival times; one confirms it.
+            Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 3));
+            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id && SessionData.I.CurrentOrder.AppointmentDuration == 3));
+
+            Withdraw(id);
+        }
+
+        [Fact]
+        public void TheCurrentOrderGoesLateArrivedIdleWithClientAndClosed()
+        {
+            OnShiftWithoutOrders();
+            var id = TakeFromTheList("Chainstreet", 8000);
+
+            Step(id, Resource.String.OrderCountDownLatingMessage, OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverIsLate,
+                () => Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownLatingMinuteMessage), 5)));
+            Step(id, Resource.String.DialogConfirmationCarArrived, OrderStt.ClientMeet, OrderSubStt.CarWaitingDriverArrived);
+
+            Command("Chainstreet", Resource.String.IdlingMinutesLabel);
+            TypeOnceShown<UINumberEditBox>("7");
+            Phone.Tap(Phone.Text(Resource.String.ApplyButton));
+            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(" wait=420 ")), OrdersLine(id));
+
+            Step(id, Resource.String.ymsg_order_status__client_in_car, OrderStt.InProgress, OrderSubStt.InProgressWithClient);
+
+            // Closed with the amount the driver types: archived at the dispatcher, the card shows it completed.
+            Command("Chainstreet", Resource.String.CommandsCloseOrder);
+            TypeOnceShown<UIFloatNumberEditBox>("120.5");
+            Phone.Tap(Phone.Text(Resource.String.ApplyButton));
+            Phone.Tap(Phone.Text(Resource.String.generic_yes));
+            Assert.True(Phone.WaitFor(() => OrdersLine(id) == ""), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id && SessionData.I.CurrentOrder.Complete() && SessionData.I.CurrentOrder.FactPayment == 12050));
+            Phone.Desktop();
+        }
+    }
+}
