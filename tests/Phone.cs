@@ -131,7 +131,9 @@ namespace BradeLin.Tests
             if (BradeLin.Common.SessionData.I?.IsOnShift == true)
                 return;
             Tap(Text(Resource.String.desk_lbl_DrvStatus) + ":");
-            Tap(Text(Resource.String.generic_yes));
+            // A driver with two cars chooses one (his default car first), else answers a yes/no question.
+            Assert.True(WaitFor(() => AndroidHost.Popups.Count > 0), Describe().Text);
+            Tap(Describe().Text.Contains(Text(Resource.String.sSelectCar)) ? Text(Resource.String.sAccept) : Text(Resource.String.generic_yes));
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
         }
     }

@@ -40,19 +40,11 @@ namespace BradeLin.Tests
             return Regex.Match(Phone.Describe().Text, Regex.Escape(text) + @"""? \[(.)\]").Groups[1].Value;
         }
 
-        /// <summary>Driver1 on shift at his home, with filter and capture as given, on the Orders page.</summary>
+        /// <summary>Driver1 on shift at his home, on the Orders page, the filter (from 100 within 1 km) and capture (within 1 km) on or off.</summary>
         private static void OrdersWith(bool filter, bool capture)
         {
             Phone.Desktop();
-            if (SessionData.I?.IsOnShift != true)
-            {
-                var items = Phone.Describe().Items.ToList();
-                Screen.Tap(items.IndexOf(items.Where(i => i.GetType().Name == "DesktopStatusListItem").ElementAt(1)) + 1);
-                // Two cars: the car choice (the default car chosen), else a yes/no question.
-                Assert.True(Phone.WaitFor(() => AndroidHost.Popups.Count > 0), Phone.Describe().Text);
-                Phone.Tap(Phone.Describe().Text.Contains(T(Resource.String.sSelectCar)) ? T(Resource.String.sAccept) : "\"" + T(Resource.String.generic_yes));
-                Assert.True(Phone.WaitFor(() => SessionData.I?.IsOnShift == true), "no shift: " + Phone.Describe().Text);
-            }
+            Phone.OnShift();
             AndroidHost.FeedLocation(50.4476, 30.5226, 0);
             Page(T(Resource.String.CDOrders));
             Phone.Tap(T(Resource.String.sFilter));
@@ -61,6 +53,7 @@ namespace BradeLin.Tests
                 Phone.Tap(T(Resource.String.stringSettingsFilterEnabled));
             if (Box(T(Resource.String.stringSettingsFilterShowUnsuitable)) == "x")
                 Phone.Tap(T(Resource.String.stringSettingsFilterShowUnsuitable));
+            Phone.Type<UINumberEditBox>("100");
             Phone.Type<UIFloatNumberEditBox>("1");
             Page(T(Resource.String.capture_title));
             if (Box(T(Resource.String.capture_enable)) != (capture ? "x" : " "))
@@ -87,7 +80,7 @@ namespace BradeLin.Tests
             Screen.Tap(int.Parse(carBox));
             // One question for one tap; Yes moves the default to this car.
             Phone.WaitForText(T(Resource.String.stringSetCarAsDefault));
-            Assert.Single(AndroidHost.Popups);
+            Assert.True(AndroidHost.Popups.Count == 1, Phone.Describe().Text);
             Phone.Tap("\"" + T(Resource.String.generic_yes));
             Assert.True(Phone.WaitFor(() => AndroidHost.Popups.Count == 0), Phone.Describe().Text);
             Phone.WaitForText("[" + carBox + "] UICheckBox [x]");
@@ -131,17 +124,20 @@ namespace BradeLin.Tests
         }
 
         [Fact]
-        public void TheFilterHidesOrdersBeyondItsRadius()
+        public void TheFilterHidesOrdersBeyondItsRadiusOrBelowItsPrice()
         {
             OrdersWith(true, false);
-            NewOrder("50.4485 30.5230", 150, "Blyzhnia");
-            NewOrder("50.4600 30.5500", 300, "Dalnia");
+            NewOrder("50.4600 30.5500", 30000, "Dalnia");
+            NewOrder("50.4480 30.5228", 5000, "Desheva");
+            NewOrder("50.4485 30.5230", 15000, "Blyzhnia");
             Phone.WaitForText("19, Blyzhnia");
             Assert.DoesNotContain("19, Dalnia", Phone.Describe().Text);
+            Assert.DoesNotContain("19, Deshev", Phone.Describe().Text);
 
-            // Without the filter the far order shows too.
+            // Without the filter both show.
             OrdersWith(false, false);
             Phone.WaitForText("19, Dalnia");
+            Phone.WaitForText("19, Deshev");
             Phone.Desktop();
         }
 
@@ -149,8 +145,8 @@ namespace BradeLin.Tests
         public void AutoCaptureTakesAMatchingOrderOnly()
         {
             OrdersWith(false, true);
-            var far = NewOrder("50.4600 30.5500", 300, "Daleka");
-            var near = NewOrder("50.4480 30.5228", 200, "Blyzka");
+            var far = NewOrder("50.4600 30.5500", 30000, "Daleka");
+            var near = NewOrder("50.4480 30.5228", 20000, "Blyzka");
             Phone.WaitForText(T(Resource.String.label_order_selected));
             var orders = Phone.Dispatcher("orders");
             Assert.Matches(near + @" \S+ driver=" + Phone.Driver()["Profile"]["RID"], orders);
