@@ -208,6 +208,7 @@ namespace Servers
                             Console.WriteLine($"dispatch {session.Name}: {name} not handled");
                             break;
                     }
+                    PushRequeued(null);
                 }
                 catch (Exception ex)
                 {
@@ -376,7 +377,8 @@ namespace Servers
             var action = Rules.ShiftOperations.TryGetValue(request.Command, out var a) ? a : "Info";
             var result = Rules.ShiftOk;
             var began = false;
-            if (action == "Car" && driver.Shift == null)
+            // A car or a state set with no open shift begins one.
+            if ((action == "Car" || action == "State") && driver.Shift == null)
                 action = "Begin";
             switch (action)
             {
@@ -430,6 +432,7 @@ namespace Servers
             }
             _state.Renumber();
             Answer(driver, ShiftResult(driver, request.Command, result));
+            PushRequeued(driver);
             // A session that opens learns its driver's orders; a driver on shift is offered the free ones.
             if (action == "Open")
                 foreach (var order in _state.Orders.Where(o => o.DriverId == driver.Profile.RID).ToList())
@@ -449,7 +452,6 @@ namespace Servers
         {
             var action = Rules.StopOperations.TryGetValue(request.Operation, out var a) ? a : null;
             var result = Rules.StopOk;
-            var before = _state.StopQueues.Values.Where(q => q.Contains(driver)).SelectMany(q => q).ToList();
             if (driver.Shift == null)
                 result = Rules.StopNotOnShift;
             else if (action == "Join")
@@ -480,9 +482,17 @@ namespace Servers
             _state.Renumber();
             session.Answer(new DataDriverManageStopsResult { Operation = request.Operation, Result = result });
             session.Answer(ShiftResult(driver, Rules.ShiftPushOperation, Rules.ShiftOk));
-            // The others whose place in a queue moved learn their new place.
-            foreach (var other in before.Concat(_state.StopQueues.Values.Where(q => q.Contains(driver)).SelectMany(q => q)).Distinct().Where(d => d != driver))
+            PushRequeued(driver);
+        }
+
+        /// <summary>
+        /// The drivers whose stop queue changed learn their new shift; the one just answered with his is left out.
+        /// </summary>
+        private void PushRequeued(DriverRecord answered)
+        {
+            foreach (var other in _state.Requeued.Where(d => d != answered).ToList())
                 Push(other, ShiftResult(other, Rules.ShiftPushOperation, Rules.ShiftOk));
+            _state.Requeued.Clear();
         }
 
         private void OrderInfo(Session session, DriverRecord driver, DataOrderInfoAcquisition request)
@@ -621,7 +631,7 @@ namespace Servers
             if (request.Location != null)
             {
                 // Stops near the place, nearest first.
-                result.AutoStops = _state.Stops.Where(s => s.ACTIVE != 0)
+                result.AutoStops = _state.Stops.Where(s => s.ACTIVE == 0)
                     .Select(s => new { s, d = DispatchState.Distance(request.Location.lat, request.Location.lon, s.GPSLAT, s.GPSLON) })
                     .Where(x => x.d <= Rules.NearestStopsRadius).OrderBy(x => x.d).Select(x => x.s).ToArray();
             }
@@ -756,6 +766,7 @@ namespace Servers
                         _state.Apply(order, Rules.OrderAppointed);
                         _state.LeaveStop(driver);
                         Push(driver, As<DataOrderAppointedToDriver>(order));
+                        PushRequeued(null);
                         foreach (var other in OnShift().Where(d => d != driver))
                             Push(other, As<DataOrderBroadcastedToDriver>(order));
                         return $"order {order.OrderId} appointed to {driver.Login}";

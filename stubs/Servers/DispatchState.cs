@@ -85,9 +85,9 @@ namespace Servers
         public DriverRegistrationResult RegistrationLoginUsed = DriverRegistrationResult.LoginAlreadyUsed;
         public DriverInfoAcquisitionResult InfoOk = DriverInfoAcquisitionResult.Success;
         public DriverManageShiftsResult ShiftOk = DriverManageShiftsResult.Success;
-        public DriverManageShiftsResult ShiftNoActiveShift = DriverManageShiftsResult.DriverIsNotOnShift;
-        public DriverManageShiftsResult ShiftHasOrder = DriverManageShiftsResult.OpenedOrdersPresent;
-        public DriverManageShiftsResult ShiftCarUnknown = DriverManageShiftsResult.CarIsNotRegistered;
+        public DriverManageShiftsResult ShiftNoActiveShift = DriverManageShiftsResult.NoActiveShift;
+        public DriverManageShiftsResult ShiftHasOrder = DriverManageShiftsResult.HasUnfinishedOrder;
+        public DriverManageShiftsResult ShiftCarUnknown = DriverManageShiftsResult.NotCorrectParams;
         public DriverManageStopsResult StopOk = DriverManageStopsResult.Success;
         public DriverManageStopsResult StopNotOnShift = DriverManageStopsResult.DriverIsNotOnShift;
         public DriverManageStopsResult StopNotPossible = DriverManageStopsResult.DriverCanNotPerformOperation;
@@ -150,6 +150,8 @@ namespace Servers
         public List<DriverShift> Shifts;
         /// <summary>Drivers' queues on stops, by stop id, in queue order.</summary>
         public Dictionary<int, List<DriverRecord>> StopQueues = new Dictionary<int, List<DriverRecord>>();
+        /// <summary>Drivers whose stop queue changed since they were last told.</summary>
+        public HashSet<DriverRecord> Requeued = new HashSet<DriverRecord>();
         public Dictionary<int, HashSet<string>> ChatRead = new Dictionary<int, HashSet<string>>();
 
         public static DispatchState Load(string dir)
@@ -253,7 +255,8 @@ namespace Servers
         }
 
         /// <summary>
-        /// Writes each driver's place on his stop into his shift and each stop's car count.
+        /// Writes each driver's place on his stop and the stop's queue into his shift and each
+        /// stop's car count.
         /// </summary>
         public void Renumber()
         {
@@ -261,17 +264,28 @@ namespace Servers
             {
                 var queue = StopQueues[stop.RID];
                 stop.NUMBEROFCARS = queue.Count;
+                var items = queue.Select((d, i) => new DriverShiftStopQueueItem { STOPORDER = i + 1, DRVSIGN = d.Shift.CURSIGN, DRVID = d.Profile.RID }).ToArray();
                 for (var i = 0; i < queue.Count; i++)
                 {
                     queue[i].Shift.STOPID = stop.RID;
                     queue[i].Shift.STOPORDER = i + 1;
+                    Requeue(queue[i], items);
                 }
             }
             foreach (var driver in Drivers.Where(d => d.Shift != null && !StopQueues.Values.Any(q => q.Contains(d))))
             {
                 driver.Shift.STOPID = 0;
                 driver.Shift.STOPORDER = 0;
+                Requeue(driver, null);
             }
+        }
+
+        private void Requeue(DriverRecord driver, DriverShiftStopQueueItem[] queue)
+        {
+            if ((driver.Shift.StopQueue ?? new DriverShiftStopQueueItem[0]).Select(q => q.DRVID).SequenceEqual((queue ?? new DriverShiftStopQueueItem[0]).Select(q => q.DRVID)))
+                return;
+            driver.Shift.StopQueue = queue;
+            Requeued.Add(driver);
         }
 
         public static double Distance(double lat1, double lon1, double lat2, double lon2)
