@@ -30,11 +30,17 @@ namespace Host
                         case "tap":
                             Screen.Tap(int.Parse(parts[1]));
                             break;
+                        case "hold":
+                            Screen.LongTap(int.Parse(parts[1]));
+                            break;
                         case "type":
                             Screen.Type(int.Parse(parts[1]), parts.Length > 2 ? parts[2] : "");
                             break;
                         case "back":
                             AndroidHost.Back();
+                            break;
+                        case "gps" when parts.Length == 2 && (parts[1] == "off" || parts[1] == "on"):
+                            AndroidHost.SetLocationProviderEnabled(Android.Locations.LocationManager.GpsProvider, parts[1] == "on");
                             break;
                         case "gps":
                             var gps = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -44,7 +50,7 @@ namespace Host
                         case "quit":
                             return 0;
                         default:
-                            Console.WriteLine("commands: tap N | type N TEXT | back | gps LAT LON [SPEED] | quit");
+                            Console.WriteLine("commands: tap N | hold N | type N TEXT | back | gps LAT LON [SPEED] | gps off | gps on | quit");
                             break;
                     }
                 }
