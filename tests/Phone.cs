@@ -124,14 +124,17 @@ namespace BradeLin.Tests
             AndroidHost.Invoke(() => (AndroidHost.Top as ActivityDesktop)?.SetPage(page));
         }
 
-        /// <summary>Begins driver1's shift from the Status tile, as a user does, unless one is open; the desktop stays on Status.</summary>
+        /// <summary>Begins driver1's shift from the Status tile, as a user does (with the car the dialog offers first), unless one is open; the desktop stays on Status.</summary>
         public static void OnShift()
         {
             Page(ActivityDesktop.PageNumbers.Status);
             if (BradeLin.Common.SessionData.I?.IsOnShift == true)
                 return;
             Tap(Text(Resource.String.desk_lbl_DrvStatus) + ":");
-            Tap(Text(Resource.String.generic_yes));
+            // "Start a shift?", or the car dialog with the default car chosen for a driver with more than one.
+            string yes = "\"" + Text(Resource.String.generic_yes) + "\"", accept = "\"" + Text(Resource.String.sAccept) + "\"";
+            WaitFor(() => Describe().Text.Contains(yes) || Describe().Text.Contains(accept));
+            Tap(Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
         }
     }
