@@ -4,13 +4,15 @@ namespace MelneRia.Cryptography
 {
     /// <summary>
     /// Standard CRC-32 (reflected polynomial 0xEDB88320, initial value and final XOR 0xFFFFFFFF).
-    /// Hash holds the 4 bytes big-endian.
+    /// Hash holds the 4 bytes big-endian. As its callers use it: each ComputeHash goes on from the
+    /// bytes given before (only Initialize starts again), and Hash is the held array itself.
     /// </summary>
     public class Crc32 : HashAlgorithm
     {
         private static readonly uint[] Table = CreateTable();
 
         private uint _crc;
+        private bool _computed;
 
         public Crc32()
         {
@@ -18,10 +20,15 @@ namespace MelneRia.Cryptography
             Initialize();
         }
 
+        /// <summary>Starts again, except when ComputeHash calls it after handing out a hash.</summary>
         public override void Initialize()
         {
-            _crc = 0xFFFFFFFF;
+            if (!_computed)
+                _crc = 0xFFFFFFFF;
+            _computed = false;
         }
+
+        public override byte[] Hash => HashValue;
 
         protected override void HashCore(byte[] array, int ibStart, int cbSize)
         {
@@ -33,6 +40,7 @@ namespace MelneRia.Cryptography
 
         protected override byte[] HashFinal()
         {
+            _computed = true;
             uint crc = ~_crc;
             return new[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc };
         }

@@ -1,7 +1,8 @@
-// Stands in for the service-list center (HTTP, /BradeLinCenter/EvbeBexHdCommon): service list, client logs, feedback, update info.
+// Stands in for the service-list center (HTTP, /BradeLinCenter/EvbeBexHdCommon): service list, client logs, feedback, update info; /EvbeBexHdGetClient: the client package.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -133,6 +134,21 @@ namespace Servers
                             break;
                         contentType = "application/json";
                         return File.ReadAllBytes(info);
+                }
+            }
+            else if (path.EndsWith("/EvbeBexHdGetClient", StringComparison.OrdinalIgnoreCase))
+            {
+                // The package named in ClientInfo.json: the files of data/<package>/, zipped.
+                query.TryGetValue("package", out var package);
+                var folder = Path.Combine(_dataDir, package ?? "");
+                if (!string.IsNullOrEmpty(package) && package == ClientInfo.Load(_dataDir).package && Directory.Exists(folder))
+                {
+                    contentType = "application/vnd.android.package-archive";
+                    using (var zip = new MemoryStream())
+                    {
+                        ZipFile.CreateFromDirectory(folder, zip);
+                        return zip.ToArray();
+                    }
                 }
             }
             status = 404;

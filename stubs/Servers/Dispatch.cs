@@ -180,8 +180,10 @@ namespace Servers
                             Chat(session, driver, JsonConvert.DeserializeObject<DataDriverChatDataAcquisition>(message.Data));
                             break;
                         case Tags.DriverPaymentSystemRegistration:
-                            // No payment system behind this stand-in: never registered.
-                            session.Answer(new DataDriverPaymentSystemRegistrationResult { Result = Rules.PaymentRegistrationUnpaid });
+                            // No payment system behind this stand-in: an account the driver already holds stays as it is, any other is refused.
+                            var account = JsonConvert.DeserializeObject<DataDriverPaymentSystemRegistration>(message.Data);
+                            var held = account.AccountType == PaymentAccountTypes.BankCard ? driver.Profile.BANKCARDTOKEN : driver.Profile.PAYMENTPHONE;
+                            session.Answer(new DataDriverPaymentSystemRegistrationResult { Result = string.IsNullOrEmpty(held) ? Rules.PaymentRegistrationUnpaid : Rules.PaymentRegistrationAlready });
                             break;
                         case Tags.DriverPaymentBalanceReplenishment:
                             // Nothing is funded: the balance stays as it is.
@@ -247,7 +249,8 @@ namespace Servers
         private void Authentication(Session session, DataDriverAuthentication request)
         {
             var driver = _state.Driver(request.Login);
-            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = _state.Service.ServerVersion, ClientUpdateAvailable = false };
+            var client = ClientInfo.Load(_state.Dir);
+            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = _state.Service.ServerVersion, ClientUpdateAvailable = ServerVersion.CompareVersions(client.versionName, request.AppVersion) > 0 };
             if (driver == null || !Provider(request.ProviderId) || !Password(driver, request.PasswordSeed, request.PasswordHash))
                 result.Result = Rules.AuthenticationRefused;
             else if (driver.Profile.ACTIVE == 0)
@@ -268,7 +271,11 @@ namespace Servers
                 result.Parameters = As<DataDriverProviderParameters>(_state.Service.Parameters);
                 // The settings the app stored here come back at the next first sign-in.
                 if (result.Parameters != null)
+                {
                     result.Parameters.UserData = request.InitialLogin ? driver.UserData : null;
+                    // With none named, the service recommends the newest client its center offers.
+                    result.Parameters.RecommendedClientVersion ??= client.versionName;
+                }
                 if (session.Driver != null && session.Driver != driver)
                     _sessions.Remove(session.Driver);
                 session.Driver = driver;

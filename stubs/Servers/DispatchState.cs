@@ -114,6 +114,7 @@ namespace Servers
         public DriverChatDataAcquisitionResult ChatForbidden = DriverChatDataAcquisitionResult.Forbidden;
         public DriverCommandResult DriverCommandOk = DriverCommandResult.Success;
         public DriverPaymentSystemRegistrationResult PaymentRegistrationUnpaid = DriverPaymentSystemRegistrationResult.Refused;
+        public DriverPaymentSystemRegistrationResult PaymentRegistrationAlready = DriverPaymentSystemRegistrationResult.AlreadyRegistered;
         public DriverPaymentBalanceReplenishmentResult ReplenishmentUnpaid = DriverPaymentBalanceReplenishmentResult.AccountCannotBeUsed;
         public DataRegistersQueryResult RegistersOk = DataRegistersQueryResult.Success;
     }
@@ -136,8 +137,24 @@ namespace Servers
         public DataDriverCalc Calc;
     }
 
+    /// <summary>
+    /// The newest client the center offers, from ClientInfo.json (read at each use): its version and the
+    /// package name, whose files (data/&lt;package&gt;/) the center serves zipped.
+    /// </summary>
+    public class ClientInfo
+    {
+        public string versionName;
+        public string package;
+
+        public static ClientInfo Load(string dir)
+        {
+            return DispatchState.Read<ClientInfo>(dir, "ClientInfo.json") ?? new ClientInfo();
+        }
+    }
+
     public class DispatchState
     {
+        public string Dir;
         public Rules Rules;
         public ServiceParameters Service;
         public List<DriverRecord> Drivers;
@@ -156,6 +173,7 @@ namespace Servers
         {
             var state = new DispatchState
             {
+                Dir = dir,
                 Rules = Read<Rules>(dir, "rules.json") ?? new Rules(),
                 Service = Read<ServiceParameters>(dir, "parameters.json") ?? new ServiceParameters(),
                 Drivers = Read<List<DriverRecord>>(dir, "drivers.json") ?? new List<DriverRecord>(),
@@ -172,7 +190,7 @@ namespace Servers
             return state;
         }
 
-        private static T Read<T>(string dir, string name) where T : class
+        internal static T Read<T>(string dir, string name) where T : class
         {
             var file = Path.Combine(dir, name);
             if (!File.Exists(file))

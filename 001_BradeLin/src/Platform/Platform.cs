@@ -306,12 +306,12 @@ namespace BradeLin.Platform
 
             try
             {
-                // Falls back to UnknownLanguage if the ISO code cannot be mapped.
+                // Falls back to the default language if the ISO code cannot be mapped.
                 Language = LanguageHelpers.FromISO639_1(Locale.Default.ISO3Language);
             }
             catch
             {
-                Language = SysLangs.UnknownLanguage;
+                Language = WelviRex.Constants.DefaultLanguage;
             }
         }
 

@@ -4,7 +4,7 @@ namespace WelviRex
 	/// The underlying ints follow declaration order, so RU = 0 and default(SysLangs) is RU.
 	/// Reordering the members changes those numbers.
 	/// </summary>
-	public enum		SysLangs			{ RU, UK, EN, LT, AZ, UnknownLanguage }
+	public enum		SysLangs			{ RU, UK, EN, LT, AZ }
 	public enum		Countries			{ UA, KZ, UZ, AZ, LT, MT }
 	public enum		ProgrammingLanguage { VBNet, CSharp }
 

@@ -144,11 +144,13 @@ namespace Android.Content.PM
             return list;
         }
 
-        /// <summary>Only the app's own activities resolve.</summary>
+        /// <summary>The app's own activities resolve, and a call or dial of a tel: number (the phone's dialer).</summary>
         internal ComponentName StandInResolve(Intent intent)
         {
             var type = intent?.StandInComponentType;
-            return type != null && typeof(Activity).IsAssignableFrom(type) ? new ComponentName(AndroidHost.PackageName, type.FullName) : null;
+            if (type != null && typeof(Activity).IsAssignableFrom(type)) return new ComponentName(AndroidHost.PackageName, type.FullName);
+            var call = (intent?.Action == Intent.ActionCall || intent?.Action == Intent.ActionDial) && intent.Data?.Scheme == "tel";
+            return call ? new ComponentName("com.android.dialer", "com.android.dialer.DialtactsActivity") : null;
         }
 
         public class NameNotFoundException : Java.Lang.Exception
