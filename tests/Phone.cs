@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.StandIn;
@@ -116,6 +117,42 @@ namespace BradeLin.Tests
                 Thread.Sleep(300);
             }
             Assert.True(AndroidHost.Top is ActivityDesktop, "no desktop: " + Describe().Text);
+        }
+    }
+
+    /// <summary>What the host prints (toasts, outside intents, installs) while it lives, instead of the console.</summary>
+    public sealed class Printout : TextWriter
+    {
+        private readonly StringBuilder _text = new StringBuilder();
+        private readonly TextWriter _before = AndroidHost.Output;
+
+        public Printout()
+        {
+            AndroidHost.Output = this;
+        }
+
+        public override Encoding Encoding => Encoding.UTF8;
+
+        public override void Write(char value)
+        {
+            lock (_text) _text.Append(value);
+        }
+
+        public override string ToString()
+        {
+            lock (_text) return _text.ToString();
+        }
+
+        /// <summary>Waits until the text is printed; fails with the printout otherwise.</summary>
+        public void WaitFor(string text, int milliseconds = 15000)
+        {
+            Assert.True(Phone.WaitFor(() => ToString().Contains(text), milliseconds), "no \"" + text + "\" in: " + this);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            AndroidHost.Output = _before;
+            base.Dispose(disposing);
         }
     }
 }
