@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.StandIn;
@@ -136,6 +137,42 @@ namespace BradeLin.Tests
             WaitFor(() => Describe().Text.Contains(yes) || Describe().Text.Contains(accept));
             Tap(Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
+        }
+    }
+
+    /// <summary>What the host prints (toasts, outside intents, installs) while it lives, instead of the console.</summary>
+    public sealed class Printout : TextWriter
+    {
+        private readonly StringBuilder _text = new StringBuilder();
+        private readonly TextWriter _before = AndroidHost.Output;
+
+        public Printout()
+        {
+            AndroidHost.Output = this;
+        }
+
+        public override Encoding Encoding => Encoding.UTF8;
+
+        public override void Write(char value)
+        {
+            lock (_text) _text.Append(value);
+        }
+
+        public override string ToString()
+        {
+            lock (_text) return _text.ToString();
+        }
+
+        /// <summary>Waits until the text is printed; fails with the printout otherwise.</summary>
+        public void WaitFor(string text, int milliseconds = 15000)
+        {
+            Assert.True(Phone.WaitFor(() => ToString().Contains(text), milliseconds), "no \"" + text + "\" in: " + this);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            AndroidHost.Output = _before;
+            base.Dispose(disposing);
         }
     }
 }
