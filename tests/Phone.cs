@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.StandIn;
@@ -124,17 +125,54 @@ namespace BradeLin.Tests
             AndroidHost.Invoke(() => (AndroidHost.Top as ActivityDesktop)?.SetPage(page));
         }
 
-        /// <summary>Begins driver1's shift from the Status tile, as a user does, unless one is open; the desktop stays on Status.</summary>
+        /// <summary>Begins driver1's shift from the Status tile, as a user does (with the car the dialog offers first), unless one is open; the desktop stays on Status.</summary>
         public static void OnShift()
         {
             Page(ActivityDesktop.PageNumbers.Status);
             if (BradeLin.Common.SessionData.I?.IsOnShift == true)
                 return;
             Tap(Text(Resource.String.desk_lbl_DrvStatus) + ":");
-            // A driver with two cars chooses one (his default car first), else answers a yes/no question.
-            Assert.True(WaitFor(() => AndroidHost.Popups.Count > 0), Describe().Text);
-            Tap(Describe().Text.Contains(Text(Resource.String.sSelectCar)) ? Text(Resource.String.sAccept) : Text(Resource.String.generic_yes));
+            // "Start a shift?", or the car dialog with the default car chosen for a driver with more than one.
+            string yes = "\"" + Text(Resource.String.generic_yes) + "\"", accept = "\"" + Text(Resource.String.sAccept) + "\"";
+            WaitFor(() => Describe().Text.Contains(yes) || Describe().Text.Contains(accept));
+            Tap(Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
+        }
+    }
+
+    /// <summary>What the host prints (toasts, outside intents, installs) while it lives, instead of the console.</summary>
+    public sealed class Printout : TextWriter
+    {
+        private readonly StringBuilder _text = new StringBuilder();
+        private readonly TextWriter _before = AndroidHost.Output;
+
+        public Printout()
+        {
+            AndroidHost.Output = this;
+        }
+
+        public override Encoding Encoding => Encoding.UTF8;
+
+        public override void Write(char value)
+        {
+            lock (_text) _text.Append(value);
+        }
+
+        public override string ToString()
+        {
+            lock (_text) return _text.ToString();
+        }
+
+        /// <summary>Waits until the text is printed; fails with the printout otherwise.</summary>
+        public void WaitFor(string text, int milliseconds = 15000)
+        {
+            Assert.True(Phone.WaitFor(() => ToString().Contains(text), milliseconds), "no \"" + text + "\" in: " + this);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            AndroidHost.Output = _before;
+            base.Dispose(disposing);
         }
     }
 }

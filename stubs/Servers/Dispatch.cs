@@ -180,8 +180,10 @@ namespace Servers
                             Chat(session, driver, JsonConvert.DeserializeObject<DataDriverChatDataAcquisition>(message.Data));
                             break;
                         case Tags.DriverPaymentSystemRegistration:
-                            // No payment system behind this stand-in: never registered.
-                            session.Answer(new DataDriverPaymentSystemRegistrationResult { Result = Rules.PaymentRegistrationUnpaid });
+                            // No payment system behind this stand-in: an account the driver already holds stays as it is, any other is refused.
+                            var account = JsonConvert.DeserializeObject<DataDriverPaymentSystemRegistration>(message.Data);
+                            var held = account.AccountType == PaymentAccountTypes.BankCard ? driver.Profile.BANKCARDTOKEN : driver.Profile.PAYMENTPHONE;
+                            session.Answer(new DataDriverPaymentSystemRegistrationResult { Result = string.IsNullOrEmpty(held) ? Rules.PaymentRegistrationUnpaid : Rules.PaymentRegistrationAlready });
                             break;
                         case Tags.DriverPaymentBalanceReplenishment:
                             // Nothing is funded: the balance stays as it is.
@@ -209,6 +211,7 @@ namespace Servers
                             Console.WriteLine($"dispatch {session.Name}: {name} not handled");
                             break;
                     }
+                    PushRequeued(null);
                 }
                 catch (Exception ex)
                 {
@@ -248,7 +251,8 @@ namespace Servers
         private void Authentication(Session session, DataDriverAuthentication request)
         {
             var driver = _state.Driver(request.Login);
-            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = _state.Service.ServerVersion, ClientUpdateAvailable = false };
+            var client = ClientInfo.Load(_state.Dir);
+            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = _state.Service.ServerVersion, ClientUpdateAvailable = ServerVersion.CompareVersions(client.versionName, request.AppVersion) > 0 };
             if (driver == null || !Provider(request.ProviderId) || !Password(driver, request.PasswordSeed, request.PasswordHash))
                 result.Result = Rules.AuthenticationRefused;
             else if (driver.Profile.ACTIVE == 0)
@@ -269,7 +273,11 @@ namespace Servers
                 result.Parameters = As<DataDriverProviderParameters>(_state.Service.Parameters);
                 // The settings the app stored here come back at the next first sign-in.
                 if (result.Parameters != null)
+                {
                     result.Parameters.UserData = request.InitialLogin ? driver.UserData : null;
+                    // With none named, the service recommends the newest client its center offers.
+                    result.Parameters.RecommendedClientVersion ??= client.versionName;
+                }
                 if (session.Driver != null && session.Driver != driver)
                     _sessions.Remove(session.Driver);
                 session.Driver = driver;
@@ -377,7 +385,8 @@ namespace Servers
             var action = Rules.ShiftOperations.TryGetValue(request.Command, out var a) ? a : "Info";
             var result = Rules.ShiftOk;
             var began = false;
-            if (action == "Car" && driver.Shift == null)
+            // A car or a state set with no open shift begins one.
+            if ((action == "Car" || action == "State") && driver.Shift == null)
                 action = "Begin";
             switch (action)
             {
@@ -431,6 +440,7 @@ namespace Servers
             }
             _state.Renumber();
             Answer(driver, ShiftResult(driver, request.Command, result));
+            PushRequeued(driver);
             // A session that opens learns its driver's orders; a driver on shift is offered the free ones.
             if (action == "Open")
                 foreach (var order in _state.Orders.Where(o => o.DriverId == driver.Profile.RID).ToList())
@@ -450,7 +460,6 @@ namespace Servers
         {
             var action = Rules.StopOperations.TryGetValue(request.Operation, out var a) ? a : null;
             var result = Rules.StopOk;
-            var before = _state.StopQueues.Values.Where(q => q.Contains(driver)).SelectMany(q => q).ToList();
             if (driver.Shift == null)
                 result = Rules.StopNotOnShift;
             else if (action == "Join")
@@ -481,9 +490,17 @@ namespace Servers
             _state.Renumber();
             session.Answer(new DataDriverManageStopsResult { Operation = request.Operation, Result = result });
             session.Answer(ShiftResult(driver, Rules.ShiftPushOperation, Rules.ShiftOk));
-            // The others whose place in a queue moved learn their new place.
-            foreach (var other in before.Concat(_state.StopQueues.Values.Where(q => q.Contains(driver)).SelectMany(q => q)).Distinct().Where(d => d != driver))
+            PushRequeued(driver);
+        }
+
+        /// <summary>
+        /// The drivers whose stop queue changed learn their new shift; the one just answered with his is left out.
+        /// </summary>
+        private void PushRequeued(DriverRecord answered)
+        {
+            foreach (var other in _state.Requeued.Where(d => d != answered).ToList())
                 Push(other, ShiftResult(other, Rules.ShiftPushOperation, Rules.ShiftOk));
+            _state.Requeued.Clear();
         }
 
         private void OrderInfo(Session session, DriverRecord driver, DataOrderInfoAcquisition request)
@@ -625,7 +642,7 @@ namespace Servers
             if (request.Location != null)
             {
                 // Stops near the place, nearest first.
-                result.AutoStops = _state.Stops.Where(s => s.ACTIVE != 0)
+                result.AutoStops = _state.Stops.Where(s => s.ACTIVE == 0)
                     .Select(s => new { s, d = DispatchState.Distance(request.Location.lat, request.Location.lon, s.GPSLAT, s.GPSLON) })
                     .Where(x => x.d <= Rules.NearestStopsRadius).OrderBy(x => x.d).Select(x => x.s).ToArray();
             }
@@ -759,6 +776,7 @@ namespace Servers
                         _state.Apply(order, Rules.OrderAppointed);
                         _state.LeaveStop(driver);
                         Push(driver, As<DataOrderAppointedToDriver>(order));
+                        PushRequeued(null);
                         foreach (var other in OnShift().Where(d => d != driver))
                             Push(other, As<DataOrderBroadcastedToDriver>(order));
                         return $"order {order.OrderId} appointed to {driver.Login}";

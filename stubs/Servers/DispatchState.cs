@@ -86,9 +86,9 @@ namespace Servers
         public DriverRegistrationResult RegistrationLoginUsed = DriverRegistrationResult.LoginAlreadyUsed;
         public DriverInfoAcquisitionResult InfoOk = DriverInfoAcquisitionResult.Success;
         public DriverManageShiftsResult ShiftOk = DriverManageShiftsResult.Success;
-        public DriverManageShiftsResult ShiftNoActiveShift = DriverManageShiftsResult.DriverIsNotOnShift;
-        public DriverManageShiftsResult ShiftHasOrder = DriverManageShiftsResult.OpenedOrdersPresent;
-        public DriverManageShiftsResult ShiftCarUnknown = DriverManageShiftsResult.CarIsNotRegistered;
+        public DriverManageShiftsResult ShiftNoActiveShift = DriverManageShiftsResult.NoActiveShift;
+        public DriverManageShiftsResult ShiftHasOrder = DriverManageShiftsResult.HasUnfinishedOrder;
+        public DriverManageShiftsResult ShiftCarUnknown = DriverManageShiftsResult.NotCorrectParams;
         public DriverManageStopsResult StopOk = DriverManageStopsResult.Success;
         public DriverManageStopsResult StopNotOnShift = DriverManageStopsResult.DriverIsNotOnShift;
         public DriverManageStopsResult StopNotPossible = DriverManageStopsResult.DriverCanNotPerformOperation;
@@ -115,6 +115,7 @@ namespace Servers
         public DriverChatDataAcquisitionResult ChatForbidden = DriverChatDataAcquisitionResult.Forbidden;
         public DriverCommandResult DriverCommandOk = DriverCommandResult.Success;
         public DriverPaymentSystemRegistrationResult PaymentRegistrationUnpaid = DriverPaymentSystemRegistrationResult.Refused;
+        public DriverPaymentSystemRegistrationResult PaymentRegistrationAlready = DriverPaymentSystemRegistrationResult.AlreadyRegistered;
         public DriverPaymentBalanceReplenishmentResult ReplenishmentUnpaid = DriverPaymentBalanceReplenishmentResult.AccountCannotBeUsed;
         public DataRegistersQueryResult RegistersOk = DataRegistersQueryResult.Success;
     }
@@ -137,8 +138,24 @@ namespace Servers
         public DataDriverCalc Calc;
     }
 
+    /// <summary>
+    /// The newest client the center offers, from ClientInfo.json (read at each use): its version and the
+    /// package name, whose files (data/&lt;package&gt;/) the center serves zipped.
+    /// </summary>
+    public class ClientInfo
+    {
+        public string versionName;
+        public string package;
+
+        public static ClientInfo Load(string dir)
+        {
+            return DispatchState.Read<ClientInfo>(dir, "ClientInfo.json") ?? new ClientInfo();
+        }
+    }
+
     public class DispatchState
     {
+        public string Dir;
         public Rules Rules;
         public ServiceParameters Service;
         public List<DriverRecord> Drivers;
@@ -151,12 +168,15 @@ namespace Servers
         public List<DriverShift> Shifts;
         /// <summary>Drivers' queues on stops, by stop id, in queue order.</summary>
         public Dictionary<int, List<DriverRecord>> StopQueues = new Dictionary<int, List<DriverRecord>>();
+        /// <summary>Drivers whose stop queue changed since they were last told.</summary>
+        public HashSet<DriverRecord> Requeued = new HashSet<DriverRecord>();
         public Dictionary<int, HashSet<string>> ChatRead = new Dictionary<int, HashSet<string>>();
 
         public static DispatchState Load(string dir)
         {
             var state = new DispatchState
             {
+                Dir = dir,
                 Rules = Read<Rules>(dir, "rules.json") ?? new Rules(),
                 Service = Read<ServiceParameters>(dir, "parameters.json") ?? new ServiceParameters(),
                 Drivers = Read<List<DriverRecord>>(dir, "drivers.json") ?? new List<DriverRecord>(),
@@ -173,7 +193,7 @@ namespace Servers
             return state;
         }
 
-        private static T Read<T>(string dir, string name) where T : class
+        internal static T Read<T>(string dir, string name) where T : class
         {
             var file = Path.Combine(dir, name);
             if (!File.Exists(file))
@@ -263,7 +283,8 @@ namespace Servers
         }
 
         /// <summary>
-        /// Writes each driver's place on his stop into his shift and each stop's car count.
+        /// Writes each driver's place on his stop and the stop's queue into his shift and each
+        /// stop's car count.
         /// </summary>
         public void Renumber()
         {
@@ -271,17 +292,28 @@ namespace Servers
             {
                 var queue = StopQueues[stop.RID];
                 stop.NUMBEROFCARS = queue.Count;
+                var items = queue.Select((d, i) => new DriverShiftStopQueueItem { STOPORDER = i + 1, DRVSIGN = d.Shift.CURSIGN, DRVID = d.Profile.RID }).ToArray();
                 for (var i = 0; i < queue.Count; i++)
                 {
                     queue[i].Shift.STOPID = stop.RID;
                     queue[i].Shift.STOPORDER = i + 1;
+                    Requeue(queue[i], items);
                 }
             }
             foreach (var driver in Drivers.Where(d => d.Shift != null && !StopQueues.Values.Any(q => q.Contains(d))))
             {
                 driver.Shift.STOPID = 0;
                 driver.Shift.STOPORDER = 0;
+                Requeue(driver, null);
             }
+        }
+
+        private void Requeue(DriverRecord driver, DriverShiftStopQueueItem[] queue)
+        {
+            if ((driver.Shift.StopQueue ?? new DriverShiftStopQueueItem[0]).Select(q => q.DRVID).SequenceEqual((queue ?? new DriverShiftStopQueueItem[0]).Select(q => q.DRVID)))
+                return;
+            driver.Shift.StopQueue = queue;
+            Requeued.Add(driver);
         }
 
         public static double Distance(double lat1, double lon1, double lat2, double lon2)
