@@ -146,6 +146,9 @@ namespace BradeLin.Tests
         {
             OrdersWith(false, true);
             var far = NewOrder("50.4600 30.5500", 30000, "Daleka");
+            // One order is weighed for capture at a time: the far one is listed and let go first.
+            Phone.WaitForText("19, Daleka");
+            Assert.True(Phone.WaitFor(() => SessionData.I.CapturedOrderId == 0));
             var near = NewOrder("50.4480 30.5228", 20000, "Blyzka");
             Phone.WaitForText(T(Resource.String.label_order_selected));
             var orders = Phone.Dispatcher("orders");
