@@ -535,6 +535,13 @@ namespace Android.StandIn
             Call(a, x => x.StandInDestroy(), (c, x) => c.OnActivityDestroyed(x));
             a.StandInMarkDestroyed();
             a.StandInState = Activity.State.Destroyed;
+            // Its popups and dialogs go with its window.
+            lock (Popups)
+                foreach (var popup in Popups.Where(p => (p as Android.Widget.PopupWindow)?.StandInContext == a || (p as Dialog)?.StandInContext == a).ToList())
+                {
+                    Popups.Remove(popup);
+                    (popup as Android.Widget.PopupWindow)?.ContentView?.StandInDetach();
+                }
         }
 
         private static void MoveToResumed(Activity a)
