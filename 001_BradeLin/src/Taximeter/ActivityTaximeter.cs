@@ -812,7 +812,13 @@ namespace BradeLin.Taximeter
                 _taximeter.Start(l.First());
                 return;
             }
-            SelectTariffDialog.Show(this, l, _taximeter.Start);
+            // The driver's pick is a manual choice made before the start; null starts with the
+            // automatic choice.
+            SelectTariffDialog.Show(this, l, tariffId =>
+            {
+                _taximeter.TariffId = tariffId;
+                _taximeter.Start();
+            });
         }
 
         internal void StopTaximeter()
