@@ -552,8 +552,15 @@ namespace Servers
                     return;
                 }
                 order = new DataOrder { OrderId = _state.NextOrderId(), DriverId = driver.Profile.RID, ByDriver = true, Source = OrderSources.Driver, CarClass = request.NewOrder.CarClass, UseTaximeter = request.NewOrder.UseTaximeter, PlannedBegin = DateTime.Now, FactBegin = DateTime.Now, Acquired = DateTime.Now, From = request.NewOrder.StartPoint == null ? null : new ObjectPointFrom { Coordinates = request.NewOrder.StartPoint } };
-                _state.Apply(order, Rules.OwnOrder);
+                _state.Apply(order, order.UseTaximeter ? Rules.OwnOrderTaximeter : Rules.OwnOrder);
                 _state.Orders.Add(order);
+                if (order.UseTaximeter)
+                {
+                    // The order reaches the driver first, then its calculation starts: the app
+                    // opens the taximeter on that change.
+                    Push(driver, As<DataOrderBroadcastedToDriver>(order));
+                    _state.Apply(order, Rules.OwnOrderCalculation);
+                }
                 _state.LeaveStop(driver);
                 answer.OrderId = order.OrderId;
             }
@@ -573,17 +580,18 @@ namespace Servers
                     return;
                 }
             }
-            if (step != null)
+            // The fare the command names (an own order's billing fare too), else on a paying step the
+            // taximeter's result, what its screen showed.
+            var payment = request.FactPayment != 0 || !(step?.Pay ?? false) ? request.FactPayment : (int)Math.Round(request.TaximeterCalculations?.Last?.TotalCostToCalc ?? 0);
+            if ((step?.Pay ?? false) || payment != 0)
             {
-                if (step.Pay || request.FactPayment != 0)
-                {
-                    order.FactPayment = request.FactPayment != 0 ? request.FactPayment : order.FactPayment;
-                    order.FactDistance = request.FactDistance != 0 ? request.FactDistance : order.FactDistance;
-                    order.FactDuration = request.FactDuration != 0 ? request.FactDuration : order.FactDuration;
-                    order.FactWait = request.FactWait != 0 ? request.FactWait : order.FactWait;
-                }
-                _state.Apply(order, step);
+                order.FactPayment = payment != 0 ? payment : order.FactPayment;
+                order.FactDistance = request.FactDistance != 0 ? request.FactDistance : order.FactDistance;
+                order.FactDuration = request.FactDuration != 0 ? request.FactDuration : order.FactDuration;
+                order.FactWait = request.FactWait != 0 ? request.FactWait : order.FactWait;
             }
+            if (step != null)
+                _state.Apply(order, step);
             if (request.TaximeterCalculations != null)
                 order.TaximeterCalculations = JsonConvert.SerializeObject(request.TaximeterCalculations, Settings);
             if (request.WaitingDuration != 0)

@@ -66,6 +66,9 @@ namespace Servers
         public OrderStep OrderAppointed = new OrderStep();
         public OrderStep OrderCancelled = new OrderStep();
         public OrderStep OwnOrder = new OrderStep();
+        /// <summary>An own order with the taximeter as it reaches the driver, then once its calculation starts.</summary>
+        public OrderStep OwnOrderTaximeter = new OrderStep();
+        public OrderStep OwnOrderCalculation = new OrderStep();
         public Dictionary<OrderDriverCommands, OrderStep> OrderCommands = new Dictionary<OrderDriverCommands, OrderStep>();
         public OrderDriverDisappointmentSources CancelSource;
         /// <summary>Utility asked → the answer type the app's processor expects.</summary>
