@@ -552,7 +552,7 @@ namespace Servers
                     return;
                 }
                 order = new DataOrder { OrderId = _state.NextOrderId(), DriverId = driver.Profile.RID, ByDriver = true, Source = OrderSources.Driver, CarClass = request.NewOrder.CarClass, UseTaximeter = request.NewOrder.UseTaximeter, PlannedBegin = DateTime.Now, FactBegin = DateTime.Now, Acquired = DateTime.Now, From = request.NewOrder.StartPoint == null ? null : new ObjectPointFrom { Coordinates = request.NewOrder.StartPoint } };
-                _state.Apply(order, order.UseTaximeter ? Rules.OwnOrderTaximeter : Rules.OwnOrder);
+                _state.Apply(order, Rules.OwnOrder);
                 _state.Orders.Add(order);
                 if (order.UseTaximeter)
                 {
@@ -596,6 +596,8 @@ namespace Servers
                 order.TaximeterCalculations = JsonConvert.SerializeObject(request.TaximeterCalculations, Settings);
             if (request.WaitingDuration != 0)
                 order.AppointmentDuration = request.WaitingDuration;
+            if (step?.Silent ?? false)
+                return;
 
             // The changed order goes out before the answer, so the app names the new state.
             if (step?.Release ?? false)
@@ -747,6 +749,7 @@ namespace Servers
                         {
                             OrderId = _state.NextOrderId(),
                             FactPayment = int.Parse(words[3]),
+                            UseTaximeter = _state.Service.Parameters?.UseTaximeter ?? false,
                             Source = OrderSources.Phone,
                             From = new ObjectPointFrom { Coordinates = new WelviRex.Point(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture)), StreetName = words.ElementAtOrDefault(4), House = words.ElementAtOrDefault(5) },
                         };

@@ -37,7 +37,8 @@ namespace Servers
     /// <summary>
     /// What a command or a dispatcher's action does to an order. Stt/SubStt: the new state, if any;
     /// Release: the driver drops it (free again); Close: it goes to the archive; Pay: the fact
-    /// payment is taken from the command.
+    /// payment is taken from the command, or from the taximeter's result it carries; Silent: the
+    /// order stays as it is, only the delivery is confirmed (nothing answered or pushed).
     /// </summary>
     public class OrderStep
     {
@@ -46,6 +47,7 @@ namespace Servers
         public bool Release;
         public bool Close;
         public bool Pay;
+        public bool Silent;
     }
 
     /// <summary>
@@ -67,8 +69,7 @@ namespace Servers
         public OrderStep OrderAppointed = new OrderStep();
         public OrderStep OrderCancelled = new OrderStep();
         public OrderStep OwnOrder = new OrderStep();
-        /// <summary>An own order with the taximeter as it reaches the driver, then once its calculation starts.</summary>
-        public OrderStep OwnOrderTaximeter = new OrderStep();
+        /// <summary>An own order with the taximeter once it has reached the driver: its calculation starts.</summary>
         public OrderStep OwnOrderCalculation = new OrderStep();
         public Dictionary<OrderDriverCommands, OrderStep> OrderCommands = new Dictionary<OrderDriverCommands, OrderStep>();
         public OrderDriverDisappointmentSources CancelSource;

@@ -1,0 +1,152 @@
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Android.StandIn;
+using BradeLin.Common;
+using BradeLin.Desktop;
+using BradeLin.Taximeter;
+using BradeLin.Taximeter.Calculations;
+using BradeLin.UI;
+using WelviRex.App.Enums;
+using Xunit;
+
+namespace BradeLin.Tests
+{
+    [CollectionDefinition("Jobs 15 taximeter", DisableParallelization = true)]
+    public class TaximeterJobsCollection
+    {
+    }
+
+    /// <summary>Issue 15: the taximeter on the current order and the driver's own orders, as driver1 on shift runs them.</summary>
+    [Collection("Jobs 15 taximeter")]
+    public class TaximeterJobTests
+    {
+        private const double Lat = 50.4476, Lon = 30.5226;
+
+        private static string OrdersLine(int id)
+        {
+            return Phone.Dispatcher("orders").Split('\n').FirstOrDefault(l => l.StartsWith(id + " ")) ?? "";
+        }
+
+        /// <summary>The id of driver1's order whose dispatcher's line holds the text, once there is one.</summary>
+        private static int OrderWith(string text)
+        {
+            var mine = " driver=" + Phone.Driver()["Profile"]["RID"] + " ";
+            string line = null;
+            Assert.True(Phone.WaitFor(() => (line = Phone.Dispatcher("orders").Split('\n').LastOrDefault(l => l.Contains(mine) && l.Contains(text))) != null), Phone.Dispatcher("orders"));
+            return int.Parse(line.Split(' ')[0]);
+        }
+
+        /// <summary>The last item whose printed line holds the text (a popup's item comes after the screen's).</summary>
+        private static void TapLast(string text)
+        {
+            Phone.WaitForText(text);
+            var lines = Phone.Describe().Text.Split('\n');
+            var n = lines.Select(l => Regex.Match(l, @"^\s*\[(\d+)\].*" + Regex.Escape(text))).Last(m => m.Success);
+            Screen.Tap(int.Parse(n.Groups[1].Value));
+        }
+
+        /// <summary>A command tile on the current order, from its card on the Status page.</summary>
+        private static void OrderTile(int text)
+        {
+            Phone.Desktop();
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
+            Phone.WaitFor(() => Phone.Describe().Items.OfType<UICurrentOrderView>().Any());
+            Screen.Tap(Phone.Describe().Items.ToList().FindIndex(i => i is UICurrentOrderView) + 1);
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityCommandsOrder), Phone.Describe().Text);
+            Screen.Tap(Phone.Find(Phone.Text(text)) - 1);
+        }
+
+        /// <summary>Commands → Billing → the car class: the own-order dialog, or the billing one when the meter cannot be used now.</summary>
+        private static void OwnOrder(string carClass)
+        {
+            Phone.Desktop();
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
+            Phone.Tap(Phone.Text(Resource.String.commands));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityCommandsStatus), Phone.Describe().Text);
+            Screen.Tap(Phone.Find(Phone.Text(Resource.String.command_billing)) - 1);
+            Phone.Tap(carClass);
+        }
+
+        [Fact]
+        public void TheTaximeterChargesTheRouteByTheChosenTariff()
+        {
+            Phone.Desktop();
+            Phone.OnShift();
+            AndroidHost.FeedLocation(Lat, Lon, 0);
+            var id = int.Parse(Regex.Match(Phone.Dispatcher(string.Format(CultureInfo.InvariantCulture, "new {0} {1} 4000 Meterstreet 7", Lat, Lon)), @"order (\d+)").Groups[1].Value);
+            Phone.Dispatcher("assign " + id + " " + (string)Phone.Driver()["Login"]);
+            Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 3));
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id));
+            OrderTile(Resource.String.DialogConfirmationCarArrived);
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.Stt == OrderStt.ClientMeet));
+
+            // "Client in car" opens the taximeter, which asks for the tariff; the driver's pick is a manual choice.
+            OrderTile(Resource.String.ymsg_order_status__client_in_car);
+            Phone.Tap("Suburb");
+            Phone.WaitForText(Phone.Text(Resource.String.TaximeterSelTariffMan));
+            Phone.WaitForText("\"50.00 UAH\"");
+
+            // Driven north, 50 m a second, until the meter shows a kilometre: 50.00 to start plus 15.00 a kilometre.
+            var lat = Lat;
+            for (var i = 0; i < 40 && !Phone.Describe().Text.Contains("\"1.0 km\""); i++)
+            {
+                AndroidHost.FeedLocation(lat += 0.00045, Lon, 15);
+                Thread.Sleep(1100);
+            }
+            var sum = Regex.Match(Phone.WaitForText("\"1.0 km\""), @"UITextView ""(\d+\.\d\d) UAH""").Groups[1].Value;
+            Assert.InRange(decimal.Parse(sum, CultureInfo.InvariantCulture), 64.25m, 65.75m);
+
+            // Stopped within two minutes the meter asks first; its result becomes the order's fare.
+            AndroidHost.FeedLocation(lat, Lon, 0);
+            Phone.Tap(Phone.Text(Resource.String.TaximeterBtnStop));
+            Phone.Tap(Phone.Text(Resource.String.stop_rounded));
+            Assert.True(Phone.WaitFor(() => TaximeterCalculate.State == TaximeterState.Finished));
+            var fare = Regex.Match(Phone.Describe().Text, @"UITextView ""(\d+\.\d\d) UAH""").Groups[1].Value;
+            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(" pay=" + fare.Replace(".", "") + " ")), fare + " / " + OrdersLine(id));
+
+            Phone.Dispatcher("cancel " + id);
+            Phone.WaitFor(() => AndroidHost.Popups.Count > 0, 5000);
+            Phone.Desktop();
+        }
+
+        [Fact]
+        public void OwnOrdersWithAFixedFareAndWithTheMeterAreFinishedFromTheirRows()
+        {
+            Phone.Desktop();
+            Phone.OnShift();
+            AndroidHost.FeedLocation(Lat, Lon, 0);
+
+            // A fixed fare: an empty one gets the app's check, the typed one is the order's fare.
+            OwnOrder("Standard");
+            Phone.WaitFor(() => AndroidHost.Popups.LastOrDefault() is OwnOrderDialog || AndroidHost.Popups.LastOrDefault() is OwnOrderBillingDialog);
+            if (AndroidHost.Popups.LastOrDefault() is OwnOrderDialog)
+                TapLast(Phone.Text(Resource.String.dsOwnOrderBilling));
+            Phone.Tap(Phone.Text(Resource.String.btnSend));
+            Assert.True(AndroidHost.Popups.Last() is OwnOrderBillingDialog, Phone.Describe().Text);
+            Phone.Type<UIFloatNumberEditBox>("85.50");
+            Phone.Tap(Phone.Text(Resource.String.btnSend));
+            Phone.Tap(Phone.Text(Resource.String.generic_yes));
+            var fixedFare = OrderWith(" pay=8550 ");
+
+            // A second one with the meter: its calculation starts at the dispatcher.
+            OwnOrder("Other");
+            Phone.Tap(Phone.Text(Resource.String.dsOwnOrderAgreement));
+            Phone.Tap(Phone.Text(Resource.String.generic_yes));
+            var metered = OrderWith("/" + OrderSubStt.CalcProgressStarted + " ");
+
+            // Both on the Own orders page; each is finished from its row's menu.
+            foreach (var id in new[] { fixedFare, metered })
+            {
+                Phone.Desktop();
+                Phone.Page(ActivityDesktop.PageNumbers.OwnOrders);
+                Phone.WaitForText("85.50 UAH");
+                Screen.Tap(Phone.Find("\"" + id + "\"") - 1);
+                Phone.Tap(Phone.Text(Resource.String.menu_item_orders_own_dispatch_order_finish));
+                Assert.True(Phone.WaitFor(() => OrdersLine(id) == ""), OrdersLine(id));
+            }
+            Phone.Desktop();
+        }
+    }
+}
