@@ -131,12 +131,19 @@ namespace BradeLin.Tests
             Page(ActivityDesktop.PageNumbers.Status);
             if (BradeLin.Common.SessionData.I?.IsOnShift == true)
                 return;
+            // The phone knows where it is (near Maidan), so the app's own join of the nearest stop runs at once.
+            AndroidHost.FeedLocation(50.4476, 30.5226, 0);
             Tap(Text(Resource.String.desk_lbl_DrvStatus) + ":");
             // "Start a shift?", or the car dialog with the default car chosen for a driver with more than one.
             string yes = "\"" + Text(Resource.String.generic_yes) + "\"", accept = "\"" + Text(Resource.String.sAccept) + "\"";
             WaitFor(() => Describe().Text.Contains(yes) || Describe().Text.Contains(accept));
             Tap(Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
+            // The app asks whether to stand on the nearest stop: not now.
+            var ask = Text(Resource.String.AutoStayOnStop).Split('{')[0];
+            if (WaitFor(() => Describe().Text.Contains(ask), 5000))
+                while (WaitFor(() => Describe().Text.Contains(ask), 1000))
+                    Tap("button \"" + Text(Resource.String.generic_no) + "\"");
         }
     }
 
