@@ -118,4 +118,42 @@ namespace BradeLin.Tests
             Assert.True(AndroidHost.Top is ActivityDesktop, "no desktop: " + Describe().Text);
         }
     }
+
+    /// <summary>
+    /// Another driver (N from drivers.json) signed in to the in-process dispatch server on a socket of his own, through the
+    /// app's SocketClient; what the server sends him is kept in Received.
+    /// </summary>
+    public sealed class OtherDriver : IDisposable
+    {
+        private readonly global::SolvoTia.SocketClient _client = new global::SolvoTia.SocketClient();
+
+        public readonly System.Collections.Concurrent.ConcurrentQueue<string> Received = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public OtherDriver(int index)
+        {
+            var driver = Phone.Driver(index);
+            _client.DataProcessor = m => { Received.Enqueue(m.Data); return null; };
+            _client.Start(new EvbeBexServerCenter.TaxiService { ServerAddress = "127.0.0.1", ServerPort = AppHost.Dispatch.Port.ToString() }, 2000);
+            _client.SendMessageAuthentication(new WelviRex.Xchg.DataDriverAuthentication { Login = (string)driver["Login"], PasswordSeed = "seed", PasswordHash = MelneRia.PasswordUtils.GetHash((string)driver["Password"], "seed"), ProviderId = Global.I?.Service?.Id.ToString() });
+            WaitFor<WelviRex.Xchg.DataDriverAuthenticationResult>(a => a.Result == WelviRex.Xchg.DriverAuthenticationResult.Success);
+        }
+
+        /// <summary>Waits for a message of the type that fulfils the condition.</summary>
+        public T WaitFor<T>(Func<T, bool> condition)
+        {
+            var found = default(T);
+            Assert.True(Phone.WaitFor(() => Received.Any(d => d.Contains("\"" + typeof(T).Name.Substring(4) + "\"") && condition(found = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(d)))), "nothing like " + typeof(T).Name + " among: " + string.Join("\n", Received));
+            return found;
+        }
+
+        public void Send(object data)
+        {
+            _client.SendMessage(data, WelviRex.Xchg.MessageClasses.Mandatory);
+        }
+
+        public void Dispose()
+        {
+            _client.Stop(true);
+        }
+    }
 }

@@ -190,8 +190,9 @@ namespace Servers
                             break;
                         case Tags.DriverCommand:
                             var command = JsonConvert.DeserializeObject<DataDriverCommand>(message.Data);
-                            if (command.RelationType != null)
-                                driver.Relations[command.OrderId] = command.RelationType;
+                            // The driver's relation to the order's client comes back with the order.
+                            foreach (var order in _state.Orders.Concat(_state.Archive).Where(o => command.Command == DriverCommands.SetDriverClientRelations && o.OrderId == command.OrderId && o.DriverId == driver.Profile.RID))
+                                order.DriverClientRelation = command.RelationType;
                             session.Answer(new DataDriverCommandResult { Result = Rules.DriverCommandOk });
                             break;
                         case Tags.DriverParameters:
@@ -639,7 +640,7 @@ namespace Servers
         private bool Visible(DriverChatMessage message, DriverRecord driver)
         {
             var rid = driver.Profile.RID;
-            return message.DriverFromId == rid || message.DriverToId == rid || message.DriverToId == 0 && message.UserToId == 0 && message.DriverFromId == 0;
+            return message.DriverFromId == rid || message.DriverToId == rid || message.DriverToId == 0 && message.UserToId <= 0;
         }
 
         private HashSet<string> ReadBy(DriverRecord driver)
@@ -674,13 +675,17 @@ namespace Servers
                     message.DriverFromName = $"{driver.Profile.DRVSIGN} {driver.Profile.FIRSTNM}";
                     message.DriverToId = recipient?.Profile.RID ?? 0;
                     message.DriverToName = recipient == null ? null : $"{recipient.Profile.DRVSIGN} {recipient.Profile.FIRSTNM}";
+                    // Without a call sign a line (an SOS too) is to everyone, the app's "All" (a user below 0); a call-back request is to the dispatcher.
+                    var callBack = message.MessageType == MessageType.DriverSOSMessage && JsonConvert.DeserializeObject<SOSDataBlock>(message.MessageText).RequestCall;
+                    message.UserToId = recipient != null ? 0 : callBack ? DispatcherId : -1;
+                    message.UserToName = callBack ? DispatcherName : null;
                     _state.Chat.Add(message);
                     read.Add(message.MessageId.ToString());
                     result.TodayMessagesAddNew = true;
                     result.TodayMessagesUnreaded = new[] { message };
-                    if (recipient != null)
-                        Push(recipient, new DataDriverChatDataAcquisitionResult { Result = Rules.ChatOk, TodayMessagesAddNew = true, TodayMessagesUnreaded = new[] { message } });
-                    else
+                    foreach (var other in recipient != null ? new[] { recipient } : _sessions.Keys.Where(d => d != driver && Visible(message, d)).ToArray())
+                        Push(other, new DataDriverChatDataAcquisitionResult { Result = Rules.ChatOk, TodayMessagesAddNew = true, TodayMessagesUnreaded = new[] { message } });
+                    if (recipient == null)
                         Console.WriteLine($"CHAT from {driver.Login} ({message.MessageType}): {message.MessageText}");
                 }
             }
@@ -708,6 +713,10 @@ namespace Servers
         #endregion
 
         #region dispatcher
+
+        /// <summary>The dispatcher as a chat user.</summary>
+        private const int DispatcherId = 1;
+        private const string DispatcherName = "Dispatcher";
 
         public const string Help = "drivers | orders | stops | new LAT LON PAYMENT STREET HOUSE (a free order) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
 
@@ -769,13 +778,14 @@ namespace Servers
                         var driver = _state.DriverById(order.DriverId);
                         foreach (var d in driver != null ? new[] { driver } : OnShift())
                             Push(d, cancelled);
+                        _state.Apply(order, Rules.OrderArchivedCancelled);
                         _state.Close(order);
                         return $"order {order.OrderId} cancelled";
                     }
                     case "chat":
                     {
                         var to = words[1] == "*" ? null : DriverOf(words, 1);
-                        var message = new DriverChatMessage { MessageId = _state.NextChatId(), Created = DateTime.Now, MessageType = Rules.DispatcherMessageType, MessageText = string.Join(" ", words.Skip(2)), UserFromId = 1, UserFromName = "Dispatcher", DriverToId = to?.Profile.RID ?? 0, DriverToName = to?.Profile.FIRSTNM };
+                        var message = new DriverChatMessage { MessageId = _state.NextChatId(), Created = DateTime.Now, MessageType = Rules.DispatcherMessageType, MessageText = string.Join(" ", words.Skip(2)), UserFromId = DispatcherId, UserFromName = DispatcherName, DriverToId = to?.Profile.RID ?? 0, DriverToName = to?.Profile.FIRSTNM };
                         _state.Chat.Add(message);
                         foreach (var d in to != null ? new[] { to } : _state.Drivers.ToArray())
                             Push(d, new DataDriverChatDataAcquisitionResult { Result = Rules.ChatOk, TodayMessagesAddNew = true, TodayMessagesUnreaded = new[] { message } });
@@ -788,7 +798,7 @@ namespace Servers
                         driver.Profile.BALANCE += amount;
                         var details = string.Join(" ", words.Skip(3));
                         _state.Calcs.Add(new CalcRecord { Login = driver.Login, Calc = new DataDriverCalc { OperDateTime = DateTime.Now, BalanceAddition = amount, BalanceAfter = driver.Profile.BALANCE, BonusesAfter = driver.Profile.BONUSES, Description = details, DriverShiftId = driver.Shift?.RID ?? 0, OperType = amount >= 0 ? DriverCalculationOperation.Acquisition : DriverCalculationOperation.Spending, OperSource = DriverCalculationSource.BalanceCorrection } });
-                        Push(driver, new DataServerMessage { Type = ServerMessageTypes.DriverBalanceChange, Values = new Dictionary<ServerMessageValues, string> { { ServerMessageValues.BalanceChange, driver.Profile.BALANCE.ToString() }, { ServerMessageValues.CreditChange, amount.ToString() }, { ServerMessageValues.Details, details } } });
+                        Push(driver, new DataServerMessage { Type = ServerMessageTypes.DriverBalanceChange, Values = new Dictionary<ServerMessageValues, string> { { ServerMessageValues.BalanceChange, (amount / 100d).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) }, { ServerMessageValues.Details, details } } });
                         return $"{driver.Login} balance {driver.Profile.BALANCE}";
                     }
                     case "activate":

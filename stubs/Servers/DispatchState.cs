@@ -1,8 +1,10 @@
 // Stands in for the dispatch server's database: drivers, shifts, orders, stops, registers, chat, archive and calculations, loaded from the data files.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using ManageDriverShifts;
 using ManageRegisters;
 using Newtonsoft.Json;
@@ -31,7 +33,6 @@ namespace Servers
 
         [JsonIgnore] public DriverShift Shift;
         [JsonIgnore] public WelviRex.Point Location;
-        [JsonIgnore] public Dictionary<int, DriverClientRelations?> Relations = new Dictionary<int, DriverClientRelations?>();
     }
 
     /// <summary>
@@ -65,6 +66,8 @@ namespace Servers
         public OrderStep OrderAssigned = new OrderStep();
         public OrderStep OrderAppointed = new OrderStep();
         public OrderStep OrderCancelled = new OrderStep();
+        /// <summary>The state a cancelled order is archived in.</summary>
+        public OrderStep OrderArchivedCancelled = new OrderStep();
         public OrderStep OwnOrder = new OrderStep();
         public Dictionary<OrderDriverCommands, OrderStep> OrderCommands = new Dictionary<OrderDriverCommands, OrderStep>();
         public OrderDriverDisappointmentSources CancelSource;
@@ -179,11 +182,37 @@ namespace Servers
                 return null;
             try
             {
-                return JsonConvert.DeserializeObject<T>(File.ReadAllText(file));
+                return JsonConvert.DeserializeObject<T>(File.ReadAllText(file), new TodayConverter());
             }
             catch (Exception ex)
             {
                 throw new InvalidDataException($"{file}: {ex.Message}", ex);
+            }
+        }
+
+        /// <summary>
+        /// A data file's date is a date or a day relative to today with its time: "today 05:30",
+        /// "today-1 20:00" (the day before).
+        /// </summary>
+        private class TodayConverter : JsonConverter
+        {
+            public override bool CanConvert(Type type) { return type == typeof(DateTime) || type == typeof(DateTime?); }
+
+            public override bool CanWrite { get { return false; } }
+
+            public override object ReadJson(JsonReader reader, Type type, object existing, JsonSerializer serializer)
+            {
+                if (!(reader.Value is string text))
+                    return reader.Value;
+                var m = Regex.Match(text, @"^today([+-]\d+)? (\d\d:\d\d)$");
+                if (!m.Success)
+                    return DateTime.Parse(text, CultureInfo.InvariantCulture);
+                return DateTime.Today.AddDays(m.Groups[1].Success ? int.Parse(m.Groups[1].Value) : 0) + TimeSpan.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
             }
         }
 

@@ -172,10 +172,10 @@ namespace BradeLin.Desktop
             _textChangedEventHandler = (_, _) =>
             {
                 bool btnSendEnabled = !string.IsNullOrWhiteSpace(_edtMessageText.Text);
-                // A recipient sign equal to the driver's own RID blocks sending. A sign of 0 means
-                // everyone.
+                // A recipient sign equal to the driver's own call sign blocks sending. A sign of 0
+                // means everyone.
                 if (btnSendEnabled && _edtRecipientSign.ValueInt32 != 0 && SessionData.I?.Loaded == true &&
-                    _edtRecipientSign.ValueInt32 == SessionData.I?.Profile?.RID)
+                    _edtRecipientSign.ValueInt32 == SessionData.I?.Profile?.DRVSIGN)
                     btnSendEnabled = false;
 
                 // The send button also stays off when chat is disabled, whatever the text.
