@@ -38,7 +38,10 @@ namespace BradeLin.Tests
             if (OnShift())
                 return;
             Phone.Tap(Quoted(Resource.String.ydrv_shift_status_no_shift___________________online));
-            Phone.Tap(Quoted(Resource.String.generic_yes));
+            // "Start a shift?" or the choice of a car.
+            string yes = Quoted(Resource.String.generic_yes), accept = Quoted(Resource.String.sAccept);
+            Phone.WaitFor(() => Phone.Describe().Text.Contains(yes) || Phone.Describe().Text.Contains(accept));
+            Phone.Tap(Phone.Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(Phone.WaitFor(OnShift), "no shift: " + Phone.Dispatcher("drivers"));
         }
 
