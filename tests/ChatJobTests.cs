@@ -1,6 +1,12 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Android.StandIn;
+using BradeLin.UI;
+using Newtonsoft.Json;
+using WelviRex.App.Enums;
+using WelviRex.Xchg;
 using Xunit;
 
 namespace BradeLin.Tests
@@ -50,6 +56,88 @@ namespace BradeLin.Tests
             return Regex.IsMatch(Phone.Dispatcher("drivers"), @"^driver1 .* shift=\d", RegexOptions.Multiline);
         }
 
+        /// <summary>The desktop's pager: a page to the left (-) or right (+) per step; from the Status page, Chat is -1 and Messages -2.</summary>
+        private static void Pages(int steps)
+        {
+            for (var i = 0; i < Math.Abs(steps); i++)
+            {
+                Phone.Tap(steps < 0 ? "ic_arrow_left_black_24dp" : "ic_arrow_right_black_24dp");
+                Thread.Sleep(300);
+            }
+        }
+
+        private static int Sign(int driver)
+        {
+            return (int)Phone.Driver(driver)["Profile"]["DRVSIGN"];
+        }
+
+        [Fact]
+        public void ChatLineToAllReachesAnotherDriverAndHisAnswerComesBack()
+        {
+            Phone.Desktop();
+            using (var olena = new OtherDriver(1))
+            {
+                Pages(-1);
+                var line = "to all " + Guid.NewGuid().ToString("N").Substring(0, 8);
+                Phone.Type<UINumberEditBox>("");
+                Phone.Type<UIMultiLineEditBox>(line);
+                Phone.Tap(Quoted(Resource.String.const_struct_name_send));
+                olena.WaitFor<DataDriverChatDataAcquisitionResult>(r => r.TodayMessagesUnreaded?.Any(m => m.MessageText == line) ?? false);
+                // Addressed to everyone, as the app shows it.
+                Phone.WaitForText("\"" + Phone.Text(Resource.String.const_struct_value_All_) + " (");
+
+                var answer = "answer " + Guid.NewGuid().ToString("N").Substring(0, 8);
+                olena.Send(new DataDriverChatDataAcquisition { NewMessage = new DriverChatMessage { MessageType = MessageType.Text, MessageText = answer }, NewMessageRecipientDriverSign = Sign(0) });
+                Phone.WaitForText(answer);
+            }
+            Pages(1);
+        }
+
+        [Fact]
+        public void SosReachesAnotherDriverAndHisOpensTheAlert()
+        {
+            Phone.Desktop();
+            BeginShift();
+            using (var olena = new OtherDriver(1))
+            {
+                // Two taps on the tile: the SOS reaches the other driver online.
+                Phone.Tap(Quoted(Resource.String.desk_CommandsMenu));
+                Phone.WaitFor(() => AndroidHost.Top is Desktop.ActivityCommandsStatus);
+                Phone.Tap("button_command_sos");
+                Phone.Tap("button_command_sos");
+                olena.WaitFor<DataDriverChatDataAcquisitionResult>(r => r.TodayMessagesUnreaded?.Any(m => m.MessageType == MessageType.SOS && m.DriverFromId == (int)Phone.Driver()["Profile"]["RID"]) ?? false);
+
+                // Hers opens the alert; a long press on it in the chat opens it again.
+                var text = "sos " + Guid.NewGuid().ToString("N").Substring(0, 8);
+                Phone.Desktop();
+                olena.Send(new DataDriverChatDataAcquisition { NewMessage = new DriverChatMessage { MessageType = MessageType.SOS, MessageText = JsonConvert.SerializeObject(new SOSDataBlock { MessageText = text, Coordinates = new WelviRex.Point(50.45, 30.52) }) } });
+                Phone.WaitForText("popup: DriverChatSOSAlert");
+                Phone.Desktop();
+                Pages(-1);
+                Phone.Hold(text);
+                Phone.WaitForText("popup: DriverChatSOSAlert");
+            }
+            Phone.Desktop();
+            Pages(1);
+        }
+
+        [Fact]
+        public void MessageLogReadsTheBalanceChangeAndDeletesAll()
+        {
+            Phone.Desktop();
+            var details = "bonus " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Phone.Dispatcher("message " + Phone.Driver()["Login"] + " 500 " + details);
+            Pages(-2);
+            Phone.WaitForText("\"" + Phone.Text(Resource.String.driverOrderResultBalanceChange) + " 5.00 " + Common.ServiceSettings.I.CurrencyCode + ", " + details + "\"");
+
+            // The page's menu: delete all, confirmed.
+            Phone.Tap("MessageListItem");
+            Phone.Tap(Quoted(Resource.String.MessagesMenu_DeleteAllItems));
+            Phone.Tap(Quoted(Resource.String.generic_yes));
+            Phone.WaitForText(Quoted(Resource.String.noItems));
+            Pages(2);
+        }
+
         [Fact]
         public void ArchiveCountsTheCancelledOrderAndKeepsTheClientRelation()
         {
@@ -62,6 +150,7 @@ namespace BradeLin.Tests
             Phone.Desktop();
             var id = Regex.Match(Phone.Dispatcher("new 50.4476 30.5226 9000 Khreshchatyk 5"), @"order (\d+)").Groups[1].Value;
             Phone.Dispatcher("assign " + id + " driver1");
+            Phone.WaitForText("popup: OrderAssignmentConfirmDialog");
             Phone.Dispatcher("cancel " + id);
             Phone.Desktop();
             OrdersMenu(Resource.String.my_orders);

@@ -35,6 +35,7 @@ namespace BradeLin.Desktop
         private bool _chatEnabled;
         private int _lastMessageId;
         private UIListView _lstMessages;
+        private bool _selected;
 
         public DesktopChatView(ActivityDesktop mainView)
         {
@@ -274,8 +275,8 @@ namespace BradeLin.Desktop
 
                 _lastMessageId = lastMsg?.MSGID ?? 0;
 
-                // The list view is swapped for a new one rather than updated in place. The
-                // long-press handler attached in PageSelected stays on the old instance.
+                // The list view is swapped for a new one rather than updated in place. While the
+                // page is shown, the long-press handler attached in PageSelected goes with it.
                 _body.RemoveView(_lstMessages);
                 _lstMessages = new UIListView(_mainView, LinearLayout.LayoutParams.MatchParent)
                 {
@@ -283,6 +284,8 @@ namespace BradeLin.Desktop
                     Items = newItems,
                     StackFromBottom = true
                 };
+                if (_selected)
+                    _lstMessages.ItemLongClick += _itemLongClick;
                 _body.AddView(_lstMessages);
                 // Scrolls down only if the user was already looking at the last item, so reading
                 // older messages is not interrupted.
@@ -316,6 +319,7 @@ namespace BradeLin.Desktop
                 // each time the page is selected.
                 _body.Click += _bodyClick;
                 _lstMessages.ItemLongClick += _itemLongClick;
+                _selected = true;
                 _edtRecipientSign.TextChanged += _textChangedEventHandler;
                 _edtMessageText.TextChanged += _textChangedEventHandler;
                 _btnSend.Click += _btnSendClickEventHandler;
@@ -328,6 +332,7 @@ namespace BradeLin.Desktop
         public override void OtherPageSelected()
         {
             base.OtherPageSelected();
+            _selected = false;
             
             ManageChats.I?.SetRead();
 
