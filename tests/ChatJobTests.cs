@@ -175,10 +175,10 @@ namespace BradeLin.Tests
             OrdersMenu(Resource.String.my_income);
 
             // calcs.json: an Order and a DriverShift operation of today; their details come from the server.
-            Phone.Tap("\"Order 901\"");
+            Phone.Tap("\"Order commission\"");
             Phone.WaitForText("\"105.00 " + Common.ServiceSettings.I.CurrencyCode + "\"");
             AndroidHost.Back();
-            Phone.Tap("\"Shift 1\"");
+            Phone.Tap("\"Shift fee\"");
             Phone.WaitForText(Phone.Text(Resource.String.CalcsDetails_ShiftStartDt));
             Phone.Desktop();
         }
