@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Android.StandIn;
 using BradeLin.UI;
 using Newtonsoft.Json;
@@ -38,34 +37,6 @@ namespace BradeLin.Tests
             return m.Success ? int.Parse(m.Groups[1].Value) : 0;
         }
 
-        /// <summary>The status tile, "Start a shift?" Yes; the dispatch server then has driver1 on shift.</summary>
-        private static void BeginShift()
-        {
-            if (OnShift())
-                return;
-            Phone.Tap(Quoted(Resource.String.ydrv_shift_status_no_shift___________________online));
-            // "Start a shift?" or the choice of a car.
-            string yes = Quoted(Resource.String.generic_yes), accept = Quoted(Resource.String.sAccept);
-            Phone.WaitFor(() => Phone.Describe().Text.Contains(yes) || Phone.Describe().Text.Contains(accept));
-            Phone.Tap(Phone.Describe().Text.Contains(yes) ? yes : accept);
-            Assert.True(Phone.WaitFor(OnShift), "no shift: " + Phone.Dispatcher("drivers"));
-        }
-
-        private static bool OnShift()
-        {
-            return Regex.IsMatch(Phone.Dispatcher("drivers"), @"^driver1 .* shift=\d", RegexOptions.Multiline);
-        }
-
-        /// <summary>The desktop's pager: a page to the left (-) or right (+) per step; from the Status page, Chat is -1 and Messages -2.</summary>
-        private static void Pages(int steps)
-        {
-            for (var i = 0; i < Math.Abs(steps); i++)
-            {
-                Phone.Tap(steps < 0 ? "ic_arrow_left_black_24dp" : "ic_arrow_right_black_24dp");
-                Thread.Sleep(300);
-            }
-        }
-
         private static int Sign(int driver)
         {
             return (int)Phone.Driver(driver)["Profile"]["DRVSIGN"];
@@ -77,7 +48,7 @@ namespace BradeLin.Tests
             Phone.Desktop();
             using (var olena = new OtherDriver(1))
             {
-                Pages(-1);
+                Phone.Page(ActivityDesktop.PageNumbers.Chat);
                 var line = "to all " + Guid.NewGuid().ToString("N").Substring(0, 8);
                 Phone.Type<UINumberEditBox>("");
                 Phone.Type<UIMultiLineEditBox>(line);
@@ -90,14 +61,14 @@ namespace BradeLin.Tests
                 olena.Send(new DataDriverChatDataAcquisition { NewMessage = new DriverChatMessage { MessageType = MessageType.Text, MessageText = answer }, NewMessageRecipientDriverSign = Sign(0) });
                 Phone.WaitForText(answer);
             }
-            Pages(1);
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
         }
 
         [Fact]
         public void SosReachesAnotherDriverAndHisOpensTheAlert()
         {
             Phone.Desktop();
-            BeginShift();
+            Phone.OnShift();
             using (var olena = new OtherDriver(1))
             {
                 // Two taps on the tile: the SOS reaches the other driver online.
@@ -113,12 +84,12 @@ namespace BradeLin.Tests
                 olena.Send(new DataDriverChatDataAcquisition { NewMessage = new DriverChatMessage { MessageType = MessageType.SOS, MessageText = JsonConvert.SerializeObject(new SOSDataBlock { MessageText = text, Coordinates = new WelviRex.Point(50.45, 30.52) }) } });
                 Phone.WaitForText("popup: DriverChatSOSAlert");
                 Phone.Desktop();
-                Pages(-1);
+                Phone.Page(ActivityDesktop.PageNumbers.Chat);
                 Phone.Hold(text);
                 Phone.WaitForText("popup: DriverChatSOSAlert");
             }
             Phone.Desktop();
-            Pages(1);
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
         }
 
         [Fact]
@@ -127,7 +98,7 @@ namespace BradeLin.Tests
             Phone.Desktop();
             var details = "bonus " + Guid.NewGuid().ToString("N").Substring(0, 8);
             Phone.Dispatcher("message " + Phone.Driver()["Login"] + " 500 " + details);
-            Pages(-2);
+            Phone.Page(ActivityDesktop.PageNumbers.Messages);
             Phone.WaitForText("\"" + Phone.Text(Resource.String.driverOrderResultBalanceChange) + " 5.00 " + Common.ServiceSettings.I.CurrencyCode + ", " + details + "\"");
 
             // The page's menu: delete all, confirmed.
@@ -135,14 +106,14 @@ namespace BradeLin.Tests
             Phone.Tap(Quoted(Resource.String.MessagesMenu_DeleteAllItems));
             Phone.Tap(Quoted(Resource.String.generic_yes));
             Phone.WaitForText(Quoted(Resource.String.noItems));
-            Pages(2);
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
         }
 
         [Fact]
         public void ArchiveCountsTheCancelledOrderAndKeepsTheClientRelation()
         {
             Phone.Desktop();
-            BeginShift();
+            Phone.OnShift();
             OrdersMenu(Resource.String.my_orders);
             var unsuccessful = Total(Phone.WaitForText("\"901\""), Resource.String.LBL_ORDERS_TOTAL_UNSUCCESSFUL);
 

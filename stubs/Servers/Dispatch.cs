@@ -180,8 +180,10 @@ namespace Servers
                             Chat(session, driver, JsonConvert.DeserializeObject<DataDriverChatDataAcquisition>(message.Data));
                             break;
                         case Tags.DriverPaymentSystemRegistration:
-                            // No payment system behind this stand-in: never registered.
-                            session.Answer(new DataDriverPaymentSystemRegistrationResult { Result = Rules.PaymentRegistrationUnpaid });
+                            // No payment system behind this stand-in: an account the driver already holds stays as it is, any other is refused.
+                            var account = JsonConvert.DeserializeObject<DataDriverPaymentSystemRegistration>(message.Data);
+                            var held = account.AccountType == PaymentAccountTypes.BankCard ? driver.Profile.BANKCARDTOKEN : driver.Profile.PAYMENTPHONE;
+                            session.Answer(new DataDriverPaymentSystemRegistrationResult { Result = string.IsNullOrEmpty(held) ? Rules.PaymentRegistrationUnpaid : Rules.PaymentRegistrationAlready });
                             break;
                         case Tags.DriverPaymentBalanceReplenishment:
                             // Nothing is funded: the balance stays as it is.
@@ -209,6 +211,7 @@ namespace Servers
                             Console.WriteLine($"dispatch {session.Name}: {name} not handled");
                             break;
                     }
+                    PushRequeued(null);
                 }
                 catch (Exception ex)
                 {
@@ -248,7 +251,8 @@ namespace Servers
         private void Authentication(Session session, DataDriverAuthentication request)
         {
             var driver = _state.Driver(request.Login);
-            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = _state.Service.ServerVersion, ClientUpdateAvailable = false };
+            var client = ClientInfo.Load(_state.Dir);
+            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = _state.Service.ServerVersion, ClientUpdateAvailable = ServerVersion.CompareVersions(client.versionName, request.AppVersion) > 0 };
             if (driver == null || !Provider(request.ProviderId) || !Password(driver, request.PasswordSeed, request.PasswordHash))
                 result.Result = Rules.AuthenticationRefused;
             else if (driver.Profile.ACTIVE == 0)
@@ -269,7 +273,11 @@ namespace Servers
                 result.Parameters = As<DataDriverProviderParameters>(_state.Service.Parameters);
                 // The settings the app stored here come back at the next first sign-in.
                 if (result.Parameters != null)
+                {
                     result.Parameters.UserData = request.InitialLogin ? driver.UserData : null;
+                    // With none named, the service recommends the newest client its center offers.
+                    result.Parameters.RecommendedClientVersion ??= client.versionName;
+                }
                 if (session.Driver != null && session.Driver != driver)
                     _sessions.Remove(session.Driver);
                 session.Driver = driver;
@@ -377,7 +385,8 @@ namespace Servers
             var action = Rules.ShiftOperations.TryGetValue(request.Command, out var a) ? a : "Info";
             var result = Rules.ShiftOk;
             var began = false;
-            if (action == "Car" && driver.Shift == null)
+            // A car or a state set with no open shift begins one.
+            if ((action == "Car" || action == "State") && driver.Shift == null)
                 action = "Begin";
             switch (action)
             {
@@ -431,6 +440,7 @@ namespace Servers
             }
             _state.Renumber();
             Answer(driver, ShiftResult(driver, request.Command, result));
+            PushRequeued(driver);
             // A session that opens learns its driver's orders; a driver on shift is offered the free ones.
             if (action == "Open")
                 foreach (var order in _state.Orders.Where(o => o.DriverId == driver.Profile.RID).ToList())
@@ -450,7 +460,6 @@ namespace Servers
         {
             var action = Rules.StopOperations.TryGetValue(request.Operation, out var a) ? a : null;
             var result = Rules.StopOk;
-            var before = _state.StopQueues.Values.Where(q => q.Contains(driver)).SelectMany(q => q).ToList();
             if (driver.Shift == null)
                 result = Rules.StopNotOnShift;
             else if (action == "Join")
@@ -481,9 +490,17 @@ namespace Servers
             _state.Renumber();
             session.Answer(new DataDriverManageStopsResult { Operation = request.Operation, Result = result });
             session.Answer(ShiftResult(driver, Rules.ShiftPushOperation, Rules.ShiftOk));
-            // The others whose place in a queue moved learn their new place.
-            foreach (var other in before.Concat(_state.StopQueues.Values.Where(q => q.Contains(driver)).SelectMany(q => q)).Distinct().Where(d => d != driver))
+            PushRequeued(driver);
+        }
+
+        /// <summary>
+        /// The drivers whose stop queue changed learn their new shift; the one just answered with his is left out.
+        /// </summary>
+        private void PushRequeued(DriverRecord answered)
+        {
+            foreach (var other in _state.Requeued.Where(d => d != answered).ToList())
                 Push(other, ShiftResult(other, Rules.ShiftPushOperation, Rules.ShiftOk));
+            _state.Requeued.Clear();
         }
 
         private void OrderInfo(Session session, DriverRecord driver, DataOrderInfoAcquisition request)
@@ -589,19 +606,22 @@ namespace Servers
                 order.TaximeterCalculations = JsonConvert.SerializeObject(request.TaximeterCalculations, Settings);
             if (request.WaitingDuration != 0)
                 order.AppointmentDuration = request.WaitingDuration;
-            session.Answer(answer);
 
+            // The changed order goes out before the answer, so the app names the new state.
             if (step?.Release ?? false)
             {
                 order.DriverId = 0;
-                _state.Apply(order, Rules.OrderOffered);
+                _state.Apply(order, _state.Offered(order));
                 foreach (var other in OnShift())
                     Push(other, As<DataOrderBroadcastedToDriver>(order));
-                return;
             }
-            if (step?.Close ?? false)
-                _state.Close(order);
-            Push(driver, As<DataOrderBroadcastedToDriver>(order));
+            else
+            {
+                if (step?.Close ?? false)
+                    _state.Close(order);
+                Push(driver, As<DataOrderBroadcastedToDriver>(order));
+            }
+            session.Answer(answer);
         }
 
         private DataUtilitiesResult Utilities(DataUtilitiesQuery request)
@@ -622,7 +642,7 @@ namespace Servers
             if (request.Location != null)
             {
                 // Stops near the place, nearest first.
-                result.AutoStops = _state.Stops.Where(s => s.ACTIVE != 0)
+                result.AutoStops = _state.Stops.Where(s => s.ACTIVE == 0)
                     .Select(s => new { s, d = DispatchState.Distance(request.Location.lat, request.Location.lon, s.GPSLAT, s.GPSLON) })
                     .Where(x => x.d <= Rules.NearestStopsRadius).OrderBy(x => x.d).Select(x => x.s).ToArray();
             }
@@ -718,7 +738,7 @@ namespace Servers
         private const int DispatcherId = 1;
         private const string DispatcherName = "Dispatcher";
 
-        public const string Help = "drivers | orders | stops | new LAT LON PAYMENT STREET HOUSE (a free order) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
+        public const string Help = "drivers | orders | stops | new LAT LON PAYMENT STREET HOUSE (a free order for now, PAYMENT in hundredths) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
 
         /// <summary>
         /// One typed line of the dispatcher; returns what to print.
@@ -735,7 +755,7 @@ namespace Servers
                     case "drivers":
                         return string.Join("\n", _state.Drivers.Select(d => $"{d.Login} rid={d.Profile.RID} sign={d.Profile.DRVSIGN} active={d.Profile.ACTIVE} online={_sessions.ContainsKey(d)} shift={(d.Shift == null ? "-" : $"{d.Shift.RID} {d.Shift.STT} car={d.Shift.CARID} stop={d.Shift.STOPID}/{d.Shift.STOPORDER}")} balance={d.Profile.BALANCE}"));
                     case "orders":
-                        return string.Join("\n", _state.Orders.Select(o => $"{o.OrderId} {o.Stt}/{o.SubStt} driver={o.DriverId} from={o.From?.StreetName} {o.From?.House} pay={o.PlannedPayment} preorder={o.Preorder}"));
+                        return string.Join("\n", _state.Orders.Select(o => $"{o.OrderId} {o.Stt}/{o.SubStt} driver={o.DriverId} from={o.From?.StreetName} {o.From?.House} pay={o.FactPayment} wait={o.FactWait} preorder={o.Preorder}"));
                     case "stops":
                         _state.Renumber();
                         return string.Join("\n", _state.Stops.Select(s => $"{s.RID} {s.NM} cars={s.NUMBEROFCARS}: {string.Join(", ", _state.StopQueues[s.RID].Select(d => d.Login))}"));
@@ -744,8 +764,7 @@ namespace Servers
                         var order = new DataOrder
                         {
                             OrderId = _state.NextOrderId(),
-                            PlannedBegin = DateTime.Now,
-                            PlannedPayment = int.Parse(words[3]),
+                            FactPayment = int.Parse(words[3]),
                             Source = OrderSources.Phone,
                             From = new ObjectPointFrom { Coordinates = new WelviRex.Point(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture)), StreetName = words.ElementAtOrDefault(4), House = words.ElementAtOrDefault(5) },
                         };
@@ -765,6 +784,7 @@ namespace Servers
                         _state.Apply(order, Rules.OrderAppointed);
                         _state.LeaveStop(driver);
                         Push(driver, As<DataOrderAppointedToDriver>(order));
+                        PushRequeued(null);
                         foreach (var other in OnShift().Where(d => d != driver))
                             Push(other, As<DataOrderBroadcastedToDriver>(order));
                         return $"order {order.OrderId} appointed to {driver.Login}";
@@ -836,7 +856,7 @@ namespace Servers
                 Push(driver, withdrawn);
             }
             order.DriverId = 0;
-            _state.Apply(order, Rules.OrderOffered);
+            _state.Apply(order, _state.Offered(order));
             var drivers = OnShift().ToList();
             foreach (var d in drivers)
                 Push(d, As<DataOrderBroadcastedToDriver>(order));
