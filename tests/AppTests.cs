@@ -77,13 +77,7 @@ namespace BradeLin.Tests
 
         public static bool WaitFor(Func<bool> condition, int milliseconds = 8000)
         {
-            for (var waited = 0; waited < milliseconds; waited += 50)
-            {
-                if (condition())
-                    return true;
-                Thread.Sleep(50);
-            }
-            return condition();
+            return Phone.WaitFor(condition, milliseconds);
         }
     }
 
