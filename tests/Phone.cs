@@ -131,12 +131,19 @@ namespace BradeLin.Tests
             Page(ActivityDesktop.PageNumbers.Status);
             if (BradeLin.Common.SessionData.I?.IsOnShift == true)
                 return;
+            // The phone knows where it is (near Maidan), so the app's own join of the nearest stop runs at once.
+            AndroidHost.FeedLocation(50.4476, 30.5226, 0);
             Tap(Text(Resource.String.desk_lbl_DrvStatus) + ":");
             // "Start a shift?", or the car dialog with the default car chosen for a driver with more than one.
             string yes = "\"" + Text(Resource.String.generic_yes) + "\"", accept = "\"" + Text(Resource.String.sAccept) + "\"";
             WaitFor(() => Describe().Text.Contains(yes) || Describe().Text.Contains(accept));
             Tap(Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
+            // The app asks whether to stand on the nearest stop: not now.
+            var ask = Text(Resource.String.AutoStayOnStop).Split('{')[0];
+            if (WaitFor(() => Describe().Text.Contains(ask), 5000))
+                while (WaitFor(() => Describe().Text.Contains(ask), 1000))
+                    Tap("button \"" + Text(Resource.String.generic_no) + "\"");
         }
     }
 
@@ -173,6 +180,44 @@ namespace BradeLin.Tests
         {
             AndroidHost.Output = _before;
             base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>
+    /// Another driver (N from drivers.json) signed in to the in-process dispatch server on a socket of his own, through the
+    /// app's SocketClient; what the server sends him is kept in Received.
+    /// </summary>
+    public sealed class OtherDriver : IDisposable
+    {
+        private readonly global::SolvoTia.SocketClient _client = new global::SolvoTia.SocketClient();
+
+        public readonly System.Collections.Concurrent.ConcurrentQueue<string> Received = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public OtherDriver(int index)
+        {
+            var driver = Phone.Driver(index);
+            _client.DataProcessor = m => { Received.Enqueue(m.Data); return null; };
+            _client.Start(new EvbeBexServerCenter.TaxiService { ServerAddress = "127.0.0.1", ServerPort = AppHost.Dispatch.Port.ToString() }, 2000);
+            _client.SendMessageAuthentication(new WelviRex.Xchg.DataDriverAuthentication { Login = (string)driver["Login"], PasswordSeed = "seed", PasswordHash = MelneRia.PasswordUtils.GetHash((string)driver["Password"], "seed"), ProviderId = Global.I?.Service?.Id.ToString() });
+            WaitFor<WelviRex.Xchg.DataDriverAuthenticationResult>(a => a.Result == WelviRex.Xchg.DriverAuthenticationResult.Success);
+        }
+
+        /// <summary>Waits for a message of the type that fulfils the condition.</summary>
+        public T WaitFor<T>(Func<T, bool> condition)
+        {
+            var found = default(T);
+            Assert.True(Phone.WaitFor(() => Received.Any(d => d.Contains("\"" + typeof(T).Name.Substring(4) + "\"") && condition(found = Newtonsoft.Json.JsonConvert.DeserializeObject<T>(d)))), "nothing like " + typeof(T).Name + " among: " + string.Join("\n", Received));
+            return found;
+        }
+
+        public void Send(object data)
+        {
+            _client.SendMessage(data, WelviRex.Xchg.MessageClasses.Mandatory);
+        }
+
+        public void Dispose()
+        {
+            _client.Stop(true);
         }
     }
 }

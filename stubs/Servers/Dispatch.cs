@@ -192,8 +192,9 @@ namespace Servers
                             break;
                         case Tags.DriverCommand:
                             var command = JsonConvert.DeserializeObject<DataDriverCommand>(message.Data);
-                            if (command.RelationType != null)
-                                driver.Relations[command.OrderId] = command.RelationType;
+                            // The driver's relation to the order's client comes back with the order.
+                            foreach (var order in _state.Orders.Concat(_state.Archive).Where(o => command.Command == DriverCommands.SetDriverClientRelations && o.OrderId == command.OrderId && o.DriverId == driver.Profile.RID))
+                                order.DriverClientRelation = command.RelationType;
                             session.Answer(new DataDriverCommandResult { Result = Rules.DriverCommandOk });
                             break;
                         case Tags.DriverParameters:
@@ -572,6 +573,13 @@ namespace Servers
                 order = new DataOrder { OrderId = _state.NextOrderId(), DriverId = driver.Profile.RID, ByDriver = true, Source = OrderSources.Driver, CarClass = request.NewOrder.CarClass, UseTaximeter = request.NewOrder.UseTaximeter, PlannedBegin = DateTime.Now, FactBegin = DateTime.Now, Acquired = DateTime.Now, From = request.NewOrder.StartPoint == null ? null : new ObjectPointFrom { Coordinates = request.NewOrder.StartPoint } };
                 _state.Apply(order, Rules.OwnOrder);
                 _state.Orders.Add(order);
+                if (order.UseTaximeter)
+                {
+                    // The order reaches the driver first, then its calculation starts: the app
+                    // opens the taximeter on that change.
+                    Push(driver, As<DataOrderBroadcastedToDriver>(order));
+                    _state.Apply(order, Rules.OwnOrderCalculation);
+                }
                 _state.LeaveStop(driver);
                 answer.OrderId = order.OrderId;
             }
@@ -591,21 +599,24 @@ namespace Servers
                     return;
                 }
             }
-            if (step != null)
+            // The fare the command names (an own order's billing fare too), else on a paying step the
+            // taximeter's result, what its screen showed.
+            var payment = request.FactPayment != 0 || !(step?.Pay ?? false) ? request.FactPayment : (int)Math.Round(request.TaximeterCalculations?.Last?.TotalCostToCalc ?? 0);
+            if ((step?.Pay ?? false) || payment != 0)
             {
-                if (step.Pay || request.FactPayment != 0)
-                {
-                    order.FactPayment = request.FactPayment != 0 ? request.FactPayment : order.FactPayment;
-                    order.FactDistance = request.FactDistance != 0 ? request.FactDistance : order.FactDistance;
-                    order.FactDuration = request.FactDuration != 0 ? request.FactDuration : order.FactDuration;
-                    order.FactWait = request.FactWait != 0 ? request.FactWait : order.FactWait;
-                }
-                _state.Apply(order, step);
+                order.FactPayment = payment != 0 ? payment : order.FactPayment;
+                order.FactDistance = request.FactDistance != 0 ? request.FactDistance : order.FactDistance;
+                order.FactDuration = request.FactDuration != 0 ? request.FactDuration : order.FactDuration;
+                order.FactWait = request.FactWait != 0 ? request.FactWait : order.FactWait;
             }
+            if (step != null)
+                _state.Apply(order, step);
             if (request.TaximeterCalculations != null)
                 order.TaximeterCalculations = JsonConvert.SerializeObject(request.TaximeterCalculations, Settings);
             if (request.WaitingDuration != 0)
                 order.AppointmentDuration = request.WaitingDuration;
+            if (step?.Silent ?? false)
+                return;
 
             // The changed order goes out before the answer, so the app names the new state.
             if (step?.Release ?? false)
@@ -660,7 +671,7 @@ namespace Servers
         private bool Visible(DriverChatMessage message, DriverRecord driver)
         {
             var rid = driver.Profile.RID;
-            return message.DriverFromId == rid || message.DriverToId == rid || message.DriverToId == 0 && message.UserToId == 0 && message.DriverFromId == 0;
+            return message.DriverFromId == rid || message.DriverToId == rid || message.DriverToId == 0 && message.UserToId <= 0;
         }
 
         private HashSet<string> ReadBy(DriverRecord driver)
@@ -695,13 +706,17 @@ namespace Servers
                     message.DriverFromName = $"{driver.Profile.DRVSIGN} {driver.Profile.FIRSTNM}";
                     message.DriverToId = recipient?.Profile.RID ?? 0;
                     message.DriverToName = recipient == null ? null : $"{recipient.Profile.DRVSIGN} {recipient.Profile.FIRSTNM}";
+                    // Without a call sign a line (an SOS too) is to everyone, the app's "All" (a user below 0); a call-back request is to the dispatcher.
+                    var callBack = message.MessageType == MessageType.DriverSOSMessage && JsonConvert.DeserializeObject<SOSDataBlock>(message.MessageText).RequestCall;
+                    message.UserToId = recipient != null ? 0 : callBack ? DispatcherId : -1;
+                    message.UserToName = callBack ? DispatcherName : null;
                     _state.Chat.Add(message);
                     read.Add(message.MessageId.ToString());
                     result.TodayMessagesAddNew = true;
                     result.TodayMessagesUnreaded = new[] { message };
-                    if (recipient != null)
-                        Push(recipient, new DataDriverChatDataAcquisitionResult { Result = Rules.ChatOk, TodayMessagesAddNew = true, TodayMessagesUnreaded = new[] { message } });
-                    else
+                    foreach (var other in recipient != null ? new[] { recipient } : _sessions.Keys.Where(d => d != driver && Visible(message, d)).ToArray())
+                        Push(other, new DataDriverChatDataAcquisitionResult { Result = Rules.ChatOk, TodayMessagesAddNew = true, TodayMessagesUnreaded = new[] { message } });
+                    if (recipient == null)
                         Console.WriteLine($"CHAT from {driver.Login} ({message.MessageType}): {message.MessageText}");
                 }
             }
@@ -730,6 +745,10 @@ namespace Servers
 
         #region dispatcher
 
+        /// <summary>The dispatcher as a chat user.</summary>
+        private const int DispatcherId = 1;
+        private const string DispatcherName = "Dispatcher";
+
         public const string Help = "drivers | orders | stops | new LAT LON PAYMENT STREET HOUSE (a free order for now, PAYMENT in hundredths) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
 
         /// <summary>
@@ -757,6 +776,7 @@ namespace Servers
                         {
                             OrderId = _state.NextOrderId(),
                             FactPayment = int.Parse(words[3]),
+                            UseTaximeter = _state.Service.Parameters?.UseTaximeter ?? false,
                             Source = OrderSources.Phone,
                             From = new ObjectPointFrom { Coordinates = new WelviRex.Point(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture)), StreetName = words.ElementAtOrDefault(4), House = words.ElementAtOrDefault(5) },
                         };
@@ -790,13 +810,14 @@ namespace Servers
                         var driver = _state.DriverById(order.DriverId);
                         foreach (var d in driver != null ? new[] { driver } : OnShift())
                             Push(d, cancelled);
+                        _state.Apply(order, Rules.OrderArchivedCancelled);
                         _state.Close(order);
                         return $"order {order.OrderId} cancelled";
                     }
                     case "chat":
                     {
                         var to = words[1] == "*" ? null : DriverOf(words, 1);
-                        var message = new DriverChatMessage { MessageId = _state.NextChatId(), Created = DateTime.Now, MessageType = Rules.DispatcherMessageType, MessageText = string.Join(" ", words.Skip(2)), UserFromId = 1, UserFromName = "Dispatcher", DriverToId = to?.Profile.RID ?? 0, DriverToName = to?.Profile.FIRSTNM };
+                        var message = new DriverChatMessage { MessageId = _state.NextChatId(), Created = DateTime.Now, MessageType = Rules.DispatcherMessageType, MessageText = string.Join(" ", words.Skip(2)), UserFromId = DispatcherId, UserFromName = DispatcherName, DriverToId = to?.Profile.RID ?? 0, DriverToName = to?.Profile.FIRSTNM };
                         _state.Chat.Add(message);
                         foreach (var d in to != null ? new[] { to } : _state.Drivers.ToArray())
                             Push(d, new DataDriverChatDataAcquisitionResult { Result = Rules.ChatOk, TodayMessagesAddNew = true, TodayMessagesUnreaded = new[] { message } });
@@ -809,7 +830,7 @@ namespace Servers
                         driver.Profile.BALANCE += amount;
                         var details = string.Join(" ", words.Skip(3));
                         _state.Calcs.Add(new CalcRecord { Login = driver.Login, Calc = new DataDriverCalc { OperDateTime = DateTime.Now, BalanceAddition = amount, BalanceAfter = driver.Profile.BALANCE, BonusesAfter = driver.Profile.BONUSES, Description = details, DriverShiftId = driver.Shift?.RID ?? 0, OperType = amount >= 0 ? DriverCalculationOperation.Acquisition : DriverCalculationOperation.Spending, OperSource = DriverCalculationSource.BalanceCorrection } });
-                        Push(driver, new DataServerMessage { Type = ServerMessageTypes.DriverBalanceChange, Values = new Dictionary<ServerMessageValues, string> { { ServerMessageValues.BalanceAddition, amount.ToString() }, { ServerMessageValues.Description, details } } });
+                        Push(driver, new DataServerMessage { Type = ServerMessageTypes.DriverBalanceChange, Values = new Dictionary<ServerMessageValues, string> { { ServerMessageValues.BalanceAddition, (amount / 100d).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) }, { ServerMessageValues.Description, details } } });
                         return $"{driver.Login} balance {driver.Profile.BALANCE}";
                     }
                     case "activate":
