@@ -70,10 +70,15 @@ namespace BradeLin.Tests
         /// <summary>The current order's card opens ActivityCommandsOrder; the command tile with the label is tapped.</summary>
         private static void Command(string street, int text)
         {
-            Phone.Desktop();
-            Phone.Page(ActivityDesktop.PageNumbers.Status);
-            Phone.Tap("5, " + street);
-            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityCommandsOrder), Phone.Describe().Text);
+            // A server's popup may take the first tap: the card is tapped again then.
+            for (var i = 0; i < 3 && !(AndroidHost.Top is ActivityCommandsOrder); i++)
+            {
+                Phone.Desktop();
+                Phone.Page(ActivityDesktop.PageNumbers.Status);
+                Phone.Tap("5, " + street);
+                Phone.WaitFor(() => AndroidHost.Top is ActivityCommandsOrder, 5000);
+            }
+            Assert.True(AndroidHost.Top is ActivityCommandsOrder, Phone.Describe().Text);
             // The tile's icon, printed just before its label.
             Screen.Tap(Phone.Find(Phone.Text(text)) - 1);
         }
