@@ -57,8 +57,9 @@ namespace BradeLin.Tests
         /// <summary>The number of the first item whose printed line holds the text (a view's text, a dialog button), as `tap N` takes it.</summary>
         public static int Find(string text)
         {
-            WaitForText(text);
-            var n = Describe().Text.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\].*" + Regex.Escape(text))).FirstOrDefault(m => m.Success);
+            // The number is read from the same printout that showed the text (a list may be rebuilt in between).
+            Match n = null;
+            WaitFor(() => (n = Describe().Text.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\].*" + Regex.Escape(text))).FirstOrDefault(m => m.Success)) != null);
             Assert.True(n != null, "no item \"" + text + "\" on: " + Describe().Text);
             return int.Parse(n.Groups[1].Value);
         }
