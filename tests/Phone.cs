@@ -139,11 +139,13 @@ namespace BradeLin.Tests
             WaitFor(() => Describe().Text.Contains(yes) || Describe().Text.Contains(accept));
             Tap(Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
-            // The app asks whether to stand on the nearest stop: not now.
+            // The app asks once whether to stand on the nearest stop: not now.
             var ask = Text(Resource.String.AutoStayOnStop).Split('{')[0];
             if (WaitFor(() => Describe().Text.Contains(ask), 5000))
-                while (WaitFor(() => Describe().Text.Contains(ask), 1000))
-                    Tap("button \"" + Text(Resource.String.generic_no) + "\"");
+            {
+                Tap("button \"" + Text(Resource.String.generic_no) + "\"");
+                Assert.False(WaitFor(() => Describe().Text.Contains(ask), 2000), "asked again: " + Describe().Text);
+            }
         }
     }
 

@@ -75,6 +75,24 @@ namespace BradeLin.Tests
             }
         }
 
+        /// <summary>A shift begun before the phone has a fix and ended, then one begun where it knows its place: the nearest stop is asked about once (Phone.OnShift).</summary>
+        [Fact]
+        public void AnEndedShiftDoesNotAskAboutTheNearestStopInTheNext()
+        {
+            Phone.Desktop();
+            EndShift();
+            try
+            {
+                TakeShift(Phone.Driver()["Cars"][0]);
+                EndShift();
+                Phone.OnShift();
+            }
+            finally
+            {
+                EndShift();
+            }
+        }
+
         [Fact]
         public void JoinAStopFromItsMenuAndLeaveByRun()
         {

@@ -78,9 +78,10 @@ namespace BradeLin.SolvoTia.Processors
 								{
 									bool imessage = false;
 									// Tries once a second, at most 30 times. It stops early once
-									// the shift leaves NotWork or gets a stand (STOPID != 0). The
-									// status message is shown only on the first pass.
-									for (var i = 0; _queryData.Shift.STT == DriverShiftStt.NotWork && _queryData.Shift.STOPID == 0 && i < 30; i++)
+									// the session's shift is no longer this one, leaves NotWork or
+									// gets a stand (STOPID != 0). The status message is shown only
+									// on the first pass.
+									for (var i = 0; SessionData.I?.Shift?.RID == _queryData.Shift.RID && SessionData.I?.Shift?.STT == DriverShiftStt.NotWork && SessionData.I?.Shift?.STOPID == 0 && i < 30; i++)
 									{
 										if (Global.I?.Location?.CurrentLocationAvailable == true)
 										{
