@@ -43,10 +43,10 @@ namespace BradeLin.Tests
             return int.Parse(Regex.Match(Phone.Dispatcher("new 50.4480 30.5230 " + payment + " " + street + " 5"), @"order (\d+)").Groups[1].Value);
         }
 
-        /// <summary>The dispatcher's `orders` line of the order ("" once it is archived).</summary>
-        private static string OrdersLine(int id)
+        /// <summary>The dispatcher's `orders` line of the order ("" once it is archived), or of another list (`archive`).</summary>
+        private static string OrdersLine(int id, string list = "orders")
         {
-            return Phone.Dispatcher("orders").Split('\n').FirstOrDefault(l => l.StartsWith(id + " ")) ?? "";
+            return Phone.Dispatcher(list).Split('\n').FirstOrDefault(l => l.StartsWith(id + " ")) ?? "";
         }
 
         private static string State(OrderStt stt, OrderSubStt subStt)
@@ -139,13 +139,15 @@ namespace BradeLin.Tests
 
             Step(id, Resource.String.ymsg_order_status__client_in_car, OrderStt.InProgress, OrderSubStt.InProgressWithClient);
 
-            // Closed with the amount the driver types: archived at the dispatcher, the card shows it completed.
+            // Closed with the amount the driver types: archived at the dispatcher with it; the app tells the order completed and lets it go.
             Command("Chainstreet", Resource.String.CommandsCloseOrder);
             TypeOnceShown<UIFloatNumberEditBox>("120.5");
             Phone.Tap(Phone.Text(Resource.String.ApplyButton));
             Phone.Tap(Phone.Text(Resource.String.generic_yes));
             Assert.True(Phone.WaitFor(() => OrdersLine(id) == ""), OrdersLine(id));
-            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id && SessionData.I.CurrentOrder.Complete() && SessionData.I.CurrentOrder.FactPayment == 12050));
+            Assert.Contains(" pay=12050 ", OrdersLine(id, "archive"));
+            Phone.WaitForText(string.Format(Phone.Text(Resource.String.OrderNotBelongToDriver2), "5, Chainstreet", Phone.Text(Resource.String.txt_data_state_completed)));
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder == null));
             Phone.Desktop();
         }
     }

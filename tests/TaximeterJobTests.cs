@@ -141,7 +141,8 @@ namespace BradeLin.Tests
             {
                 Phone.Desktop();
                 Phone.Page(ActivityDesktop.PageNumbers.OwnOrders);
-                Phone.WaitForText("85.50 UAH");
+                if (id == fixedFare)
+                    Phone.WaitForText("85.50 UAH");
                 Screen.Tap(Phone.Find("\"" + id + "\"") - 1);
                 Phone.Tap(Phone.Text(Resource.String.menu_item_orders_own_dispatch_order_finish));
                 Assert.True(Phone.WaitFor(() => OrdersLine(id) == ""), OrdersLine(id));

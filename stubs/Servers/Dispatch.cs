@@ -626,12 +626,17 @@ namespace Servers
                 foreach (var other in OnShift())
                     Push(other, As<DataOrderBroadcastedToDriver>(order));
             }
-            else
+            else if (step?.Close ?? false)
             {
-                if (step?.Close ?? false)
-                    _state.Close(order);
-                Push(driver, As<DataOrderBroadcastedToDriver>(order));
+                // A closed order is withdrawn from its driver in the state of its closure; the
+                // archive keeps the closing step's state.
+                var closed = As<DataOrderDisappointedFromDriver>(order);
+                _state.Apply(closed, Rules.OrderClosed);
+                _state.Close(order);
+                Push(driver, closed);
             }
+            else
+                Push(driver, As<DataOrderBroadcastedToDriver>(order));
             session.Answer(answer);
         }
 
@@ -749,7 +754,7 @@ namespace Servers
         private const int DispatcherId = 1;
         private const string DispatcherName = "Dispatcher";
 
-        public const string Help = "drivers | orders | stops | new LAT LON PAYMENT STREET HOUSE (a free order for now, PAYMENT in hundredths) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
+        public const string Help = "drivers | orders | archive | stops | new LAT LON PAYMENT STREET HOUSE (a free order for now, PAYMENT in hundredths) | offer ORDER | assign ORDER LOGIN | cancel ORDER | chat LOGIN|* TEXT | message LOGIN AMOUNT TEXT (balance change) | activate LOGIN | quit";
 
         /// <summary>
         /// One typed line of the dispatcher; returns what to print.
@@ -766,7 +771,8 @@ namespace Servers
                     case "drivers":
                         return string.Join("\n", _state.Drivers.Select(d => $"{d.Login} rid={d.Profile.RID} sign={d.Profile.DRVSIGN} active={d.Profile.ACTIVE} online={_sessions.ContainsKey(d)} shift={(d.Shift == null ? "-" : $"{d.Shift.RID} {d.Shift.STT} car={d.Shift.CARID} stop={d.Shift.STOPID}/{d.Shift.STOPORDER}")} balance={d.Profile.BALANCE}"));
                     case "orders":
-                        return string.Join("\n", _state.Orders.Select(o => $"{o.OrderId} {o.Stt}/{o.SubStt} driver={o.DriverId} from={o.From?.StreetName} {o.From?.House} pay={o.FactPayment} wait={o.FactWait} preorder={o.Preorder}"));
+                    case "archive":
+                        return string.Join("\n", (words[0] == "orders" ? _state.Orders : _state.Archive).Select(o => $"{o.OrderId} {o.Stt}/{o.SubStt} driver={o.DriverId} from={o.From?.StreetName} {o.From?.House} pay={o.FactPayment} wait={o.FactWait} preorder={o.Preorder}"));
                     case "stops":
                         _state.Renumber();
                         return string.Join("\n", _state.Stops.Select(s => $"{s.RID} {s.NM} cars={s.NUMBEROFCARS}: {string.Join(", ", _state.StopQueues[s.RID].Select(d => d.Login))}"));

@@ -71,6 +71,9 @@ namespace Servers
         public OrderStep OrderCancelled = new OrderStep();
         /// <summary>The state a cancelled order is archived in.</summary>
         public OrderStep OrderArchivedCancelled = new OrderStep();
+        /// <summary>The state in which a closed order is withdrawn from its driver: a closing one (the app's
+        /// OrdersHelper.EventType gives Closure), so the app tells it completed and puts him on a stop.</summary>
+        public OrderStep OrderClosed = new OrderStep();
         public OrderStep OwnOrder = new OrderStep();
         /// <summary>An own order with the taximeter once it has reached the driver: its calculation starts.</summary>
         public OrderStep OwnOrderCalculation = new OrderStep();
