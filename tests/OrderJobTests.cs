@@ -139,7 +139,9 @@ namespace BradeLin.Tests
 
             Step(id, Resource.String.ymsg_order_status__client_in_car, OrderStt.InProgress, OrderSubStt.InProgressWithClient);
 
-            // Closed with the amount the driver types: archived at the dispatcher with it; the app tells the order completed and lets it go.
+            // Closed with the amount the driver types: archived at the dispatcher with it; the app tells the order completed,
+            // lets it go and, knowing where it is, asks about the nearest stop.
+            AndroidHost.FeedLocation(50.4480, 30.5230, 0);
             Command("Chainstreet", Resource.String.CommandsCloseOrder);
             TypeOnceShown<UIFloatNumberEditBox>("120.5");
             Phone.Tap(Phone.Text(Resource.String.ApplyButton));
@@ -148,6 +150,7 @@ namespace BradeLin.Tests
             Assert.Contains(" pay=12050 ", OrdersLine(id, "archive"));
             Phone.WaitForText(string.Format(Phone.Text(Resource.String.OrderNotBelongToDriver2), "5, Chainstreet", Phone.Text(Resource.String.txt_data_state_completed)));
             Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder == null));
+            Phone.NoStop();
             Phone.Desktop();
         }
     }

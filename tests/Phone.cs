@@ -139,7 +139,12 @@ namespace BradeLin.Tests
             WaitFor(() => Describe().Text.Contains(yes) || Describe().Text.Contains(accept));
             Tap(Describe().Text.Contains(yes) ? yes : accept);
             Assert.True(WaitFor(() => BradeLin.Common.SessionData.I?.IsOnShift == true), "no shift: " + Describe().Text);
-            // The app asks whether to stand on the nearest stop: not now.
+            NoStop();
+        }
+
+        /// <summary>The app asks whether to stand on the nearest stop (a shift begun, an order closed): not now.</summary>
+        public static void NoStop()
+        {
             var ask = Text(Resource.String.AutoStayOnStop).Split('{')[0];
             if (WaitFor(() => Describe().Text.Contains(ask), 5000))
                 while (WaitFor(() => Describe().Text.Contains(ask), 1000))

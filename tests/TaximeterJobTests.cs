@@ -147,6 +147,7 @@ namespace BradeLin.Tests
                 Phone.Tap(Phone.Text(Resource.String.menu_item_orders_own_dispatch_order_finish));
                 Assert.True(Phone.WaitFor(() => OrdersLine(id) == ""), OrdersLine(id));
             }
+            Phone.NoStop();
             Phone.Desktop();
         }
     }
