@@ -90,6 +90,9 @@ namespace BradeLin.Tests
             Phone.Type<UINameEditBox>("AA1818KK");
             Phone.Type<UINumberEditBox>("2017");
             TapButton(Resource.String.ButtonRegistration);
+            // A tap while the page still turns is not taken: the button is tapped again then.
+            if (!Phone.WaitFor(() => Phone.Describe().Text.Contains("button \"" + Phone.Text(Resource.String.generic_yes) + "\""), 5000))
+                TapButton(Resource.String.ButtonRegistration);
             TapDialog(Resource.String.generic_yes);
 
             // The stand-in's answer (waiting for the moderator), named; then the driver waits for activation.
