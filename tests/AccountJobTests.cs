@@ -24,29 +24,17 @@ namespace BradeLin.Tests
 
         private static void TapDialog(int id) => Phone.Tap("button \"" + Phone.Text(id) + "\"");
 
-        private static void Command(string image)
-        {
-            var commands = "UIButton \"" + Phone.Text(Resource.String.desk_CommandsMenu) + "\"";
-            // Back on another desktop page turns to the Status page, which holds Commands.
-            if (!Phone.Describe().Text.Contains(commands))
-                AndroidHost.Back();
-            Phone.Tap(commands);
-            Phone.Tap("image " + image);
-        }
-
         /// <summary>Commands → Settings, turned to the page with the title.</summary>
         private static void Settings(int title)
         {
-            Command("button_command_settings");
+            Phone.Command(Resource.String.settings);
             Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivitySettings), "no settings: " + Phone.Describe().Text);
-            var header = "UIViewPagerPageHeader \"" + Phone.Text(title) + "\"";
-            for (var i = 0; i < 12 && !Phone.WaitFor(() => Phone.Describe().Text.Contains(header), 500); i++)
-                Phone.Tap("image ic_arrow_right_black_24dp");
+            Phone.Pager(Phone.Text(title));
         }
 
         private static void SignOut()
         {
-            Command("button_exit");
+            Phone.Command(Resource.String.end);
             Phone.Tap("UITextView \"" + Phone.Text(Resource.String.end) + "\"");
             TapDialog(Resource.String.generic_yes);
             // The screens close one by one down to the splash, which opens sign-in again.
@@ -175,7 +163,7 @@ namespace BradeLin.Tests
         {
             Phone.Desktop();
             var phone = Common.ServiceSettings.I.DispatchPhones.First();
-            Command("button_command_contacting");
+            Phone.Command(Resource.String.contacting);
             Phone.Tap(phone);
             Assert.True(Phone.WaitFor(() => { lock (AndroidHost.OutsideIntents) return AndroidHost.OutsideIntents.Any(i => i.Action == Intent.ActionCall && i.Data?.ToString() == "tel:" + phone); }), "no call");
             Phone.Desktop();

@@ -24,9 +24,7 @@ namespace BradeLin.Tests
         /// <summary>Commands, the Orders tile (its icon, the item before its label), then the entry of its menu.</summary>
         private static void OrdersMenu(int entry)
         {
-            Phone.Tap(Quoted(Resource.String.desk_CommandsMenu));
-            Phone.WaitFor(() => AndroidHost.Top is Desktop.ActivityCommandsStatus);
-            Screen.Tap(Phone.Find(Quoted(Resource.String.CDOrders)) - 1);
+            Phone.Command(Resource.String.CDOrders);
             Phone.Tap(Quoted(entry));
             Phone.Tap(Quoted(Resource.String.MENU_LBL_ARCHIVE_ORDERS_PERIOD_1D));
         }

@@ -17,20 +17,9 @@ namespace BradeLin.Tests
     [Collection("Jobs 13 enums")]
     public class EnumJobTests
     {
-        /// <summary>Taps the pager's arrow until the page with the title is shown.</summary>
-        private static void Page(string title, string arrow = "ic_arrow_left_black_24dp")
-        {
-            for (var i = 0; i < 10 && !Phone.Describe().Text.Contains("UIViewPagerPageHeader \"" + title + "\""); i++)
-            {
-                Phone.Tap(arrow);
-                Thread.Sleep(300);
-            }
-            Phone.WaitForText("UIViewPagerPageHeader \"" + title + "\"");
-        }
-
         private static void BackToStatusPage()
         {
-            Page(Phone.Text(Resource.String.desk_Title), "ic_arrow_right_black_24dp");
+            Phone.Pager(Phone.Text(Resource.String.desk_Title));
         }
 
         [Fact]
@@ -41,7 +30,7 @@ namespace BradeLin.Tests
             Phone.Dispatcher("message " + Phone.Driver()["Login"] + " 0 " + details);
             Assert.True(Phone.WaitFor(() => MelneRia.ConcurrenceUtils.Clone(Common.SessionData.I.LogMessages).Any(m => m.MSGTEXT.Contains(details))), "no log entry");
 
-            Page(Phone.Text(Resource.String.Tab_Messages));
+            Phone.Pager(Phone.Text(Resource.String.Tab_Messages));
             Phone.WaitForText(details);
             Assert.Contains("MessageListItem", Phone.Describe().Text);
             BackToStatusPage();
@@ -57,7 +46,7 @@ namespace BradeLin.Tests
             Phone.WaitForText(line);
             Phone.Desktop();
 
-            Page(Phone.Text(Resource.String.title_Chat));
+            Phone.Pager(Phone.Text(Resource.String.title_Chat));
             Phone.WaitForText(line);
             var own = "own " + Guid.NewGuid().ToString("N").Substring(0, 8);
             Phone.Type<UIMultiLineEditBox>(own);
@@ -78,11 +67,11 @@ namespace BradeLin.Tests
             Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivitySettings), "no settings: " + Phone.Describe().Text);
 
             // The messages page: a row for each message group and pay type, each with its colour.
-            Page(Phone.Text(Resource.String.settings_messages_title), "ic_arrow_right_black_24dp");
+            Phone.Pager(Phone.Text(Resource.String.settings_messages_title));
             var page = Phone.Describe().Text;
             foreach (var row in new[] { Resource.String.title_settings_log_message_from_driver, Resource.String.title_settings_log_message_information, Resource.String.title_settings_log_message_important, Resource.String.title_paytype_bankcard, Resource.String.title_paytype_noncash })
                 Assert.Contains(Phone.Text(row), page);
-            Page(Phone.Text(Resource.String.stringAbout), "ic_arrow_right_black_24dp");
+            Phone.Pager(Phone.Text(Resource.String.stringAbout));
 
             Phone.Desktop();
         }

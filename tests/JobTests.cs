@@ -36,11 +36,6 @@ namespace BradeLin.Tests
     [Collection("Jobs")]
     public class JobTests
     {
-        private static (string Text, IReadOnlyList<object> Items) Describe() { return Phone.Describe(); }
-
-        private static bool WaitFor(Func<bool> condition) { return Phone.WaitFor(condition); }
-
-        private static void SignIn(string login, string password) { Phone.SignIn(login, password); }
 
         [Fact]
         public void SplashLoadsTheServiceListAndOpensSignIn()
@@ -70,21 +65,21 @@ namespace BradeLin.Tests
             var driver = JArray.Parse(File.ReadAllText(Path.Combine(AppHost.ServersData, "drivers.json")))[0];
 
             // An empty login: the app's own check, nothing sent.
-            SignIn("", "x");
-            Assert.True(WaitFor(() => Describe().Text.Contains(Global.ResourceGetString(Resource.String.ActivityLoginWrnEmptyLogin))), "no empty-login check");
+            Phone.SignIn("", "x");
+            Assert.True(Phone.WaitFor(() => Phone.Describe().Text.Contains(Global.ResourceGetString(Resource.String.ActivityLoginWrnEmptyLogin))), "no empty-login check");
 
             // A wrong password: the server's refusal in a dialog, the sign-in screen stays.
-            SignIn((string)driver["Login"], (string)driver["Password"] + "-wrong");
+            Phone.SignIn((string)driver["Login"], (string)driver["Password"] + "-wrong");
             var refusal = Global.ResourceGetString(Resource.String.MsgAuthenticationResultDriverNotAuth);
-            Assert.True(WaitFor(() => Describe().Text.Contains(refusal)), "no refusal: " + Describe().Text);
+            Assert.True(Phone.WaitFor(() => Phone.Describe().Text.Contains(refusal)), "no refusal: " + Phone.Describe().Text);
             Assert.IsType<ActivityLogin>(AndroidHost.Top);
-            var ok = Regex.Match(Describe().Text, @"\[(\d+)\] button ""OK""");
+            var ok = Regex.Match(Phone.Describe().Text, @"\[(\d+)\] button ""OK""");
             Screen.Tap(int.Parse(ok.Groups[1].Value));
 
             // The right password: the desktop on its Status page with the driver's balance, online.
-            SignIn((string)driver["Login"], (string)driver["Password"]);
-            Assert.True(WaitFor(() => AndroidHost.Top is ActivityDesktop && Describe().Text.Contains("UILabelValue")), "desktop did not open: " + Describe().Text);
-            var desktop = Describe().Text;
+            Phone.SignIn((string)driver["Login"], (string)driver["Password"]);
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityDesktop && Phone.Describe().Text.Contains("UILabelValue")), "desktop did not open: " + Phone.Describe().Text);
+            var desktop = Phone.Describe().Text;
             Assert.Contains("UIViewPagerPageHeader \"" + Global.ResourceGetString(Resource.String.desk_Title) + "\"", desktop);
             Assert.Contains("UILabelValue \"" + ((long)driver["Profile"]["BALANCE"] / 100m).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "\"", desktop);
             Assert.Contains("UILabelValue \"" + Global.ResourceGetString(Resource.String.ydrv_shift_status_no_shift___________________online), desktop);

@@ -43,12 +43,6 @@ namespace BradeLin.Tests
             return int.Parse(Regex.Match(Phone.Dispatcher("new 50.4480 30.5230 " + payment + " " + street + " 5"), @"order (\d+)").Groups[1].Value);
         }
 
-        /// <summary>The dispatcher's `orders` line of the order ("" once it is archived), or of another list (`archive`).</summary>
-        private static string OrdersLine(int id, string list = "orders")
-        {
-            return Phone.Dispatcher(list).Split('\n').FirstOrDefault(l => l.StartsWith(id + " ")) ?? "";
-        }
-
         private static string State(OrderStt stt, OrderSubStt subStt)
         {
             return " " + stt + "/" + subStt + " driver=" + DriverId + " ";
@@ -62,7 +56,7 @@ namespace BradeLin.Tests
             Phone.WaitForText((payment / 100) + ".00");
             Phone.Tap("5, " + street);
             Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 5));
-            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), Phone.OrdersLine(id));
             Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id && SessionData.I.CurrentOrder.Stt == OrderStt.DriverReady));
             return id;
         }
@@ -88,7 +82,7 @@ namespace BradeLin.Tests
         {
             Command("Chainstreet", tile);
             then?.Invoke();
-            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(State(stt, subStt))), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id).Contains(State(stt, subStt))), Phone.OrdersLine(id));
             Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.Stt == stt && SessionData.I.CurrentOrder.SubStt == subStt));
         }
 
@@ -121,7 +115,7 @@ namespace BradeLin.Tests
 
             // An order for now: the assignment offers arrival times; one confirms it.
             Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 3));
-            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), Phone.OrdersLine(id));
             Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id && SessionData.I.CurrentOrder.AppointmentDuration == 3));
 
             Withdraw(id);
@@ -140,7 +134,7 @@ namespace BradeLin.Tests
             Command("Chainstreet", Resource.String.IdlingMinutesLabel);
             TypeOnceShown<UINumberEditBox>("7");
             Phone.Tap(Phone.Text(Resource.String.ApplyButton));
-            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(" wait=420 ")), OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id).Contains(" wait=420 ")), Phone.OrdersLine(id));
 
             Step(id, Resource.String.ymsg_order_status__client_in_car, OrderStt.InProgress, OrderSubStt.InProgressWithClient);
 
@@ -151,8 +145,8 @@ namespace BradeLin.Tests
             TypeOnceShown<UIFloatNumberEditBox>("120.5");
             Phone.Tap(Phone.Text(Resource.String.ApplyButton));
             Phone.Tap(Phone.Text(Resource.String.generic_yes));
-            Assert.True(Phone.WaitFor(() => OrdersLine(id) == ""), OrdersLine(id));
-            Assert.Contains(" pay=12050 ", OrdersLine(id, "archive"));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id) == ""), Phone.OrdersLine(id));
+            Assert.Contains(" pay=12050 ", Phone.OrdersLine(id, "archive"));
             Phone.WaitForText(string.Format(Phone.Text(Resource.String.OrderNotBelongToDriver2), "5, Chainstreet", Phone.Text(Resource.String.txt_data_state_completed)));
             Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder == null));
             Phone.NoStop();

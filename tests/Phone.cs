@@ -126,6 +126,29 @@ namespace BradeLin.Tests
             AndroidHost.Invoke(() => (AndroidHost.Top as ActivityDesktop)?.SetPage(page));
         }
 
+        /// <summary>Pages the open pager (desktop, settings) with its arrows until its header starts with the title.</summary>
+        public static void Pager(string title)
+        {
+            for (var i = 0; i < 20 && !Describe().Text.Contains("PageHeader \"" + title); i++)
+                Tap(i < 10 ? "ic_arrow_right" : "ic_arrow_left");
+            WaitForText("PageHeader \"" + title);
+        }
+
+        /// <summary>The desktop's Commands, then the tile with the caption (its icon, the item before the caption, takes the tap).</summary>
+        public static void Command(int caption)
+        {
+            Desktop();
+            Page(ActivityDesktop.PageNumbers.Status);
+            Tap("UIButton \"" + Text(Resource.String.desk_CommandsMenu) + "\"");
+            Screen.Tap(Find("\"" + Text(caption) + "\"") - 1);
+        }
+
+        /// <summary>The dispatcher's `orders` line of the order ("" once it is archived), or its line of another list (`archive`).</summary>
+        public static string OrdersLine(int id, string list = "orders")
+        {
+            return Dispatcher(list).Split('\n').FirstOrDefault(l => l.StartsWith(id + " ")) ?? "";
+        }
+
         /// <summary>Begins driver1's shift from the Status tile, as a user does (with the car the dialog offers first), unless one is open; the desktop stays on Status.</summary>
         public static void OnShift()
         {

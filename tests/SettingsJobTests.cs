@@ -18,19 +18,9 @@ namespace BradeLin.Tests
     {
         private static string T(int id) { return Phone.Text(id); }
 
-        /// <summary>Pages the open pager with its arrows until its header starts with the title.</summary>
-        private static void Page(string title)
-        {
-            for (var i = 0; i < 20 && !Phone.Describe().Text.Contains("PageHeader \"" + title); i++)
-                Phone.Tap(i < 10 ? "ic_arrow_right" : "ic_arrow_left");
-            Phone.WaitForText("PageHeader \"" + title);
-        }
-
         private static void OpenSettings()
         {
-            Phone.Desktop();
-            Phone.Tap(T(Resource.String.commands));
-            Screen.Tap(Phone.Find(T(Resource.String.settings)) - 1);
+            Phone.Command(Resource.String.settings);
             Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivitySettings), Phone.Describe().Text);
         }
 
@@ -46,7 +36,7 @@ namespace BradeLin.Tests
             Phone.Desktop();
             Phone.OnShift();
             AndroidHost.FeedLocation(50.4476, 30.5226, 0);
-            Page(T(Resource.String.CDOrders));
+            Phone.Pager(T(Resource.String.CDOrders));
             Phone.Tap(T(Resource.String.sFilter));
             Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityFilterSettings), Phone.Describe().Text);
             if (Box(T(Resource.String.stringSettingsFilterEnabled)) != (filter ? "x" : " "))
@@ -55,7 +45,7 @@ namespace BradeLin.Tests
                 Phone.Tap(T(Resource.String.stringSettingsFilterShowUnsuitable));
             Phone.Type<UINumberEditBox>("100");
             Phone.Type<UIFloatNumberEditBox>("1");
-            Page(T(Resource.String.capture_title));
+            Phone.Pager(T(Resource.String.capture_title));
             if (Box(T(Resource.String.capture_enable)) != (capture ? "x" : " "))
                 Phone.Tap(T(Resource.String.capture_enable));
             Phone.Type<UIFloatNumberEditBox>("1");
@@ -72,9 +62,9 @@ namespace BradeLin.Tests
         /// <summary>On the open settings: the automation choice after an order and the default car (the box's number).</summary>
         private static void Choose(string choice, string carBox)
         {
-            Page(T(Resource.String.LabelAutomation));
+            Phone.Pager(T(Resource.String.LabelAutomation));
             Phone.Tap(choice);
-            Page(T(Resource.String.stringCars));
+            Phone.Pager(T(Resource.String.stringCars));
             if (Phone.Describe().Text.Contains("[" + carBox + "] UICheckBox [x]"))
                 return;
             Screen.Tap(int.Parse(carBox));
@@ -89,9 +79,9 @@ namespace BradeLin.Tests
         private static void AssertChosen(string choice, string carBox)
         {
             OpenSettings();
-            Page(T(Resource.String.LabelAutomation));
+            Phone.Pager(T(Resource.String.LabelAutomation));
             Assert.Equal("x", Box(choice));
-            Page(T(Resource.String.stringCars));
+            Phone.Pager(T(Resource.String.stringCars));
             Phone.WaitForText("[" + carBox + "] UICheckBox [x]");
         }
 
@@ -99,12 +89,12 @@ namespace BradeLin.Tests
         public void SettingsAreKeptAfterApplyAndDiscardedByCancel()
         {
             OpenSettings();
-            Page(T(Resource.String.LabelAutomation));
+            Phone.Pager(T(Resource.String.LabelAutomation));
             // One choice of the three is always shown as selected, a fresh install's default too.
             var was = Regex.Match(Phone.Describe().Text, @"UIRadioButton ""([^""]*)"" \[x\]").Groups[1].Value;
             Assert.Equal(2, Regex.Matches(Phone.Describe().Text, @"UIRadioButton ""[^""]*"" \[x\]").Count);
             var choice = was == T(Resource.String.StrRouteAutoStopsAfterOrderClose) ? T(Resource.String.StrStayAutoStopsAfterOrderClose) : T(Resource.String.StrRouteAutoStopsAfterOrderClose);
-            Page(T(Resource.String.stringCars));
+            Phone.Pager(T(Resource.String.stringCars));
             var boxes = Regex.Matches(Phone.Describe().Text, @"\[(\d+)\] UICheckBox \[(.)\]").ToList();
             var car = boxes.First(m => m.Groups[2].Value == "x").Groups[1].Value;
             var other = boxes.First(m => m.Groups[2].Value == " ").Groups[1].Value;
@@ -164,7 +154,7 @@ namespace BradeLin.Tests
         public void TheStatusPageShowsTheRating()
         {
             Phone.Desktop();
-            Page(T(Resource.String.desk_Title));
+            Phone.Pager(T(Resource.String.desk_Title));
             Phone.WaitForText("(" + ((double)Phone.Driver()["RateTotal"]).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + ")\"");
         }
     }

@@ -22,27 +22,11 @@ namespace BradeLin.Tests
             return Phone.Dispatcher("drivers").Split('\n').First(l => l.StartsWith(Login + " "));
         }
 
-        /// <summary>Moves the desktop's pager by its arrow until the page shows the text.</summary>
-        private static void Page(string arrow, string text)
-        {
-            for (var i = 0; i < 8 && !Phone.Describe().Text.Contains(text); i++)
-                Phone.Tap(arrow);
-            Phone.WaitForText(text);
-        }
-
-        /// <summary>From the desktop's Status page: Commands, then the tile with the caption (its icon, the item before the caption, takes the tap).</summary>
-        private static void Command(int caption)
-        {
-            Page("ic_arrow_left", Phone.Text(Resource.String.desk_CommandsMenu));
-            Phone.Tap(Phone.Text(Resource.String.desk_CommandsMenu));
-            Screen.Tap(Phone.Find("\"" + Phone.Text(caption) + "\"") - 1);
-        }
-
         private static void EndShift()
         {
             Phone.Desktop();
             if (SessionData.I?.IsOnShift == true)
-                Command(Resource.String.end_a_shift);
+                Phone.Command(Resource.String.end_a_shift);
             Assert.True(Phone.WaitFor(() => SessionData.I?.IsOnShift != true), "shift not ended: " + DriverLine());
             Phone.Desktop();
         }
@@ -50,7 +34,7 @@ namespace BradeLin.Tests
         /// <summary>Commands → Take a shift, the car chosen in the car dialog.</summary>
         private static void TakeShift(JToken car)
         {
-            Command(Resource.String.take_a_shift);
+            Phone.Command(Resource.String.take_a_shift);
             Phone.Tap((string)car["NUM"]);
             Phone.Tap(Phone.Text(Resource.String.sAccept));
             Assert.True(Phone.WaitFor(() => SessionData.I?.IsOnShift == true && DriverLine().Contains(" car=" + car["RID"] + " ")), "no shift: " + DriverLine());
@@ -103,14 +87,14 @@ namespace BradeLin.Tests
                     TakeShift(Phone.Driver()["Cars"][0]);
 
                 // The Stops page lists the service's stops; the stop's menu puts driver1 in its queue.
-                Page("ic_arrow_right", Phone.Text(Resource.String.title_helper_busy_stops) + " (");
+                Phone.Pager(Phone.Text(Resource.String.title_helper_busy_stops) + " (");
                 Phone.Tap("Maidan");
                 Phone.Tap(Phone.Text(Resource.String.StopsMenu_PutInQueue));
                 Phone.WaitForText("Maidan 1/1");
                 Assert.Contains("Maidan cars=1: " + Login, Phone.Dispatcher("stops"));
 
                 // Last (and only) in the queue: Commands → Run leaves the stop.
-                Command(Resource.String.command_run);
+                Phone.Command(Resource.String.command_run);
                 Assert.True(Phone.WaitFor(() => SessionData.I?.Shift?.STOPID == 0 && Phone.Dispatcher("stops").Contains("Maidan cars=0")), Phone.Dispatcher("stops"));
             }
             finally

@@ -24,11 +24,6 @@ namespace BradeLin.Tests
     {
         private const double Lat = 50.4476, Lon = 30.5226;
 
-        private static string OrdersLine(int id)
-        {
-            return Phone.Dispatcher("orders").Split('\n').FirstOrDefault(l => l.StartsWith(id + " ")) ?? "";
-        }
-
         /// <summary>The id of driver1's order whose dispatcher's line holds the text, once there is one.</summary>
         private static int OrderWith(string text)
         {
@@ -104,7 +99,7 @@ namespace BradeLin.Tests
             Phone.Tap(Phone.Text(Resource.String.stop_rounded));
             Assert.True(Phone.WaitFor(() => TaximeterCalculate.State == TaximeterState.Finished));
             var fare = Regex.Match(Phone.Describe().Text, @"UITextView ""(\d+\.\d\d) UAH""").Groups[1].Value;
-            Assert.True(Phone.WaitFor(() => OrdersLine(id).Contains(" pay=" + fare.Replace(".", "") + " ")), fare + " / " + OrdersLine(id));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id).Contains(" pay=" + fare.Replace(".", "") + " ")), fare + " / " + Phone.OrdersLine(id));
 
             Phone.Dispatcher("cancel " + id);
             Phone.WaitFor(() => AndroidHost.Popups.Count > 0, 5000);
@@ -145,7 +140,7 @@ namespace BradeLin.Tests
                     Phone.WaitForText("85.50 UAH");
                 Screen.Tap(Phone.Find("\"" + id + "\"") - 1);
                 Phone.Tap(Phone.Text(Resource.String.menu_item_orders_own_dispatch_order_finish));
-                Assert.True(Phone.WaitFor(() => OrdersLine(id) == ""), OrdersLine(id));
+                Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id) == ""), Phone.OrdersLine(id));
             }
             Phone.NoStop();
             Phone.Desktop();
