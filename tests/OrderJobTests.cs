@@ -121,6 +121,25 @@ namespace BradeLin.Tests
             Withdraw(id);
         }
 
+        /// <summary>Issue 22: a taken order puts the shift on order (the Status label, End asks first); withdrawn, it is free again.</summary>
+        [Fact]
+        public void ATakenOrderPutsTheShiftOnOrderUntilItIsGone()
+        {
+            OnShiftWithoutOrders();
+            var id = TakeFromTheList("Busystreet", 6600);
+            Assert.True(Phone.WaitFor(() => SessionData.I.IsOnOrder), Phone.Dispatcher("drivers"));
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
+            Phone.WaitForText(Phone.Text(Resource.String.ydrv_shift_status_executing_order______online));
+
+            Phone.Command(Resource.String.end);
+            Phone.Tap("UITextView \"" + Phone.Text(Resource.String.end) + "\"");
+            Phone.WaitForText(Phone.Text(Resource.String.confirmation_of_exit_when_is_on_order));
+            Phone.Tap("button \"" + Phone.Text(Resource.String.generic_no) + "\"");
+
+            Withdraw(id);
+            Assert.True(Phone.WaitFor(() => SessionData.I.IsOnShift && !SessionData.I.IsOnOrder), Phone.Dispatcher("drivers"));
+        }
+
         [Fact]
         public void TheCurrentOrderGoesLateArrivedIdleWithClientAndClosed()
         {

@@ -77,6 +77,21 @@ namespace BradeLin.Tests
             }
         }
 
+        /// <summary>Issue 22: Commands → Show my position opens the navigator at the phone's place (the intent the host prints).</summary>
+        [Fact]
+        public void ShowMyPositionOpensTheNavigatorAtThePhonesPlace()
+        {
+            Phone.Desktop();
+            Phone.OnShift();
+            using (var printout = new Printout())
+            {
+                AndroidHost.FeedLocation(50.4476, 30.5226, 0);
+                Phone.Command(Resource.String.confirm);
+                printout.WaitFor("act=android.intent.action.VIEW dat=https://maps.google.com/maps?t=m&q=loc:50.4476+30.5226 ");
+            }
+            Phone.Desktop();
+        }
+
         [Fact]
         public void JoinAStopFromItsMenuAndLeaveByRun()
         {

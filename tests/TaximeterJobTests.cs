@@ -124,24 +124,25 @@ namespace BradeLin.Tests
             Phone.Tap(Phone.Text(Resource.String.btnSend));
             Phone.Tap(Phone.Text(Resource.String.generic_yes));
             var fixedFare = OrderWith(" pay=8550 ");
+            FinishFromItsRow(fixedFare, "85.50 UAH");
 
-            // A second one with the meter: its calculation starts at the dispatcher.
+            // Then one with the meter (none while the driver is on an order): its calculation starts at the dispatcher.
             OwnOrder("Other");
             Phone.Tap(Phone.Text(Resource.String.dsOwnOrderAgreement));
             Phone.Tap(Phone.Text(Resource.String.generic_yes));
-            var metered = OrderWith("/" + OrderSubStt.CalcProgressStarted + " ");
+            FinishFromItsRow(OrderWith("/" + OrderSubStt.CalcProgressStarted + " "));
+        }
 
-            // Both on the Own orders page; each is finished from its row's menu.
-            foreach (var id in new[] { fixedFare, metered })
-            {
-                Phone.Desktop();
-                Phone.Page(ActivityDesktop.PageNumbers.OwnOrders);
-                if (id == fixedFare)
-                    Phone.WaitForText("85.50 UAH");
-                Screen.Tap(Phone.Find("\"" + id + "\"") - 1);
-                Phone.Tap(Phone.Text(Resource.String.menu_item_orders_own_dispatch_order_finish));
-                Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id) == ""), Phone.OrdersLine(id));
-            }
+        /// <summary>The own order is finished from its row's menu on the Own orders page (where its row shows the text).</summary>
+        private static void FinishFromItsRow(int id, string text = null)
+        {
+            Phone.Desktop();
+            Phone.Page(ActivityDesktop.PageNumbers.OwnOrders);
+            if (text != null)
+                Phone.WaitForText(text);
+            Screen.Tap(Phone.Find("\"" + id + "\"") - 1);
+            Phone.Tap(Phone.Text(Resource.String.menu_item_orders_own_dispatch_order_finish));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id) == ""), Phone.OrdersLine(id));
             Phone.NoStop();
             Phone.Desktop();
         }

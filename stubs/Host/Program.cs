@@ -48,6 +48,8 @@ namespace Host
                                 gps.Length > 3 ? float.Parse(gps[3], CultureInfo.InvariantCulture) : 0f);
                             break;
                         case "quit":
+                            // The app's own threads (socket, refresh loops) keep a process alive: it ends as Android kills an app.
+                            Environment.Exit(0);
                             return 0;
                         default:
                             Console.WriteLine("commands: tap N | hold N | type N TEXT | back | gps LAT LON [SPEED] | gps off | gps on | quit");

@@ -253,7 +253,7 @@ namespace Servers
         {
             var driver = _state.Driver(request.Login);
             var client = ClientInfo.Load(_state.Dir);
-            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = _state.Service.ServerVersion, ClientUpdateAvailable = ServerVersion.CompareVersions(client.versionName, request.AppVersion) > 0 };
+            var result = new DataDriverAuthenticationResult { Login = request.Login, InitialLogin = request.InitialLogin, ServerVersion = client.versionName, ClientUpdateAvailable = ServerVersion.CompareVersions(client.versionName, request.AppVersion) > 0 };
             if (driver == null || !Provider(request.ProviderId) || !Password(driver, request.PasswordSeed, request.PasswordHash))
                 result.Result = Rules.AuthenticationRefused;
             else if (driver.Profile.ACTIVE == 0)
@@ -379,6 +379,20 @@ namespace Servers
         private bool HasOrder(DriverRecord driver)
         {
             return _state.Orders.Any(o => o.DriverId == driver.Profile.RID && !o.Preorder);
+        }
+
+        /// <summary>
+        /// The driver's shift follows the orders he has taken or confirmed (not one only appointed): on order while
+        /// he has one, free once the last is gone; a change is pushed as other shift changes are.
+        /// </summary>
+        private void FollowOrders(DriverRecord driver)
+        {
+            var busy = _state.Orders.Any(o => o.DriverId == driver?.Profile.RID && !o.Preorder && o.Stt != Rules.OrderAppointed.Stt);
+            if (driver?.Shift == null || busy == (driver.Shift.STT == Rules.ShiftOnOrderState))
+                return;
+            driver.Shift.STT = busy ? Rules.ShiftOnOrderState : Rules.ShiftBeginState;
+            driver.Shift.STTSET = DateTime.Now;
+            Push(driver, ShiftResult(driver, Rules.ShiftPushOperation, Rules.ShiftOk));
         }
 
         private void Shifts(DriverRecord driver, DataDriverManageShiftsOperation request)
@@ -550,10 +564,12 @@ namespace Servers
             var answer = order == null ? new DataOrderAssignmentToDriverResult { OrderId = request.OrderId } : As<DataOrderAssignmentToDriverResult>(order);
             answer.Result = result;
             session.Answer(answer);
+            if (result != Rules.AssignmentOk)
+                return;
+            FollowOrders(driver);
             // The others see the order taken.
-            if (result == Rules.AssignmentOk)
-                foreach (var other in OnShift().Where(d => d != driver))
-                    Push(other, As<DataOrderBroadcastedToDriver>(order));
+            foreach (var other in OnShift().Where(d => d != driver))
+                Push(other, As<DataOrderBroadcastedToDriver>(order));
         }
 
         private void OrderCommand(Session session, DriverRecord driver, DataOrderDriverCommand request)
@@ -638,6 +654,9 @@ namespace Servers
             else
                 Push(driver, As<DataOrderBroadcastedToDriver>(order));
             session.Answer(answer);
+            // An order confirmed, his own, given back or closed changes what the driver is doing.
+            if (request.NewOrder != null || request.Command == OrderDriverCommands.Confirmation || (step?.Release ?? false) || (step?.Close ?? false))
+                FollowOrders(driver);
         }
 
         private DataUtilitiesResult Utilities(DataUtilitiesQuery request)
@@ -818,6 +837,7 @@ namespace Servers
                             Push(d, cancelled);
                         _state.Apply(order, Rules.OrderArchivedCancelled);
                         _state.Close(order);
+                        FollowOrders(driver);
                         return $"order {order.OrderId} cancelled";
                     }
                     case "chat":
@@ -875,6 +895,7 @@ namespace Servers
             }
             order.DriverId = 0;
             _state.Apply(order, _state.Offered(order));
+            FollowOrders(driver);
             var drivers = OnShift().ToList();
             foreach (var d in drivers)
                 Push(d, As<DataOrderBroadcastedToDriver>(order));

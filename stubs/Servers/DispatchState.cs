@@ -60,6 +60,8 @@ namespace Servers
         /// driver's orders are pushed) or Info (also anything not listed).</summary>
         public Dictionary<DriverManageShiftsOperations, string> ShiftOperations = new Dictionary<DriverManageShiftsOperations, string>();
         public DriverShiftStt ShiftBeginState;
+        /// <summary>The shift's state while the driver has an order (ShiftBeginState again once he has none).</summary>
+        public DriverShiftStt ShiftOnOrderState;
         /// <summary>The Operation a shift result pushed unasked carries.</summary>
         public DriverManageShiftsOperations ShiftPushOperation;
         /// <summary>Stop operation → Join, Leave or Last (to the end of the queue).</summary>
@@ -139,7 +141,6 @@ namespace Servers
         public DataDriverProviderParameters Parameters;
         public MobileClientParams MobileClientParams;
         public bool DriverSimplifiedRegistration;
-        public string ServerVersion;
     }
 
     public class CalcRecord

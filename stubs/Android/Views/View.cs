@@ -336,6 +336,16 @@ namespace Android.Views
             AndroidHost.NotifyChanged();
         }
 
+        /// <summary>Takes the children out still attached to the window (a list keeps its rows for reuse); the caller detaches those it does not put back.</summary>
+        internal View[] StandInTakeAllViews()
+        {
+            var taken = _children.ToArray();
+            _children.Clear();
+            foreach (var view in taken)
+                view.StandInParent = null;
+            return taken;
+        }
+
         internal override void StandInAttachChildren()
         {
             // A child that an attach handler has removed meanwhile stays detached.

@@ -172,7 +172,8 @@ namespace Android.Widget
         public abstract T Adapter { get; set; }
     }
 
-    /// <summary>A list: its rows are built through the adapter's GetView after each data change (all rows, in order).</summary>
+    /// <summary>A list: its rows are built through the adapter's GetView after each data change (all rows, in order), each
+    /// given the row shown at its position as convertView, as Android recycles them.</summary>
     public abstract class AbsListView : AdapterView<IListAdapter>
     {
         private IListAdapter _adapter;
@@ -189,6 +190,8 @@ namespace Android.Widget
             set
             {
                 if (_adapter is BaseAdapter old) old.StandInChanged -= StandInDataChanged;
+                // A new adapter builds its own rows (none of the old ones is recycled).
+                StandInRemoveAllViews();
                 _adapter = value;
                 if (_adapter is BaseAdapter adapter) adapter.StandInChanged += StandInDataChanged;
                 StandInDataChanged();
@@ -225,19 +228,22 @@ namespace Android.Widget
         private void StandInRebuild()
         {
             lock (this) _rebuildPending = false;
-            StandInRemoveAllViews();
+            // The rows shown stay attached while the adapter may reuse them; those it does not put back leave the window.
+            var shown = StandInTakeAllViews();
             var adapter = _adapter as BaseAdapter;
-            if (adapter == null) return;
-            var count = adapter.Count;
+            var count = adapter?.Count ?? 0;
             _count = count;
             for (var i = 0; i < count; i++)
             {
-                var row = adapter.GetView(i, null, this);
+                var row = adapter.GetView(i, i < shown.Length ? shown[i] : null, this);
                 // A row view given for two positions shows once.
                 if (row == null || row.StandInParent != null) continue;
                 row.StandInRowPosition = i;
                 StandInAddView(row, -1, null);
             }
+            foreach (var row in shown)
+                if (row.StandInParent == null) row.StandInDetach();
+            AndroidHost.NotifyChanged();
         }
 
         internal bool StandInRowLongClick(View row)

@@ -144,12 +144,15 @@ namespace Android.Content.PM
             return list;
         }
 
-        /// <summary>The app's own activities resolve, and a call or dial of a tel: number (the phone's dialer).</summary>
+        /// <summary>The app's own activities resolve, a call or dial of a tel: number (the phone's dialer), and a view of
+        /// a place, route or link (the phone's map app or browser, the one named or the system's chooser).</summary>
         internal ComponentName StandInResolve(Intent intent)
         {
             var type = intent?.StandInComponentType;
             if (type != null && typeof(Activity).IsAssignableFrom(type)) return new ComponentName(AndroidHost.PackageName, type.FullName);
             var call = (intent?.Action == Intent.ActionCall || intent?.Action == Intent.ActionDial) && intent.Data?.Scheme == "tel";
+            if (intent?.Action == Intent.ActionView && intent.Data != null)
+                return new ComponentName(intent.Package ?? "android", intent.StandInClassName ?? "com.android.internal.app.ResolverActivity");
             return call ? new ComponentName("com.android.dialer", "com.android.dialer.DialtactsActivity") : null;
         }
 
