@@ -60,7 +60,8 @@ namespace BradeLin.Tests
             // The number is read from the same printout that showed the text (a list may be rebuilt in between).
             Match n = null;
             WaitFor(() => (n = Describe().Text.Split('\n').Select(l => Regex.Match(l, @"^\s*\[(\d+)\].*" + Regex.Escape(text))).FirstOrDefault(m => m.Success)) != null);
-            Assert.True(n != null, "no item \"" + text + "\" on: " + Describe().Text);
+            // Described again only to report a failure (a new description renumbers the items).
+            Assert.True(n != null, n == null ? "no item \"" + text + "\" on: " + Describe().Text : null);
             return int.Parse(n.Groups[1].Value);
         }
 

@@ -130,7 +130,10 @@ namespace BradeLin.Tests
             OwnOrder("Other");
             Phone.Tap(Phone.Text(Resource.String.dsOwnOrderAgreement));
             Phone.Tap(Phone.Text(Resource.String.generic_yes));
-            FinishFromItsRow(OrderWith("/" + OrderSubStt.CalcProgressStarted + " "));
+            var metered = OrderWith("/" + OrderSubStt.CalcProgressStarted + " ");
+            // With nothing else in progress the taximeter opens by itself, asking for the tariff.
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityTaximeter), Phone.Describe().Text);
+            FinishFromItsRow(metered);
         }
 
         /// <summary>The own order is finished from its row's menu on the Own orders page (where its row shows the text).</summary>

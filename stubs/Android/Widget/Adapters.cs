@@ -179,6 +179,7 @@ namespace Android.Widget
         private IListAdapter _adapter;
         private int _count;
         private bool _rebuildPending;
+        private bool _adapterChanged;
 
         protected AbsListView(Context context) : base(context)
         {
@@ -190,8 +191,8 @@ namespace Android.Widget
             set
             {
                 if (_adapter is BaseAdapter old) old.StandInChanged -= StandInDataChanged;
-                // A new adapter builds its own rows (none of the old ones is recycled).
-                StandInRemoveAllViews();
+                // A new adapter builds its own rows: none of the old ones is handed to it.
+                _adapterChanged = true;
                 _adapter = value;
                 if (_adapter is BaseAdapter adapter) adapter.StandInChanged += StandInDataChanged;
                 StandInDataChanged();
@@ -230,12 +231,14 @@ namespace Android.Widget
             lock (this) _rebuildPending = false;
             // The rows shown stay attached while the adapter may reuse them; those it does not put back leave the window.
             var shown = StandInTakeAllViews();
+            var recycled = _adapterChanged ? new View[0] : shown;
+            _adapterChanged = false;
             var adapter = _adapter as BaseAdapter;
             var count = adapter?.Count ?? 0;
             _count = count;
             for (var i = 0; i < count; i++)
             {
-                var row = adapter.GetView(i, i < shown.Length ? shown[i] : null, this);
+                var row = adapter.GetView(i, i < recycled.Length ? recycled[i] : null, this);
                 // A row view given for two positions shows once.
                 if (row == null || row.StandInParent != null) continue;
                 row.StandInRowPosition = i;
