@@ -140,6 +140,32 @@ namespace BradeLin.Tests
             Assert.True(Phone.WaitFor(() => SessionData.I.IsOnShift && !SessionData.I.IsOnOrder), Phone.Dispatcher("drivers"));
         }
 
+        /// <summary>Issue 23: an assignment that comes while a confirmed one's countdown runs outlasts that countdown and is answered.</summary>
+        [Fact]
+        public void ASecondAssignmentOutlastsTheConfirmedFirstsCountdown()
+        {
+            OnShiftWithoutOrders();
+            int first = NewOrder("Firstassigned", 7000), second = NewOrder("Secondassigned", 7100);
+            var time = ServiceSettings.I.DriverConfirmOrderProcessingTime;
+            // The service gives the first one 8 s to be answered; the 3 min button confirms it.
+            ServiceSettings.I.DriverConfirmOrderProcessingTime = 8;
+            Phone.Dispatcher("assign " + first + " " + (string)Phone.Driver()["Login"]);
+            var ends = System.DateTime.Now.AddSeconds(8);
+            Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 3));
+            ServiceSettings.I.DriverConfirmOrderProcessingTime = time;
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(first).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), Phone.OrdersLine(first));
+
+            Phone.Dispatcher("assign " + second + " " + (string)Phone.Driver()["Login"]);
+            Phone.WaitForText("5, Secondassigned");
+            System.Threading.Thread.Sleep(ends.AddSeconds(2) - System.DateTime.Now);
+            Assert.True(AndroidHost.Popups.LastOrDefault() is OrderAssignmentConfirmDialog, Phone.Describe().Text);
+            Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 5));
+            Assert.True(Phone.WaitFor(() => Phone.OrdersLine(second).Contains(State(OrderStt.DriverReady, OrderSubStt.CarOnRoadDriverConfirmed))), Phone.OrdersLine(second));
+
+            Withdraw(first);
+            Withdraw(second);
+        }
+
         [Fact]
         public void TheCurrentOrderGoesLateArrivedIdleWithClientAndClosed()
         {

@@ -206,8 +206,10 @@ namespace BradeLin.Desktop
                 // также проверить очередь - показать следующий
                 Global.RunOnUiThread(() => {
                     // The countdown has run out: Dismiss closes this order, and Show then opens
-                    // the next queued order, if any.
-                    Dismiss();
+                    // the next queued order, if any. A dialog already answered has been dismissed
+                    // and another order's may be on screen, so only the one still shown closes.
+                    if (_instance == this)
+                        Dismiss();
 
                     Show();
                 });
