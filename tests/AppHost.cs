@@ -3,6 +3,8 @@ extern alias ServersA;
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Android.StandIn;
 
@@ -33,13 +35,19 @@ namespace BradeLin.Tests
                 // The servers on free ports (0), in this process.
                 var dispatch = Dispatch = new ServersA::Servers.Dispatch(ServersA::Servers.DispatchState.Load(ServersData), 0);
                 dispatch.Start();
-                var center = new ServersA::Servers.Center(ServersData, Path.Combine(home, "received"), 0, () => dispatch.Port);
+                var certFile = Path.Combine(home, "geocoder.crt");
+                var center = new ServersA::Servers.Center(ServersData, Path.Combine(home, "received"), 0, () => dispatch.Port, certFile);
                 center.Start();
 
-                // The center's host reaches the stand-in through http_proxy; the process may have read its proxy already.
+                // The center's host reaches the stand-in through http_proxy, the geocoder's through the same proxy for https;
+                // the process may have read its proxy already.
                 var proxy = "http://127.0.0.1:" + center.Port;
                 Environment.SetEnvironmentVariable("http_proxy", proxy);
                 WebRequest.DefaultWebProxy = new WebProxy(proxy);
+                // The center's certificate is trusted, as SSL_CERT_FILE makes it for the phone (a variable set now would not
+                // reach the process's native TLS).
+                var certificate = X509Certificate2.CreateFromPem(File.ReadAllText(certFile));
+                ServicePointManager.ServerCertificateValidationCallback = (s, c, chain, errors) => errors == SslPolicyErrors.None || c?.GetCertHashString() == certificate.Thumbprint;
 
                 AndroidHost.Start(typeof(BradeLin.Resource).Assembly);
                 _started = true;

@@ -92,6 +92,23 @@ namespace BradeLin.Tests
             Phone.Desktop();
         }
 
+        /// <summary>Issue 24: on shift a tap on the page's title adds the address the geocoder gives for the phone's place.</summary>
+        [Fact]
+        public void TheTitleShowsTheAddressNearestThePhone()
+        {
+            Phone.Desktop();
+            Phone.OnShift();
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
+            // The app asks for the address of the fix before the newest one: the phone stands at 1, Khreshchatyk (a fix
+            // farther from the last one within a second would be dropped as too fast).
+            AndroidHost.FeedLocation(50.4476, 30.5226, 0);
+            Phone.Tap("UIViewPagerPageHeader");
+            AndroidHost.FeedLocation(50.4476, 30.5226, 0);
+            Phone.WaitForText(", 1, Khreshchatyk, Kyiv\"");
+            Phone.Tap("UIViewPagerPageHeader");
+            Phone.Desktop();
+        }
+
         [Fact]
         public void JoinAStopFromItsMenuAndLeaveByRun()
         {

@@ -13,14 +13,15 @@ namespace Servers
             var dispatchPort = int.Parse(Option(args, "--dispatch-port", "DISPATCH_PORT", "9000"));
             var dataDir = Option(args, "--data", "SERVERS_DATA", Path.Combine(AppContext.BaseDirectory, "data"));
             var storeDir = Option(args, "--store", "SERVERS_STORE", Path.Combine(AppContext.BaseDirectory, "received"));
+            var certFile = Option(args, "--cert", "SERVERS_CERT", Path.Combine(AppContext.BaseDirectory, "geocoder.crt"));
 
             MelneRia.CompressionUtils.Setup(new BradeLin.Platform.CompressionUtils());
             var state = DispatchState.Load(dataDir);
             var dispatch = new Dispatch(state, dispatchPort);
             dispatch.Start();
-            var center = new Center(dataDir, storeDir, centerPort, () => dispatch.Port);
+            var center = new Center(dataDir, storeDir, centerPort, () => dispatch.Port, certFile);
             center.Start();
-            Console.WriteLine($"center http://127.0.0.1:{center.Port}/ , dispatch tcp 127.0.0.1:{dispatch.Port}, data {dataDir}; type 'help'");
+            Console.WriteLine($"center http://127.0.0.1:{center.Port}/ (also the https proxy to the geocoder, certificate {certFile}), dispatch tcp 127.0.0.1:{dispatch.Port}, data {dataDir}; type 'help'");
 
             string line;
             while ((line = Console.ReadLine()) != null)
