@@ -2,10 +2,10 @@
 // Its port is also the phone's HTTPS proxy, with a stand-in for the outside geocoding service behind it.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Globalization;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
