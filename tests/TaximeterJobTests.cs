@@ -73,7 +73,7 @@ namespace BradeLin.Tests
             var id = int.Parse(Regex.Match(Phone.Dispatcher(string.Format(CultureInfo.InvariantCulture, "new {0} {1} 4000 Meterstreet 7", Lat, Lon)), @"order (\d+)").Groups[1].Value);
             Phone.Dispatcher("assign " + id + " " + (string)Phone.Driver()["Login"]);
             Phone.Tap(string.Format(Phone.Text(Resource.String.OrderCountDownTakingMinuteMessage), 3));
-            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id));
+            Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.OrderId == id && SessionData.I.CurrentOrder.Stt == OrderStt.DriverReady));
             OrderTile(Resource.String.DialogConfirmationCarArrived);
             Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder?.Stt == OrderStt.ClientMeet));
 
