@@ -27,7 +27,7 @@ namespace Servers
     /// </summary>
     public class Center
     {
-        public const string GeocoderHost = "maps.googleapis.com";
+        private const string GeocoderHost = "maps.googleapis.com";
 
         private readonly string _dataDir;
         private readonly string _storeDir;

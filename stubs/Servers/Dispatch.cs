@@ -387,8 +387,10 @@ namespace Servers
         /// </summary>
         private void FollowOrders(DriverRecord driver)
         {
-            var busy = _state.Orders.Any(o => o.DriverId == driver?.Profile.RID && !o.Preorder && o.Stt != Rules.OrderAppointed.Stt);
-            if (driver?.Shift == null || busy == (driver.Shift.STT == Rules.ShiftOnOrderState))
+            if (driver?.Shift == null)
+                return;
+            var busy = _state.Orders.Any(o => o.DriverId == driver.Profile.RID && !o.Preorder && o.Stt != Rules.OrderAppointed.Stt);
+            if (busy == (driver.Shift.STT == Rules.ShiftOnOrderState))
                 return;
             driver.Shift.STT = busy ? Rules.ShiftOnOrderState : Rules.ShiftBeginState;
             driver.Shift.STTSET = DateTime.Now;

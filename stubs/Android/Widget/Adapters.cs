@@ -231,7 +231,7 @@ namespace Android.Widget
             lock (this) _rebuildPending = false;
             // The rows shown stay attached while the adapter may reuse them; those it does not put back leave the window.
             var shown = StandInTakeAllViews();
-            var recycled = _adapterChanged ? new View[0] : shown;
+            var recycled = _adapterChanged ? Array.Empty<View>() : shown;
             _adapterChanged = false;
             var adapter = _adapter as BaseAdapter;
             var count = adapter?.Count ?? 0;

@@ -151,9 +151,9 @@ namespace Android.Content.PM
             var type = intent?.StandInComponentType;
             if (type != null && typeof(Activity).IsAssignableFrom(type)) return new ComponentName(AndroidHost.PackageName, type.FullName);
             var call = (intent?.Action == Intent.ActionCall || intent?.Action == Intent.ActionDial) && intent.Data?.Scheme == "tel";
-            if (intent?.Action == Intent.ActionView && intent.Data != null)
-                return new ComponentName(intent.Package ?? "android", intent.StandInClassName ?? "com.android.internal.app.ResolverActivity");
-            return call ? new ComponentName("com.android.dialer", "com.android.dialer.DialtactsActivity") : null;
+            if (call) return new ComponentName("com.android.dialer", "com.android.dialer.DialtactsActivity");
+            var view = intent?.Action == Intent.ActionView && intent.Data != null;
+            return view ? new ComponentName(intent.Package ?? "android", intent.StandInClassName ?? "com.android.internal.app.ResolverActivity") : null;
         }
 
         public class NameNotFoundException : Java.Lang.Exception
