@@ -141,11 +141,23 @@ namespace BradeLin.Tests
                 TapButton(Resource.String.Submit);
                 printed.WaitFor(Phone.Text(Resource.String.InputReplenishmentAmountError));
             }
-            Phone.Type<UIFloatNumberEditBox>("250.50");
+            // The typed amount is asked about and sent exact, in hundredths.
+            Phone.Type<UIFloatNumberEditBox>("4.99");
             TapButton(Resource.String.Submit);
-            Phone.WaitForText("250.50");
-            TapDialog(Resource.String.generic_yes);
-            Phone.WaitForText(Phone.Text(Resource.String.paymentsReplenishmentError));
+            Phone.WaitForText(string.Format(Phone.Text(Resource.String.PaymentsBalanceReplenishmentConfirmation), "4.99", Common.ServiceSettings.I.CurrencyCode));
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(log));
+            try
+            {
+                TapDialog(Resource.String.generic_yes);
+                Phone.WaitForText(Phone.Text(Resource.String.paymentsReplenishmentError));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("\"Amount\":499", log.ToString());
             TapDialog(Resource.String.generic_ok);
 
             // driver1 holds a card account: registering another is refused as already registered.

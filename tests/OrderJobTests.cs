@@ -187,11 +187,11 @@ namespace BradeLin.Tests
             // lets it go and, knowing where it is, asks about the nearest stop.
             AndroidHost.FeedLocation(50.4480, 30.5230, 0);
             Command("Chainstreet", Resource.String.CommandsCloseOrder);
-            TypeOnceShown<UIFloatNumberEditBox>("120.5");
+            TypeOnceShown<UIFloatNumberEditBox>("135.40");
             Phone.Tap(Phone.Text(Resource.String.ApplyButton));
             Phone.Tap(Phone.Text(Resource.String.generic_yes));
             Assert.True(Phone.WaitFor(() => Phone.OrdersLine(id) == ""), Phone.OrdersLine(id));
-            Assert.Contains(" pay=12050 ", Phone.OrdersLine(id, "archive"));
+            Assert.Contains(" pay=13540 ", Phone.OrdersLine(id, "archive"));
             Phone.WaitForText(string.Format(Phone.Text(Resource.String.OrderNotBelongToDriver2), "5, Chainstreet", Phone.Text(Resource.String.txt_data_state_completed)));
             Assert.True(Phone.WaitFor(() => SessionData.I.CurrentOrder == null));
             Phone.NoStop();

@@ -86,7 +86,7 @@ namespace BradeLin.Desktop
                     return;
                 }
                 // Converted to hundredths with truncation. 15.999 becomes 1599.
-                var amount = (int)(edtAmount.ValueFloat * 100);
+                var amount = (int)((decimal)edtAmount.ValueFloat * 100);
                 var conf = MessageBuilder.CommandsCloseOrderDialogConfirmationString(amount);
                 EventHandler<Android.Content.DialogClickEventArgs> okClick = (s1, a1) =>
                 {

@@ -83,7 +83,7 @@ namespace BradeLin.Desktop
                 Dismiss();
                 // The amount is sent in hundredths of the currency unit, truncated, e.g. 12.345
                 // becomes 1234.
-                int amount = (int)(edtAmount.ValueFloat * 100);
+                int amount = (int)((decimal)edtAmount.ValueFloat * 100);
                 string message = MessageBuilder.CommandsOwnOrderBillingConfirmationString(amount);
                 UIDialogYesNo.Show(message, (s1, a1) =>
                 {

@@ -523,7 +523,7 @@ namespace BradeLin.Payments
 				// The amount is sent in hundredths of the currency unit, e.g. 150.5 becomes 15050;
 				// the cast truncates toward zero, so any digits past the second decimal place are
 				// dropped, not rounded.
-				var amount = (int)(_edtAmount.ValueFloat * 100);
+				var amount = (int)((decimal)_edtAmount.ValueFloat * 100);
 				UIDialogYesNo.Show(
 					BradeLin.SolvoTia.RegisterMessages.MessageBuilder.PaymentsBalanceReplenishmentConfirmationString(amount),
 					(s1, a1) => {

@@ -207,6 +207,8 @@ namespace Android.Content.PM
 
         public class Session : Java.Lang.Object
         {
+            private string _dir;
+
             internal Session(int id, SessionParams @params)
             {
                 StandInId = id;
@@ -219,9 +221,9 @@ namespace Android.Content.PM
 
             public Stream OpenWrite(string name, long offsetBytes, long lengthBytes)
             {
-                var dir = Path.Combine(Path.GetTempPath(), "standin-install-" + StandInId);
-                Directory.CreateDirectory(dir);
-                StandInPath = Path.Combine(dir, name);
+                // Each session stages in a new, empty folder of its own; offsets count within it.
+                _dir ??= Directory.CreateTempSubdirectory("standin-install-" + StandInId + "-").FullName;
+                StandInPath = Path.Combine(_dir, name);
                 var stream = new FileStream(StandInPath, FileMode.OpenOrCreate, FileAccess.Write);
                 stream.Seek(offsetBytes, SeekOrigin.Begin);
                 return stream;
