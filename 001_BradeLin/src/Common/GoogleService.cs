@@ -122,10 +122,10 @@ namespace BradeLin.Common
         public static void RouteDistance(Point fromPoint, Point toPoint, EventHandler<DistanceResult> callback, EventHandler<bool> error = null,
                                          GoogleMapMode mapMode = GoogleMapMode.driving)
         {
-            // Placeholders are out of order on purpose: {7} is the language and {6} the no-cache
-            // argument, matching the argument list. InvariantCulture keeps the decimal point in
+            // Placeholders follow the argument list: {6} is the language and {7} the no-cache
+            // argument. InvariantCulture keeps the decimal point in
             // coordinates, e.g. 50.45 and not 50,45.
-            string url = string.Format(CultureInfo.InvariantCulture, "{0}json?origins={1},{2}&destinations={3},{4}&mode={5}&sensor=false&language={7}&{6}",
+            string url = string.Format(CultureInfo.InvariantCulture, "{0}json?origins={1},{2}&destinations={3},{4}&mode={5}&sensor=false&language={6}&{7}",
                                        DISTANCE_SERVICE_URL, fromPoint.lat, fromPoint.lon, toPoint.lat, toPoint.lon, mapMode, ServiceLanguage, NoCache);
 
             // 10000 is the request timeout passed to WebRequestAsync; the first callback argument
