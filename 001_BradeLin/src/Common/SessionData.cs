@@ -837,10 +837,10 @@ namespace BradeLin.Common
                         return null;
                     }
 
-                    // If Orders holds any order with status from DriverReady through Archive,
-                    // those orders become the candidates. This includes orders of any driver.
+                    // If this driver has any order with status from DriverReady through Archive,
+                    // those orders become the candidates.
                     // Otherwise the candidates are this driver's orders.
-                    var list2 = Orders.Where(x => (int) OrderStt.DriverReady <= (int) x.Stt && (int) x.Stt <= (int) OrderStt.Archive).ToList();
+                    var list2 = list.Where(x => (int) OrderStt.DriverReady <= (int) x.Stt && (int) x.Stt <= (int) OrderStt.Archive).ToList();
                     if (list2.Count > 0)
                     {
                         list = list2;
@@ -1035,6 +1035,7 @@ namespace BradeLin.Common
             // With a home direction on the shift, only orders to home are considered.
             if (I?.Shift?.DRVHOMEID > 0 && !order.ToHome)
             {
+                resultCallback?.Invoke(null);
                 return;
             }
 
