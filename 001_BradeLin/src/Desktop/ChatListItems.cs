@@ -29,7 +29,7 @@ namespace BradeLin.Desktop
             List<RstChatsToShow> chatItems = items as List<RstChatsToShow>;
             var item = chatItems[position];
             return item != null
-                ? ChatListItem.Create((ChatListItem)convertView, item, _context)
+                ? ChatListItem.Create(convertView as ChatListItem, item, _context)
                 : new BaseListViewLinearLayout(_context);
         }
         #endregion
