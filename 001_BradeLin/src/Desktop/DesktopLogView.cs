@@ -106,13 +106,15 @@ namespace BradeLin.Desktop
                 }
                 _lastMessageId = lastMsg?.MSGID ?? "";
                 // The list view is replaced rather than refreshed in place. The long-click handler
-                // added in PageSelected stays on the old instance.
+                // is moved from the old instance to the new one.
+                _lstMessages.ItemLongClick -= _itemLongClick;
                 _view.RemoveView(_lstMessages);
                 _lstMessages = new UIListView(_mainView)
                 {
                     ItemView = new MessageListItems(_mainView),
                     Items = items
                 };
+                _lstMessages.ItemLongClick += _itemLongClick;
                 _view.AddView(_lstMessages);
                 // The position and count are read before the swap, so they describe what the user
                 // saw.
@@ -138,6 +140,7 @@ namespace BradeLin.Desktop
                 _lstMessages.ToBottom();
                 ShowNoItems();
                 _view.Click += _viewClick;
+                _lstMessages.ItemLongClick -= _itemLongClick;
                 _lstMessages.ItemLongClick += _itemLongClick;
             }
         }
