@@ -125,8 +125,8 @@ namespace BradeLin.Desktop
 
 			_lbSum?.SetTextSize(ComplexUnitType.Sp, 22);
 			_lbSum?.SetTypeface(null, TypefaceStyle.Bold);
-			// Withdrawal operations colour the amount green; every other type shows red.
-			_lbSum?.SetTextColor(DriverCalculationOperation.Withdrawal == _operation.OperType ? UIStyle.GreenColor : UIStyle.RedColor);
+			// Acquisition operations colour the amount green; every other type shows red.
+			_lbSum?.SetTextColor(DriverCalculationOperation.Acquisition == _operation.OperType ? UIStyle.GreenColor : UIStyle.RedColor);
 
 			_lbDescription?.SetTextSize(ComplexUnitType.Sp, 14);
 			_lbDescription?.SetTextColor(UIStyle.TextColorDisabled);
