@@ -32,7 +32,7 @@ namespace BradeLin.Desktop
             {
                 return new BaseListViewLinearLayout(_context);
             }
-            return MessageListItem.Create((MessageListItem)convertView, i, _context);
+            return MessageListItem.Create(convertView as MessageListItem, i, _context);
         }
     }
 }
