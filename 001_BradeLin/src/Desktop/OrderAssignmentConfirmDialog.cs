@@ -289,7 +289,7 @@ namespace BradeLin.Desktop
 
         public override void Dismiss()
         {
-            if (_instance == null) {
+            if (_instance != this) {
                 _clickEventFired = false;
                 base.Dismiss();
                 return;
@@ -298,7 +298,7 @@ namespace BradeLin.Desktop
             lock (_instanceLocker) {
                 // Checked a second time under the lock because another thread may have cleared
                 // _instance after the first check.
-                if (_instance == null) { // for high concurrency or multithreading
+                if (_instance != this) { // for high concurrency or multithreading
                     _clickEventFired = false;
                     base.Dismiss();
                     return;
