@@ -350,7 +350,7 @@ namespace BradeLin.Desktop
                 if(order.CalculatedDistance <= 0)
                     DataOrderExtended.RouteDistance(order);
 
-                view._icoCallClient.Visibility = DataOrderExtended.Closed(order) || !order.DriverCanCallClient || (ServiceSettings.I?.DriverCanCallClient ?? false)
+                view._icoCallClient.Visibility = DataOrderExtended.Closed(order) || !order.DriverCanCallClient || !(ServiceSettings.I?.DriverCanCallClient ?? false)
                                                     ? ViewStates.Gone
                                                     : ViewStates.Visible;
 
