@@ -33,7 +33,7 @@ namespace BradeLin.Desktop
             {
                 return new BaseListViewLinearLayout(_context);
             }
-            return StopListItem.Create((StopListItem)convertView, i, _context);
+            return StopListItem.Create(convertView as StopListItem, i, _context);
         }
     }
 }
