@@ -167,7 +167,7 @@ namespace BradeLin.Desktop
             _provisionsRow = new UIProvisionsRow(order, context);
             _priceRow = new UIPriceRow(context)
             {
-                CallClient = !DataOrderExtended.Closed(order) && order.DriverCanCallClient && !(ServiceSettings.I?.DriverCanCallClient ?? false), // без проверки на телефон! клиент может не быть нажат
+                CallClient = !DataOrderExtended.Closed(order) && order.DriverCanCallClient && (ServiceSettings.I?.DriverCanCallClient ?? false), // без проверки на телефон! клиент может не быть нажат
                 Price = !_forTaximeter || order.PaymentDone ? order.FactPayment : 0,
                 CarClass = useLayDistance ? null : order,
                 Paid = order.PaymentDone
