@@ -24,6 +24,7 @@ namespace BradeLin.Desktop {
         private readonly UITextView _txtNoteOrder;
         private readonly UITextView _txtXchgNote;
         private Context _context;
+        private readonly bool _limitRoute;
 
         /// <summary>
         /// When limitRoute is true and more than RouteLimitedItems stops qualify, only the pickup,
@@ -31,6 +32,7 @@ namespace BradeLin.Desktop {
         /// </summary>
         public UIOrderRoute(DataOrder order, Context context, bool limitRoute = false) : base(context, -2, -1) {
             _context = context;
+            _limitRoute = limitRoute;
             _container = new UILinearLayout(context);
             _txtXchgNote = new UITextView(context) { AutoLinkMask = Global.I?.UserData?.ShowAutoLinks == true
                 ? MatchOptions.All
@@ -109,20 +111,33 @@ namespace BradeLin.Desktop {
             // showing old addresses. Rows are never removed.
             _addressRowList?.ForEach(p => p.SetValue(null, null));
             var items = DataOrderExtended.IsOfferOrderRoute(order) && order.ObjectPoints?.Length > 0
-                ? order.ObjectPoints.ToList()
+                ? order.ObjectPoints.Where(x => x is not null && OrderListViewItem.GetFullAddressString(x, order, true)).ToList()
                 : new();
-            items.Insert(0, order.From);
+            var limited = _limitRoute && items.Count > RouteLimitedItems
+                ? items.Take(2).ToList()
+                : null;
+            var shown = limited ?? items.ToList();
+            shown.Insert(0, order.From);
+            shown = shown.Where(x => OrderListViewItem.GetFullAddressString(x, order, true)).ToList();
+            if (limited is not null) {
+                // A null entry marks the ellipsis row.
+                shown.Add(null);
+                shown.Add(items.Last());
+            }
             if (_addressRowList is not null) {
                 int i = 0;
-                foreach (var p in items.Where(x => OrderListViewItem.GetFullAddressString(x, order, true))) {
+                foreach (var p in shown) {
+                    var name = p is null ? Ellipsis : OrderListViewItem.GetStopName(p);
+                    var address = p is null ? Ellipsis : p.FullAddressString;
                     // Existing rows are reused in order, and a new row is added only when the
                     // route has more stops than the view has rows.
                     if (i < _addressRowList.Count) {
-                        _addressRowList[i++].SetValue(OrderListViewItem.GetStopName(p), p.FullAddressString);
+                        _addressRowList[i++].SetValue(name, address);
                     } else {
-                        var addressRow = new UIAddressRow(_context, OrderListViewItem.GetStopName(p), p.FullAddressString);
-                        _container.AddView(addressRow);
+                        var addressRow = new UIAddressRow(_context, name, address);
+                        _container.AddView(addressRow, _container.ChildCount - 1);
                         _addressRowList.Add(addressRow);
+                        i++;
                     }
                 }
             }
