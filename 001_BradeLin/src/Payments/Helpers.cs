@@ -354,7 +354,7 @@ namespace BradeLin.Payments
 			var accountTypes = ServiceSettings.I?.PaymentAccountTypesAvailable;
 			// With one account type configured there is no choice to offer, so that type is taken
 			// as it stands and the profile-based defaults below are skipped.
-			if (accountTypes?.Count < 2)
+			if (accountTypes?.Count == 1)
 			{
 				_accountType = accountTypes.First().Key;
 				return;
