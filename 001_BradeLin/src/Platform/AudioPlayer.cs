@@ -287,6 +287,10 @@ namespace BradeLin.Platform
                 // only the sounds that are not looping.
                 Stop(looping);
 
+                // Stop cancels vibration, so it is started again for the new sound.
+                if (Global.I?.UserData?.Vibration == true)
+                    Vibration.I?.Vibrate(GlobalResources.VibrationDuration(song));
+
                 // Volume is 1 - log(100 - v) / log(100) for a setting v, capped at 100. For
                 // example, v = 90 gives 1 - log 10 / log 100 = 0.5, and v = 0 gives 0, meaning
                 // silent. ClientInOrder and AccidentWarning, and any setting of 100, always play
