@@ -96,7 +96,7 @@ namespace BradeLin.Platform
                     // A negative count means everything from index to the end. A positive count is
                     // used as given, so index plus count must not run past the array, or the
                     // constructor throws and the method returns null.
-                    using (var inStream = new MemoryStream(data, index, count < 0 ? data.Length : count))
+                    using (var inStream = new MemoryStream(data, index, count < 0 ? data.Length - index : count))
                     {
                         using (var ds = new GZipStream(inStream, CompressionMode.Decompress))
                         {
