@@ -238,6 +238,8 @@ namespace BradeLin.Platform
             }
             catch
             {
+                // The caller logs the failure and leaves the service marked as not started.
+                throw;
             }
         }
 
