@@ -19,6 +19,8 @@ namespace BradeLin.Platform
 
         private static bool _installed;
 
+        private static Thread.IUncaughtExceptionHandler _previousHandler;
+
         #endregion Members
 
         #region Methods
@@ -82,6 +84,7 @@ namespace BradeLin.Platform
             };
 
             // Java Exceptions
+            _previousHandler = Thread.DefaultUncaughtExceptionHandler;
             Thread.DefaultUncaughtExceptionHandler = new CustomExceptionHandler();
         }
 
@@ -117,6 +120,7 @@ namespace BradeLin.Platform
                     }
 
                     EvbeBexConfig.Logger.UnhandledException(exception, false);
+                    _previousHandler?.UncaughtException(t, e);
                 }
             }
         }
