@@ -41,6 +41,8 @@ namespace BradeLin.Platform
 
         private HttpWebRequest _req;
 
+        private int _callbackDone;
+
         #endregion Members
 
         #region Construction
@@ -98,7 +100,7 @@ namespace BradeLin.Platform
         /// </summary>
         private void WaitResponse()
         {
-            if (_allDone.WaitOne(_networkTimeout))
+            if (_allDone.WaitOne(_networkTimeout) || Interlocked.Exchange(ref _callbackDone, 1) != 0)
                 return;
 
             // Abort the request if the timer fires.
@@ -159,7 +161,8 @@ namespace BradeLin.Platform
 
                     // The stream is disposed when this block ends, so the callback must read it
                     // before returning.
-                    _responseCallback?.Invoke(_url, stream, false, false);
+                    if (Interlocked.Exchange(ref _callbackDone, 1) == 0)
+                        _responseCallback?.Invoke(_url, stream, false, false);
                 }
 
                 return;
@@ -177,7 +180,8 @@ namespace BradeLin.Platform
 
             try
             {
-                _responseCallback?.Invoke(_url, null, _NetworkError, _InternalError);
+                if (Interlocked.Exchange(ref _callbackDone, 1) == 0)
+                    _responseCallback?.Invoke(_url, null, _NetworkError, _InternalError);
             }
             catch
             {
@@ -215,7 +219,8 @@ namespace BradeLin.Platform
 
             try
             {
-                _responseCallback?.Invoke(_url, null, _NetworkError, _InternalError);
+                if (Interlocked.Exchange(ref _callbackDone, 1) == 0)
+                    _responseCallback?.Invoke(_url, null, _NetworkError, _InternalError);
             }
             catch
             {
