@@ -198,10 +198,10 @@ namespace BradeLin.Settings
                 if (tbRadius == null || skRadius == null) return;
 
                 float fltr = a.Progress * 0.5f;
-                // The value is taken from the seek bar only when it differs by at least the geo
-                // precision, so changes that come back from the edit box do not round its value
-                // down to a step.
-                if (System.Math.Abs(fltr - _radius) >= Constants.GeoDataPrecision) tbRadius.ValueFloat = _radius = fltr;
+                // The value is taken from the seek bar only when its step differs from the step of
+                // the current value, so changes that come back from the edit box do not round its
+                // value down to a step.
+                if (a.Progress != (int) (_radius / 0.5f)) tbRadius.ValueFloat = _radius = fltr;
             }) {Max = (int) (_radiusMax / 0.5f), Progress = (int) (_radius / 0.5f)};
 
             layoutMain.AddView(new UIBlankSpace(mainView, UIConstants.GroupDelimiterSizePX));
@@ -252,7 +252,7 @@ namespace BradeLin.Settings
                 if (tbDistance == null || skDistance == null) return;
 
                 float fltr = a.Progress * 0.5f;
-                if (System.Math.Abs(fltr - _distance) >= Constants.GeoDataPrecision) tbDistance.ValueFloat = _distance = fltr;
+                if (a.Progress != (int) (_distance / 0.5f)) tbDistance.ValueFloat = _distance = fltr;
             }) {Max = (int) (_distanceMax / 0.5f), Progress = (int) (_distance / 0.5f)};
 
             layoutMain.AddView(new UIBlankSpace(mainView, UIConstants.GroupDelimiterSizePX));
