@@ -126,9 +126,9 @@ namespace BradeLin.Settings
 				{
 					if (tbRadius is null || skRadius is null) return;
 					float val = a.Progress * 0.5f;
-					// Only a change of at least GeoDataPrecision is copied back into the box,
-					// which breaks the box-to-bar echo.
-					if (Math.Abs(val - _radius) >= Constants.GeoDataPrecision)
+					// Only a move to a position other than the one _radius maps to is copied back
+					// into the box, which breaks the box-to-bar echo.
+					if (a.Progress != (int)(_radius / 0.5))
 					{
 						_radius = val;
 						tbRadius.ValueFloat = _radius;
@@ -179,7 +179,7 @@ namespace BradeLin.Settings
 				{
 					if (tbDistance is null || skDistance is null) return;
 					float val = a.Progress * 0.5f;
-					if (Math.Abs(val - _distance) >= Constants.GeoDataPrecision)
+					if (a.Progress != (int)(_distance / 0.5))
 					{
 						_distance = val;
 						tbDistance.ValueFloat = _distance;
