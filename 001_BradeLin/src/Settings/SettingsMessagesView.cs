@@ -188,15 +188,22 @@ namespace BradeLin.Settings
 		private void RestoreDefaults()
 		{
 			// Copy the defaults so later edits on this page cannot change the default tables.
-			_messageColors = ObjectsUtils.DeepCopy(UIStyle.DefaultLogMessageColors);
-			_messageVisibility =
-				new Dictionary<MessageGroups, bool>
-				{
-					{ MessageGroups.FromDriver, true },
-					{ MessageGroups.Important, true },
-					{ MessageGroups.Information, true }
-				};
-			_payColors = ObjectsUtils.DeepCopy(UIStyle.DefaultPayTypeColors);
+			Dictionary<ColorSchemes, Dictionary<MessageGroups, int>> defaultMessageColors = ObjectsUtils.DeepCopy(UIStyle.DefaultLogMessageColors);
+			_messageColors.Clear();
+			foreach (KeyValuePair<ColorSchemes, Dictionary<MessageGroups, int>> pair in defaultMessageColors)
+			{
+				_messageColors[pair.Key] = pair.Value;
+			}
+			_messageVisibility.Clear();
+			_messageVisibility[MessageGroups.FromDriver] = true;
+			_messageVisibility[MessageGroups.Important] = true;
+			_messageVisibility[MessageGroups.Information] = true;
+			Dictionary<ColorSchemes, Dictionary<PayTypes, int>> defaultPayColors = ObjectsUtils.DeepCopy(UIStyle.DefaultPayTypeColors);
+			_payColors.Clear();
+			foreach (KeyValuePair<ColorSchemes, Dictionary<PayTypes, int>> pair in defaultPayColors)
+			{
+				_payColors[pair.Key] = pair.Value;
+			}
 
 			// Redraw each selector from the fresh dictionaries. Nothing is saved until
 			// ApplyChanges.
