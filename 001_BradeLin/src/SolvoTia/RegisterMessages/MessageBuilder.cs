@@ -31,11 +31,10 @@ namespace BradeLin.SolvoTia.RegisterMessages
                         order = orders.FirstOrDefault(o => o.OrderId == order.OrderId) ?? order;
             }
 
-            // Fills From.FullAddressString in place. The lines after it dereference order.From
-            // without a null check.
+            // Fills From.FullAddressString in place. A missing origin shows "???".
             OrderListViewItem.GetFullAddressString(order.From, order, true);
 
-            var result = $"{Global.ResourceGetString(Resource.String.AssignedOrder)}: {(string.IsNullOrWhiteSpace(order.From.FullAddressString) ? "???" : order.From.FullAddressString)} ({order.OrderId})";
+            var result = $"{Global.ResourceGetString(Resource.String.AssignedOrder)}: {(string.IsNullOrWhiteSpace(order.From?.FullAddressString) ? "???" : order.From.FullAddressString)} ({order.OrderId})";
             return result;
         }
 
@@ -43,7 +42,7 @@ namespace BradeLin.SolvoTia.RegisterMessages
         {
             OrderListViewItem.GetFullAddressString(order.From, order, true);
 
-            var result = $"{Global.ResourceGetString(Resource.String.CapturedOrder)}: {(string.IsNullOrWhiteSpace(order.From.FullAddressString) ? "???" : order.From.FullAddressString)} ({order.OrderId})";
+            var result = $"{Global.ResourceGetString(Resource.String.CapturedOrder)}: {(string.IsNullOrWhiteSpace(order.From?.FullAddressString) ? "???" : order.From.FullAddressString)} ({order.OrderId})";
             return result;
         }
 
@@ -199,14 +198,14 @@ namespace BradeLin.SolvoTia.RegisterMessages
         {
             OrderListViewItem.GetFullAddressString(order.From, order, true);
 
-            var result = $"{Global.ResourceGetString(Resource.String.StatusSetted)} {order.StatusText()} ({(string.IsNullOrWhiteSpace(order.From.FullAddressString) ? "???" : order.From.FullAddressString)})";
+            var result = $"{Global.ResourceGetString(Resource.String.StatusSetted)} {order.StatusText()} ({(string.IsNullOrWhiteSpace(order.From?.FullAddressString) ? "???" : order.From.FullAddressString)})";
             return result;
         }
 
         public static string RefuseOrderQuestionString(DataOrder order)
         {
             OrderListViewItem.GetFullAddressString(order.From, order, true);
-            return string.Format(Global.ResourceGetString(Resource.String.RefuseOrderQuestion), string.IsNullOrWhiteSpace(order.From.FullAddressString) ? "???" : order.From.FullAddressString);
+            return string.Format(Global.ResourceGetString(Resource.String.RefuseOrderQuestion), string.IsNullOrWhiteSpace(order.From?.FullAddressString) ? "???" : order.From.FullAddressString);
         }
 
         public static string CloseOrderAgentFeeString(DataOrder order)
