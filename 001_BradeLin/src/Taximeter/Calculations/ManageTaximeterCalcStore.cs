@@ -121,11 +121,11 @@ namespace BradeLin.Taximeter.Calculations
                 _data = null;
                 _needStoreImmediately = false;
                 _previousSave = DateTime.MinValue;
-                // This waits while holding _lock. The writer loop sees _orderId as 0 and exits
-                // without needing the lock, so this cannot deadlock.
-                while (_asyncRunning)
-                    Thread.Sleep(100);
             }
+            // This waits after _lock is released, so the writer loop can finish its pass, see
+            // _orderId as 0 and exit.
+            while (_asyncRunning)
+                Thread.Sleep(100);
         }
 
         /// <summary>
@@ -246,7 +246,14 @@ namespace BradeLin.Taximeter.Calculations
                                 }
                             }
                         }
-                        Store(orderId, data);
+                        try
+                        {
+                            Store(orderId, data);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Exception(ex);
+                        }
                         // A one-second tick, so an immediate store waits up to about one second.
                         Thread.Sleep(1000);
                     }
