@@ -3143,7 +3143,13 @@ namespace BradeLin.Taximeter.Calculations
           if(!_started || _interrupting)
             break;
 
-          lock(_lock)
+          // A caller that already holds _lock may be waiting for _lockInterrupting, so the pass is
+          // skipped rather than blocking on _lock.
+          bool lockTaken = false;
+          Monitor.TryEnter(_lock, 100, ref lockTaken);
+          if(!lockTaken)
+            continue;
+          try
           {
             if(!_started || _interrupting)
               break;
@@ -3155,6 +3161,10 @@ namespace BradeLin.Taximeter.Calculations
               SessionData.I?.SendOrderDriverCommand(OrderDriverCommands.TaximeterInterrupted, _orderId, _calc, MessageClasses.Message);
               lastCalcReason = DateTime.Now;
             }
+          }
+          finally
+          {
+            Monitor.Exit(_lock);
           }
         }
       }
