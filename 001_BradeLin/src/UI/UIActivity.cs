@@ -182,9 +182,9 @@ namespace BradeLin.UI
                 UIStyle.ActualizeColorScheme(false);
                 }
 
-            // Every resume subtracts the status line height again, so WorkHeightPX keeps shrinking
-            // across resume cycles on screens that have a status line.
-            WorkHeightPX -= _StatusContainer?.LayoutParameters.Height ?? 0;
+            // Every resume recomputes WorkHeightPX from the display size, minus the status bar and
+            // this screen's status line, so it stays stable across resume cycles.
+            WorkHeightPX = (CurrentOrientation == Orientation.Landscape ? Math.Min(TotalHeightPX, TotalWidthPX) : Math.Max(TotalHeightPX, TotalWidthPX)) - EvbeBexConfig.Config.StatusBarHeightPX - (_StatusContainer?.LayoutParameters.Height ?? 0);
 
             SetupOrientation();
             ApplyStyle();
