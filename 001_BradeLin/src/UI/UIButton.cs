@@ -76,9 +76,18 @@ namespace BradeLin.UI
 
         public EventHandler ClickEventHandler
             {
-            // Replacing the handler after attachment is not picked up until the next attach, and
-            // detach then removes the new handler instead of the one actually added.
-            set { _customClickEventHandler = value; }
+            // Replacing the handler while attached swaps the subscription at once, so detach
+            // removes the handler actually added.
+            set
+                {
+                if (_attached && _customClickEventHandler != null)
+                    Click -= _customClickEventHandler;
+
+                _customClickEventHandler = value;
+
+                if (_attached && _customClickEventHandler != null)
+                    Click += _customClickEventHandler;
+                }
             }
 
         public bool Visible
