@@ -180,10 +180,10 @@ namespace BradeLin.UI
 		}
 
 		/// <summary>
-		/// Passes CurrentItem + 1, so without circular mode this is one-based (item 0 gives 1);
-		/// with circular mode the mapping clamps it instead.
+		/// One-based number of the current page: the mapped position plus one (item 0 gives 1
+		/// without circular mode).
 		/// </summary>
-		public int CurrentPageNumber => _adapter.CurrentItemToPosition (_pager.CurrentItem + 1);
+		public int CurrentPageNumber => _adapter.CurrentItemToPosition (_pager.CurrentItem) + 1;
 
 		public UIBlankSpace TitleSpan => new UIBlankSpace (Context, UIConstants.PagerTitleSizePX);
 
@@ -258,6 +258,12 @@ namespace BradeLin.UI
 				_ivPrevious.Click += _clickPreviousEventHandler;
 				_pager.PageScrollStateChanged += _pageScrollStateChangedEventHandler;
 				_pager.PageSelected += _pageSelectedEventHandler;
+				var location = Global.I?.Location;
+				if (location != null && _title.Ellipsize == TextUtils.TruncateAt.Marquee)
+				{
+					location.GPSStatusChangeEvent += GPSStatusChanged;
+					location.CurrentAddressChangeEvent += CurrentAddressChanged;
+				}
 			}
 			base.OnAttachedToWindow ();
 			// Runs on every attach so pages and title reflect the current item again after a
@@ -282,6 +288,12 @@ namespace BradeLin.UI
 			{
 				_pager.PageScrollStateChanged -= _pageScrollStateChangedEventHandler;
 				_pager.PageSelected -= _pageSelectedEventHandler;
+			}
+			var detachLocation = Global.I?.Location;
+			if (detachLocation != null)
+			{
+				detachLocation.GPSStatusChangeEvent -= GPSStatusChanged;
+				detachLocation.CurrentAddressChangeEvent -= CurrentAddressChanged;
 			}
 			_attached = false;
 		}
