@@ -137,6 +137,9 @@ namespace BradeLin.UI
 
                     if (context.IsFinishing || context.IsDestroyed)
                     {
+                        // The window may already be gone, so the cleanup runs directly instead of
+                        // waiting for the dismiss callback.
+                        dismissEvent?.Invoke(dialog, EventArgs.Empty);
                         return;
                     }
 
