@@ -157,9 +157,10 @@ namespace BradeLin.UI
                     dismissed = true;
 
                     // A finishing or destroyed activity already tears down its windows, so Dismiss
-                    // is skipped there.
+                    // is skipped there and the dismiss cleanup is run directly.
                     if (context.IsFinishing || context.IsDestroyed)
                     {
+                        dismissEvent?.Invoke(dialog, EventArgs.Empty);
                         return;
                     }
 
