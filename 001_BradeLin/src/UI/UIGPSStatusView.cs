@@ -40,10 +40,12 @@ namespace BradeLin.UI
 
         protected override void OnAttachedToWindow()
         {
-            // Resetting the cached state forces the next notification to redraw, even when it
-            // repeats the status seen before detaching.
+            // Resetting the cached state and the image to the default together keeps them in
+            // step, so the next notification redraws whenever it differs from the default.
             _gpsEmulationEnabled = false;
             _gpsStatus = Platform.GPSStatus.Off;
+            SetImageResource(Resource.Drawable.target);
+            Alpha = 1f;
 
             if (!_attached)
             {
