@@ -79,7 +79,7 @@ namespace BradeLin.UI
         protected override void OnDraw(Canvas canvas)
         {
             base.OnDraw(canvas);
-            canvas.DrawPaint(_paint);
+            canvas.DrawLine(0, Height / 2f, Width, Height / 2f, _paint);
         }
 
         #endregion overriden methods

@@ -77,6 +77,8 @@ namespace Android.Views
         public int PaddingBottom { get; private set; }
         public int MeasuredWidth { get; private set; }
         public int MeasuredHeight { get; private set; }
+        public int Width => MeasuredWidth;
+        public int Height => MeasuredHeight;
 
         public bool IsAttachedToWindow { get; private set; }
 
