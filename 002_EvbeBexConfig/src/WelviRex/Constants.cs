@@ -417,7 +417,7 @@ namespace WelviRex
 		/// </summary>
 		public static readonly string[] StreetCanBeHomelessIndicator = { "пл.", "площа", "мост", "міст", "пансионат", "пансіонат", "бо", "бв", "sq.", "square", "br.", "bridge", "board", "camp" };
 
-		public const string UserLoginValidationRegExp = @"^[a-zA-Zа-яА-Я0-9_+-\\*\/@\.]*$";
+		public const string UserLoginValidationRegExp = @"^[a-zA-Zа-яА-Я0-9_+\-\\*\/@\.]*$";
 		/// <summary>
 		/// The * quantifier lets an empty string match, so emptiness must be checked separately.
 		/// </summary>
