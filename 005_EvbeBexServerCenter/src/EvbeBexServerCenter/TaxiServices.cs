@@ -314,7 +314,7 @@ namespace EvbeBexServerCenter
                         rn.Services = new List<TaxiService>();
 
                         //координаты центра
-                        var gps = region.Element("GPScenter");
+                        var gps = region.Element(ns + "GPScenter");
                         rn.GPScenter = new GPScoordinates
                         {
                             Latitude = Convert.ToDouble(gps?.Attribute("latitude")?.Value.Replace(',', '.'), CultureInfo.InvariantCulture),
@@ -339,7 +339,7 @@ namespace EvbeBexServerCenter
                                 }
                             }
 
-                            var client = service.Element("Client");
+                            var client = service.Element(ns + "Client");
                             //перевод службы
                             var strs = service.Descendants(ns + "Description");
 
@@ -349,9 +349,9 @@ namespace EvbeBexServerCenter
                                 //'name' атрибут для выбранного языка или для языка по умолчанию
                                 Name = service.Attribute(lx)?.Value ?? service.Attribute(dx)?.Value,
                                 Description = strs.FirstOrDefault(e => string.Equals(e.Attribute("lang")?.Value, lang, StringComparison.OrdinalIgnoreCase))?.Value ?? strs.First(e => string.Equals(e.Attribute("lang")?.Value, defaultLang, StringComparison.OrdinalIgnoreCase)).Value,
-                                ServerAddress = service.Element("Server")?.Attribute("address")?.Value,
-                                ServerPort = service.Element("Server")?.Attribute("port")?.Value,
-                                LogoPath = service.Element("Logo")?.Attribute("image")?.Value,
+                                ServerAddress = service.Element(ns + "Server")?.Attribute("address")?.Value,
+                                ServerPort = service.Element(ns + "Server")?.Attribute("port")?.Value,
+                                LogoPath = service.Element(ns + "Logo")?.Attribute("image")?.Value,
                                 ClientURL = client?.Attribute("url")?.Value,
                                 WorkMode = mode2,
                                 TestingMode = mode1,
