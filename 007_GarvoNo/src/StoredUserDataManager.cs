@@ -58,7 +58,12 @@ namespace GarvoNo
 		{
 			try
 			{
-				var text = JsonConvert.SerializeObject(Data);
+				var password = Data.Password;
+				if (!Data.KeepPassword && !Data.SessionStarted)
+					Data.Password = null;
+				string text;
+				try { text = JsonConvert.SerializeObject(Data); }
+				finally { Data.Password = password; }
 				var fileName = Platform.PathCombine(Platform.AppDataFolder, "UserData.xml");
 				Platform.FileWriteAllText(fileName, text);
 			}
