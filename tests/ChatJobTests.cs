@@ -99,6 +99,14 @@ namespace BradeLin.Tests
             Phone.Page(ActivityDesktop.PageNumbers.Messages);
             Phone.WaitForText("\"" + Phone.Text(Resource.String.driverOrderResultBalanceChange) + " 5.00 " + Common.ServiceSettings.I.CurrencyCode + ", " + details + "\"");
 
+            // A message that comes while the page is shown renews its list; a long press there opens the page's menu too.
+            var later = "later " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Phone.Dispatcher("message " + Phone.Driver()["Login"] + " 100 " + later);
+            Phone.Hold(later);
+            Phone.WaitForText(Quoted(Resource.String.MessagesMenu_DeleteAllItems));
+            AndroidHost.Back();
+            Assert.True(Phone.WaitFor(() => AndroidHost.Popups.Count == 0), Phone.Describe().Text);
+
             // The page's menu: delete all, confirmed.
             Phone.Tap("MessageListItem");
             Phone.Tap(Quoted(Resource.String.MessagesMenu_DeleteAllItems));

@@ -76,6 +76,17 @@ namespace BradeLin.Tests
             var ok = Regex.Match(Phone.Describe().Text, @"\[(\d+)\] button ""OK""");
             Screen.Tap(int.Parse(ok.Groups[1].Value));
 
+            // A typed password without "Remember password" is not written to the phone before a session begins (Register saves the form).
+            Phone.Type<UIPasswordEditBox>("typed-not-kept");
+            Phone.Tap(Phone.Text(Resource.String.ActivityLoginBtnRegister));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is Registration.ActivityRegistration), "no registration: " + Phone.Describe().Text);
+            var stored = File.ReadAllText(Path.Combine(NorviVik.Platform.AppDataFolder, "UserData.xml"));
+            Assert.False(stored.Contains("typed-not-kept"), stored);
+            AndroidHost.Back();
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityLogin), "no sign-in: " + Phone.Describe().Text);
+            // Resumed, the sign-in screen's work height is the display's less the status bar and its status line, once.
+            Assert.True(Phone.WaitFor(() => UIActivity.WorkHeightPX == UIActivity.TotalHeightPX - EvbeBexConfig.Config.StatusBarHeightPX - UIActivity.StatusLineHeightPX), "work height " + UIActivity.WorkHeightPX);
+
             // The right password: the desktop on its Status page with the driver's balance, online.
             Phone.SignIn((string)driver["Login"], (string)driver["Password"]);
             Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityDesktop && Phone.Describe().Text.Contains("UILabelValue")), "desktop did not open: " + Phone.Describe().Text);

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Android.StandIn;
 using BradeLin.Common;
 using BradeLin.UI;
+using EvbeBexConfig;
 using Xunit;
 
 namespace BradeLin.Tests
@@ -114,6 +115,25 @@ namespace BradeLin.Tests
         }
 
         [Fact]
+        public void AChangeAfterRestoringTheDefaultsIsKept()
+        {
+            OpenSettings();
+            Phone.Pager(T(Resource.String.settings_messages_title));
+            Phone.Tap(T(Resource.String.button_settings_restore_defaults));
+            Phone.Tap(T(Resource.String.title_settings_log_message_from_driver));
+            Phone.Tap(T(Resource.String.APPLY));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityDesktop), Phone.Describe().Text);
+            var shown = Global.I.UserData.LogMessageVisibility[MessageGroups.FromDriver];
+
+            OpenSettings();
+            Phone.Pager(T(Resource.String.settings_messages_title));
+            Phone.Tap(T(Resource.String.button_settings_restore_defaults));
+            Phone.Tap(T(Resource.String.APPLY));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityDesktop), Phone.Describe().Text);
+            Assert.False(shown);
+        }
+
+        [Fact]
         public void TheFilterHidesOrdersBeyondItsRadiusOrBelowItsPrice()
         {
             OrdersWith(true, false);
@@ -147,6 +167,47 @@ namespace BradeLin.Tests
 
             OrdersWith(false, false);
             Phone.Dispatcher("cancel " + near);
+            Phone.Desktop();
+        }
+
+        [Fact]
+        public void ARadiusTypedBetweenTheBarsStepsIsKept()
+        {
+            // From 1 the bar moves to 2.3's step; its echo leaves the typed value.
+            OrdersWith(false, false);
+            Phone.Tap(T(Resource.String.sFilter));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityFilterSettings), Phone.Describe().Text);
+            Phone.Type<UIFloatNumberEditBox>("2.3");
+            Phone.Pager(T(Resource.String.capture_title));
+            Phone.Type<UIFloatNumberEditBox>("2.3");
+            Phone.Tap(T(Resource.String.APPLY));
+            Assert.True(Phone.WaitFor(() => AndroidHost.Top is ActivityDesktop), Phone.Describe().Text);
+            var radii = (Global.I.UserData.FilterRadius, Global.I.UserData.AutoCaptureRadius);
+            OrdersWith(false, false);
+            Assert.Equal((2.3f, 2.3f), radii);
+        }
+
+        [Fact]
+        public void AutoCaptureHeadingHomeLetsAnOrderNotHomeGo()
+        {
+            OrdersWith(false, true);
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
+            Phone.Tap(Phone.Driver()["Profile"]["DRVSIGN"] + ":");
+            Phone.Tap(T(Resource.String.taking) + ": " + Phone.Driver()["Homes"][0]["NM"]);
+            Assert.True(Phone.WaitFor(() => SessionData.I.Shift?.DRVHOMEID > 0), Phone.Describe().Text);
+            var id = NewOrder("50.4480 30.5228", 20000, "Nedoma");
+            Phone.Pager(T(Resource.String.CDOrders));
+            Phone.WaitForText("19, Nedoma");
+            // Not captured, and the next order is weighed again.
+            Assert.True(Phone.WaitFor(() => SessionData.I.CapturedOrderId == 0));
+            Assert.Matches(id + @" \S+ driver=0", Phone.Dispatcher("orders"));
+
+            Phone.Page(ActivityDesktop.PageNumbers.Status);
+            Phone.Tap(Phone.Driver()["Profile"]["DRVSIGN"] + ":");
+            Phone.Tap("\"" + T(Resource.String.free) + "\"");
+            Assert.True(Phone.WaitFor(() => SessionData.I.Shift?.DRVHOMEID == 0), Phone.Describe().Text);
+            OrdersWith(false, false);
+            Phone.Dispatcher("cancel " + id);
             Phone.Desktop();
         }
 
