@@ -8,13 +8,13 @@ using Xunit;
 
 namespace BradeLin.Tests
 {
-    [CollectionDefinition("Jobs 18 account", DisableParallelization = true)]
+    [CollectionDefinition("Jobs 6 account", DisableParallelization = true)]
     public class AccountJobsCollection
     {
     }
 
-    /// <summary>Issue 18: registration, password change, payments, calls and the update, on the app joined to the stand-ins.</summary>
-    [Collection("Jobs 18 account")]
+    /// <summary>Registration, password change, payments, calls and the update, on the app joined to the stand-ins.</summary>
+    [Collection("Jobs 6 account")]
     public class AccountJobTests
     {
         private static string Login => (string)Phone.Driver()["Login"];

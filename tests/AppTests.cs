@@ -81,7 +81,7 @@ namespace BradeLin.Tests
         }
     }
 
-    /// <summary>Issue 8: server messages go through ProcessData to their processors and into SessionData.</summary>
+    /// <summary>Server messages go through ProcessData to their processors and into SessionData.</summary>
     [Collection("App")]
     public class ProcessDataAppTests
     {
@@ -117,7 +117,7 @@ namespace BradeLin.Tests
         }
     }
 
-    /// <summary>Issue 5: the delivery queues keep, read and delete their rows through SQLite.Net.</summary>
+    /// <summary>The delivery queues keep, read and delete their rows through SQLite.Net.</summary>
     [Collection("App")]
     public class StoreAppTests
     {
@@ -151,7 +151,7 @@ namespace BradeLin.Tests
         }
     }
 
-    /// <summary>Issue 7: the order and taximeter command screens open from their callers and send their commands.</summary>
+    /// <summary>The order and taximeter command screens open from their callers and send their commands.</summary>
     [Collection("App")]
     public class CommandScreenAppTests
     {

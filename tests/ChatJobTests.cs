@@ -10,13 +10,13 @@ using Xunit;
 
 namespace BradeLin.Tests
 {
-    [CollectionDefinition("Jobs 17 chat", DisableParallelization = true)]
+    [CollectionDefinition("Jobs 5 chat", DisableParallelization = true)]
     public class ChatJobsCollection
     {
     }
 
-    /// <summary>Issue 17: chat, SOS, the message log, the order archive and income, as driver1 on the phone (driver2 on a socket of his own).</summary>
-    [Collection("Jobs 17 chat")]
+    /// <summary>Chat, SOS, the message log, the order archive and income, as driver1 on the phone (driver2 on a socket of his own).</summary>
+    [Collection("Jobs 5 chat")]
     public class ChatJobTests
     {
         private static string Quoted(int id) { return "\"" + Phone.Text(id) + "\""; }

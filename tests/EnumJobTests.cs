@@ -8,13 +8,13 @@ using Xunit;
 
 namespace BradeLin.Tests
 {
-    [CollectionDefinition("Jobs 13 enums", DisableParallelization = true)]
+    [CollectionDefinition("Jobs 1 enums", DisableParallelization = true)]
     public class EnumJobsCollection
     {
     }
 
-    /// <summary>Issue 13: the pages whose colour tables are keyed by message group, chat type and pay type open with entries.</summary>
-    [Collection("Jobs 13 enums")]
+    /// <summary>The pages whose colour tables are keyed by message group, chat type and pay type open with entries.</summary>
+    [Collection("Jobs 1 enums")]
     public class EnumJobTests
     {
         private static void BackToStatusPage()

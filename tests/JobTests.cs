@@ -32,7 +32,7 @@ namespace BradeLin.Tests
         }
     }
 
-    /// <summary>Issue 10: the first jobs through ActivityMain and ActivityLogin, against the stand-in servers.</summary>
+    /// <summary>The first jobs through ActivityMain and ActivityLogin, against the stand-in servers.</summary>
     [Collection("Jobs")]
     public class JobTests
     {

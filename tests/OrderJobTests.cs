@@ -9,13 +9,13 @@ using Xunit;
 
 namespace BradeLin.Tests
 {
-    [CollectionDefinition("Jobs 14 orders", DisableParallelization = true)]
+    [CollectionDefinition("Jobs 2 orders", DisableParallelization = true)]
     public class OrderJobsCollection
     {
     }
 
-    /// <summary>Issue 14: orders on air, the dispatcher's assignment and the commands on the current order, as driver1 on shift does them.</summary>
-    [Collection("Jobs 14 orders")]
+    /// <summary>Orders on air, the dispatcher's assignment and the commands on the current order, as driver1 on shift does them.</summary>
+    [Collection("Jobs 2 orders")]
     public class OrderJobTests
     {
         private static int DriverId { get { return (int)Phone.Driver()["Profile"]["RID"]; } }
@@ -121,7 +121,7 @@ namespace BradeLin.Tests
             Withdraw(id);
         }
 
-        /// <summary>Issue 22: a taken order puts the shift on order (the Status label, End asks first); withdrawn, it is free again.</summary>
+        /// <summary>A taken order puts the shift on order (the Status label, End asks first); withdrawn, it is free again.</summary>
         [Fact]
         public void ATakenOrderPutsTheShiftOnOrderUntilItIsGone()
         {
@@ -140,7 +140,7 @@ namespace BradeLin.Tests
             Assert.True(Phone.WaitFor(() => SessionData.I.IsOnShift && !SessionData.I.IsOnOrder), Phone.Dispatcher("drivers"));
         }
 
-        /// <summary>Issue 23: an assignment that comes while a confirmed one's countdown runs outlasts that countdown and is answered.</summary>
+        /// <summary>An assignment that comes while a confirmed one's countdown runs outlasts that countdown and is answered.</summary>
         [Fact]
         public void ASecondAssignmentOutlastsTheConfirmedFirstsCountdown()
         {

@@ -8,13 +8,13 @@ using Xunit;
 
 namespace BradeLin.Tests
 {
-    [CollectionDefinition("Jobs 19 settings", DisableParallelization = true)]
+    [CollectionDefinition("Jobs 7 settings", DisableParallelization = true)]
     public class SettingsJobsCollection
     {
     }
 
-    /// <summary>Issue 19: settings kept after Apply, the order filter, auto-capture and the rating on the Status page.</summary>
-    [Collection("Jobs 19 settings")]
+    /// <summary>Settings kept after Apply, the order filter, auto-capture and the rating on the Status page.</summary>
+    [Collection("Jobs 7 settings")]
     public class SettingsJobTests
     {
         private static string T(int id) { return Phone.Text(id); }

@@ -6,13 +6,13 @@ using Xunit;
 
 namespace BradeLin.Tests
 {
-    [CollectionDefinition("Jobs 16 shift", DisableParallelization = true)]
+    [CollectionDefinition("Jobs 4 shift", DisableParallelization = true)]
     public class ShiftJobsCollection
     {
     }
 
-    /// <summary>Issue 16: the shift taken from Commands, and a stop's queue joined and left, on driver1's phone.</summary>
-    [Collection("Jobs 16 shift")]
+    /// <summary>The shift taken from Commands, and a stop's queue joined and left, on driver1's phone.</summary>
+    [Collection("Jobs 4 shift")]
     public class ShiftJobTests
     {
         private static string Login { get { return (string)Phone.Driver()["Login"]; } }
@@ -77,7 +77,7 @@ namespace BradeLin.Tests
             }
         }
 
-        /// <summary>Issue 22: Commands → Show my position opens the navigator at the phone's place (the intent the host prints).</summary>
+        /// <summary>Commands → Show my position opens the navigator at the phone's place (the intent the host prints).</summary>
         [Fact]
         public void ShowMyPositionOpensTheNavigatorAtThePhonesPlace()
         {
@@ -92,7 +92,7 @@ namespace BradeLin.Tests
             Phone.Desktop();
         }
 
-        /// <summary>Issue 24: on shift a tap on the page's title adds the address the geocoder gives for the phone's place.</summary>
+        /// <summary>On shift a tap on the page's title adds the address the geocoder gives for the phone's place.</summary>
         [Fact]
         public void TheTitleShowsTheAddressNearestThePhone()
         {

@@ -13,13 +13,13 @@ using Xunit;
 
 namespace BradeLin.Tests
 {
-    [CollectionDefinition("Jobs 15 taximeter", DisableParallelization = true)]
+    [CollectionDefinition("Jobs 3 taximeter", DisableParallelization = true)]
     public class TaximeterJobsCollection
     {
     }
 
-    /// <summary>Issue 15: the taximeter on the current order and the driver's own orders, as driver1 on shift runs them.</summary>
-    [Collection("Jobs 15 taximeter")]
+    /// <summary>The taximeter on the current order and the driver's own orders, as driver1 on shift runs them.</summary>
+    [Collection("Jobs 3 taximeter")]
     public class TaximeterJobTests
     {
         private const double Lat = 50.4476, Lon = 30.5226;
