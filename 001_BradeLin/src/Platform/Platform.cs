@@ -307,7 +307,7 @@ namespace BradeLin.Platform
             try
             {
                 // Falls back to UnknownLanguage if the ISO code cannot be mapped.
-                Language = LanguageHelpers.FromISO639_1(Locale.Default.ISO3Language);
+                Language = LanguageHelpers.FromISO639_2(Locale.Default.ISO3Language);
             }
             catch
             {

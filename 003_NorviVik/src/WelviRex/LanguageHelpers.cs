@@ -8,7 +8,7 @@ namespace WelviRex
 		/// This matches three-letter codes such as "ENG", ignoring case. A two-letter code like
 		/// "en" or any unknown code falls through to RU.
 		/// </summary>
-		public static SysLangs FromISO639_1(this string code)
+		public static SysLangs FromISO639_2(this string code)
 		{
 			// Null, empty or whitespace-only input throws rather than falling back to RU.
 			if (string.IsNullOrWhiteSpace(code))
@@ -48,7 +48,7 @@ namespace WelviRex
 				case SysLangs.AZ:
 					return "az-AZ";
 				// Any value outside the five members maps to Russian, the same fallback
-				// FromISO639_1 uses.
+				// FromISO639_2 uses.
 				default:
 					return "ru-RU";
 			}
