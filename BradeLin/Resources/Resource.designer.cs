@@ -1,4 +1,4 @@
-// Made by 001_BradeLin/tools/resource_designer.py from Resources/ and Library/Resources/ (aapt ids).
+// Made by BradeLin/tools/resource_designer.py from Resources/ and Library/Resources/ (aapt ids).
 // Do not edit by hand: change the resource files and run the script again.
 
 namespace BradeLin

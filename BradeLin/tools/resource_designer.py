@@ -2,7 +2,7 @@
 # Makes Resources/Resource.designer.cs from Resources/ and Library/Resources/ the way an Android
 # build does: aapt numbers the resources (R.java), this turns R.java into the C# Resource classes.
 # Needs Debian's aapt and android-framework-res (apt-get install aapt android-framework-res).
-# Run from anywhere: python3 001_BradeLin/tools/resource_designer.py
+# Run from anywhere: python3 BradeLin/tools/resource_designer.py
 import os, re, shutil, subprocess, tempfile
 
 APP = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
@@ -52,7 +52,7 @@ for block in re.finditer(r'public static final class (\w+) \{(.*?)\n    \}', rja
         name = original.get(m.group(1), m.group(1)) if kind in FILE_KINDS else m.group(1)
         ids.setdefault(kind, []).append((name, int(m.group(2), 16)))
 
-out = ['// Made by 001_BradeLin/tools/resource_designer.py from Resources/ and Library/Resources/ (aapt ids).',
+out = ['// Made by BradeLin/tools/resource_designer.py from Resources/ and Library/Resources/ (aapt ids).',
        '// Do not edit by hand: change the resource files and run the script again.', '']
 for _, ns in SOURCES:
     out += ['namespace %s' % ns, '{', '  public partial class Resource', '  {']
