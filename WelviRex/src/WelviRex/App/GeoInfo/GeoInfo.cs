@@ -16,7 +16,7 @@ namespace WelviRex.App.GeoInfo
     /// <summary>
     /// Длина окружности Земли, м
     /// </summary>
-    public const int EarthDiameter = 40041451; // EarthRadius * 2 * PI
+    public const int EarthCircumference = 40041451; // EarthRadius * 2 * PI
 
     /// <summary>
     /// 1 градус широты равен этому расстоянию, м
