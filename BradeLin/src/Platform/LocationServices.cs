@@ -373,23 +373,22 @@ namespace BradeLin.Platform
                     // A snapshot taken before Set overwrites CurrentLocation. It is used both for
                     // the jump check and for the address lookup.
                     var priorLoc = CurrentLocation?.Clone;
-                    var minuteDif = location.Time - _currentLocationTime;
-                    // minuteDif is in milliseconds despite its name. A fix that arrives within 10
-                    // s of the current one is only considered for rejection; anything older than
-                    // 10 s always replaces the current fix.
-                    if (minuteDif <= 10000)
+                    var timeDiffMs = location.Time - _currentLocationTime;
+                    // A fix that arrives within 10 s of the current one is only considered for
+                    // rejection; anything older than 10 s always replaces the current fix.
+                    if (timeDiffMs <= 10000)
                     {
                         // Inside that 10 s window, a fix counts as a candidate for rejection when
                         // it is at most 4 s newer or less accurate than the current one. Example:
                         // a fix 3 s newer from the same provider with equal accuracy passes the
                         // next test and is kept.
-                        if (minuteDif <= 4000 || location.Accuracy > _currentLocationAccuracy)
+                        if (timeDiffMs <= 4000 || location.Accuracy > _currentLocationAccuracy)
                         {
                             // The candidate is dropped if its time runs backwards, its provider
                             // differs from the current one, or its accuracy is worse. A switch
                             // between GPS and network fixes therefore only takes effect after 10
                             // s, or when the new fix is more accurate and more than 4 s newer.
-                            if (minuteDif < 0 || string.Compare(location.Provider, _currentLocationProvider, StringComparison.OrdinalIgnoreCase) != 0 || location.Accuracy > _currentLocationAccuracy)
+                            if (timeDiffMs < 0 || string.Compare(location.Provider, _currentLocationProvider, StringComparison.OrdinalIgnoreCase) != 0 || location.Accuracy > _currentLocationAccuracy)
                             {
                                 CheckLocationServices();
                                 location.Dispose();
@@ -420,18 +419,17 @@ namespace BradeLin.Platform
 
                     if (priorLoc?.Defined == true && _currentLocationTime > 0)
                     {
-                        // Despite the name, this difference is in milliseconds; it is divided by
-                        // 1000 below to give metres per second.
-                        var timeDifSec = Math.Abs(location.Time - _currentLocationTime);
-                        if (timeDifSec > 0)
+                        // It is divided by 1000 below to give metres per second.
+                        var absTimeDiffMs = Math.Abs(location.Time - _currentLocationTime);
+                        if (absTimeDiffMs > 0)
                         {
                             var distanceMeters = GeoInfo.LinearDistance(currentLoc, priorLoc);
                             // This is the speed implied by the jump from the prior fix. Example:
                             // 600 m in 10000 ms is 60 m/s, which is above 200/3.6 ≈ 55.6 m/s, so
                             // the fix is dropped as implausible.
-                            var distanceBySpeed = distanceMeters / (timeDifSec / 1000.0);
+                            var impliedSpeed = distanceMeters / (absTimeDiffMs / 1000.0);
 
-                            if (distanceBySpeed > 200 / 3.6)
+                            if (impliedSpeed > 200 / 3.6)
                             {
                                 CheckLocationServices();
                                 location.Dispose();
