@@ -109,27 +109,26 @@ namespace BradeLin.SolvoTia.RegisterMessages
                 result.Append("\r\n");
             }
 
-            // isChanged actually means "destinations equal". The loop stops at the first pair of
-            // points that differs. Arrays of different length, or a null set against a non-null
-            // one, count as not equal.
-            var isChanged = true;
+            // The loop stops at the first pair of points that differs. Arrays of different length,
+            // or a null set against a non-null one, count as not equal.
+            var destinationsEqual = true;
             if (order.ObjectPoints?.Length == orderInList.ObjectPoints?.Length)
             {
                 if (order.ObjectPoints != null && orderInList.ObjectPoints != null)
-                    for (var i = 0; isChanged && i < order.ObjectPoints.Length; i++)
+                    for (var i = 0; destinationsEqual && i < order.ObjectPoints.Length; i++)
                     {
                         var op1 = order.ObjectPoints[i];
                         var op2 = orderInList.ObjectPoints[i];
                         OrderListViewItem.GetFullAddressString(op1, order, false);
                         OrderListViewItem.GetFullAddressString(op2, orderInList, false);
-                        isChanged = string.Equals(op1?.FullAddressString, op2?.FullAddressString, StringComparison.OrdinalIgnoreCase);
+                        destinationsEqual = string.Equals(op1?.FullAddressString, op2?.FullAddressString, StringComparison.OrdinalIgnoreCase);
                     }
             }
             else
-                isChanged = false;
-            // The destination line is added when isChanged is false. When both arrays are null,
-            // isChanged stays true and nothing is added.
-            if (!isChanged)
+                destinationsEqual = false;
+            // The destination line is added when the destinations differ. When both arrays are null,
+            // destinationsEqual stays true and nothing is added.
+            if (!destinationsEqual)
             {
                 result.Append(Global.ResourceGetString(Resource.String.ChangedDestination));
                 result.Append("\r\n");
