@@ -115,9 +115,8 @@ namespace BradeLin.Desktop
                                                         Global.ResourceGetString(Resource.String.Cancel)));
             }
             else {
-                // Named portraitRow, but it holds 5 in landscape and 3 in portrait; it is passed
-                // as the limit to CreateTakeTimeLists.
-                int portraitRow = context.CurrentOrientation == Android.Content.Res.Orientation.Landscape ? 5 : 3;
+                // 5 in landscape and 3 in portrait; it is passed as the limit to CreateTakeTimeLists.
+                int maxApplyButtons = context.CurrentOrientation == Android.Content.Res.Orientation.Landscape ? 5 : 3;
                 int cnt         = 0;
 
                 // Grid placement comes from cnt at each call: 3 columns in landscape (cnt 0..2 top
@@ -135,7 +134,7 @@ namespace BradeLin.Desktop
 
                 //-- 2.3  Первые кнопки (10, 15...)
 
-                ServiceSettings.I?.CreateTakeTimeLists(portraitRow, out _takeTimeButtons, out _takeTimeMenuItems);
+                ServiceSettings.I?.CreateTakeTimeLists(maxApplyButtons, out _takeTimeButtons, out _takeTimeMenuItems);
 
                 if (_takeTimeButtons?.Count > 0) {
                     foreach (var takeTime in _takeTimeButtons) {
