@@ -176,7 +176,7 @@ namespace EvbeBexServerCenter
         public void Init()
         {
             //засекаем время старта
-            var time1 = DateTime.Now;
+            var startTime = DateTime.Now;
             //заказ на сервер с сжатием
             _request = new Request(Commands.GetResourceCompressed.ToString(), "BradeLinServices&"+NoCache);
             //с посылкой заказа
@@ -214,14 +214,14 @@ namespace EvbeBexServerCenter
             _xml = null;
 
             //засекаем время окончания
-            var time2 = DateTime.Now;
+            var endTime = DateTime.Now;
 
             //операция длится не менее 2 секунд
-            if (time2 >= time1)
+            if (endTime >= startTime)
             {
-                if ((time2 - time1).TotalSeconds < 2)
+                if ((endTime - startTime).TotalSeconds < 2)
                 {
-                    Platform.ThreadSleep((2 - (int)(time2 - time1).TotalSeconds) * 1000);
+                    Platform.ThreadSleep((2 - (int)(endTime - startTime).TotalSeconds) * 1000);
                 }
             }
         }
@@ -273,8 +273,8 @@ namespace EvbeBexServerCenter
                 var lang = NorviVik.Platform.Language.ToString();
                 var defaultLang = WelviRex.Constants.DefaultLanguage.ToString();
 
-                var lx = $"name{NorviVik.Platform.Language}";
-                var dx = $"name{WelviRex.Constants.DefaultLanguage}";
+                var nameAttribute = $"name{NorviVik.Platform.Language}";
+                var defaultNameAttribute = $"name{WelviRex.Constants.DefaultLanguage}";
 
                 TaxiServices = new TaxiServicesList();
 
@@ -289,7 +289,7 @@ namespace EvbeBexServerCenter
                     cn.Id = country.Attribute("id")?.Value;
 
                     //'name' атрибут для выбранного языка или для языка по умолчанию
-                    cn.Name = country.Attribute(lx)?.Value ?? country.Attribute(dx)?.Value;
+                    cn.Name = country.Attribute(nameAttribute)?.Value ?? country.Attribute(defaultNameAttribute)?.Value;
 
                     //список регионов
                     cn.Regions = new List<Region>();
@@ -304,7 +304,7 @@ namespace EvbeBexServerCenter
                         {
                             CountryId = cn.Id,
                             //'name' атрибут для выбранного языка или для языка по умолчанию
-                            Name = region.Attribute(lx)?.Value ?? region.Attribute(dx)?.Value,
+                            Name = region.Attribute(nameAttribute)?.Value ?? region.Attribute(defaultNameAttribute)?.Value,
                             Description = trs.FirstOrDefault(e => string.Equals(e.Attribute("lang")?.Value, lang, StringComparison.OrdinalIgnoreCase))?.Value ??
                                           trs.First(e => string.Equals(e.Attribute("lang")?.Value, defaultLang, StringComparison.OrdinalIgnoreCase)).Value
                         };
@@ -328,14 +328,14 @@ namespace EvbeBexServerCenter
                         foreach (var service in region.Descendants(ns + "Service"))
                         {
                             //при отсутствии - сервис доступен в обоих режимах
-                            bool mode1 = true, mode2 = true;
+                            bool testingMode = true, workMode = true;
                             var atr = service.Attribute("testing");
                             if (atr != null)
                             {
                                 if (bool.TryParse(atr.Value, out bool val))
                                 {
-                                    mode1 = val;
-                                    mode2 = !val;
+                                    testingMode = val;
+                                    workMode = !val;
                                 }
                             }
 
@@ -347,14 +347,14 @@ namespace EvbeBexServerCenter
                             {
                                 Id = new Guid(service.Attribute("id")?.Value),
                                 //'name' атрибут для выбранного языка или для языка по умолчанию
-                                Name = service.Attribute(lx)?.Value ?? service.Attribute(dx)?.Value,
+                                Name = service.Attribute(nameAttribute)?.Value ?? service.Attribute(defaultNameAttribute)?.Value,
                                 Description = strs.FirstOrDefault(e => string.Equals(e.Attribute("lang")?.Value, lang, StringComparison.OrdinalIgnoreCase))?.Value ?? strs.First(e => string.Equals(e.Attribute("lang")?.Value, defaultLang, StringComparison.OrdinalIgnoreCase)).Value,
                                 ServerAddress = service.Element(ns + "Server")?.Attribute("address")?.Value,
                                 ServerPort = service.Element(ns + "Server")?.Attribute("port")?.Value,
                                 LogoPath = service.Element(ns + "Logo")?.Attribute("image")?.Value,
                                 ClientURL = client?.Attribute("url")?.Value,
-                                WorkMode = mode2,
-                                TestingMode = mode1,
+                                WorkMode = workMode,
+                                TestingMode = testingMode,
                                 Phones = new List<Phone>(service.Descendants(ns + "Phone").Select(x => new Phone { Provider = x.Attribute("provider")?.Value, Numbers = x.Attribute("numbers")?.Value }).Where(x => !string.IsNullOrWhiteSpace(x.Numbers)))
                             });
 
