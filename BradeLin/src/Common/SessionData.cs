@@ -759,8 +759,7 @@ namespace BradeLin.Common
                     list.Sort((x, y) => DateTime.Compare(x.CREATED, y.CREATED));
                     var now = DateTime.Now;
                     var actual = list.Where(x => x.ACTUALITY > 0 && now >= x.CREATED && (now - x.CREATED).TotalMinutes < x.ACTUALITY).ToList();
-                    var list2 = list.Where(x => actual.All(y => y.MSGID != x.MSGID)).ToList();
-                    list = list2;
+                    list = list.Where(x => actual.All(y => y.MSGID != x.MSGID)).ToList();
                     list.AddRange(actual);
 
                     return list;
@@ -840,10 +839,10 @@ namespace BradeLin.Common
                     // If this driver has any order with status from DriverReady through Archive,
                     // those orders become the candidates.
                     // Otherwise the candidates are this driver's orders.
-                    var list2 = list.Where(x => (int) OrderStt.DriverReady <= (int) x.Stt && (int) x.Stt <= (int) OrderStt.Archive).ToList();
-                    if (list2.Count > 0)
+                    var activeOrders = list.Where(x => (int) OrderStt.DriverReady <= (int) x.Stt && (int) x.Stt <= (int) OrderStt.Archive).ToList();
+                    if (activeOrders.Count > 0)
                     {
-                        list = list2;
+                        list = activeOrders;
                     }
                 }
 
@@ -1187,23 +1186,23 @@ namespace BradeLin.Common
                 bool calculationNeeded;
                 var ownOrderNewDriver = false;
                 var finish = false;
-                DataOrder buffer;
+                DataOrder storedOrder;
                 lock (Orders.SyncRoot)
                 {
-                    buffer = Orders.FirstOrDefault(x => x.OrderId == order.OrderId);
+                    storedOrder = Orders.FirstOrDefault(x => x.OrderId == order.OrderId);
                 }
 
-                if (buffer != null)
+                if (storedOrder != null)
                 {
                     finish = true;
                     // Set only when the order has just been assigned to this driver (its driver id
                     // changed to ours) and is not closed. It drives the assignment notices below.
-                    calculationNeeded = Loaded && order.DriverId == Profile?.RID && order.DriverId != buffer.DriverId && order.Closed() == false;
+                    calculationNeeded = Loaded && order.DriverId == Profile?.RID && order.DriverId != storedOrder.DriverId && order.Closed() == false;
                     // Reset so that the arrival and "client in car" commands can be sent again
                     // after the server changes the order.
-                    buffer.CarArrivedSent = false;
-                    buffer.WithClientSent = false;
-                    buffer.DriverId = order.DriverId;
+                    storedOrder.CarArrivedSent = false;
+                    storedOrder.WithClientSent = false;
+                    storedOrder.DriverId = order.DriverId;
                     ownOrderNewDriver = Loaded && order.DriverId == Profile?.RID;
                     // The order went to another driver, so it is removed from this driver's list.
                     if (!ownOrderNewDriver && order.DriverId != 0)
@@ -1214,10 +1213,10 @@ namespace BradeLin.Common
 
                     if (ownOrderNewDriver)
                     {
-                        var po = CurrentOrder;
-                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && po?.OrderId == order.OrderId && (int) po.Stt >= (int) OrderStt.DriverReady && (int) po.Stt < (int) OrderStt.ClientDeparture)
+                        var currentOrder = CurrentOrder;
+                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && currentOrder?.OrderId == order.OrderId && (int) currentOrder.Stt >= (int) OrderStt.DriverReady && (int) currentOrder.Stt < (int) OrderStt.ClientDeparture)
                         {
-                            if (buffer.Stt != order.Stt)
+                            if (storedOrder.Stt != order.Stt)
                                 Global.I?.Location?.EmulationSwitch(true);
                         }
 
@@ -1265,11 +1264,11 @@ namespace BradeLin.Common
                         return;
                     }
 
-                    buffer = order;
+                    storedOrder = order;
                     if (calculationNeeded)
                     {
-                        var po = CurrentOrder;
-                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && po?.OrderId == order.OrderId && (int) po.Stt >= (int) OrderStt.DriverReady && (int) po.Stt < (int) OrderStt.ClientDeparture)
+                        var currentOrder = CurrentOrder;
+                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && currentOrder?.OrderId == order.OrderId && (int) currentOrder.Stt >= (int) OrderStt.DriverReady && (int) currentOrder.Stt < (int) OrderStt.ClientDeparture)
                         {
                             Global.I?.Location?.EmulationSwitch(true);
                         }
@@ -1280,18 +1279,18 @@ namespace BradeLin.Common
 
                 if (Loaded && order.DriverId == Profile?.RID)
                 {
-                    if (order.Stt != buffer.Stt)
+                    if (order.Stt != storedOrder.Stt)
                     {
                         // A cancel is announced only if the previous status was no later than
                         // ClientDeparture. An archive is announced only if it came from an active
                         // status. Any other status change gets a sound and status text.
-                        if (OrdersHelper.EventType(order.Stt) == OrderEvents.Canceling && (int) buffer.Stt <= (int) OrderStt.ClientDeparture)
+                        if (OrdersHelper.EventType(order.Stt) == OrderEvents.Canceling && (int) storedOrder.Stt <= (int) OrderStt.ClientDeparture)
                         {
-                            var message = MessageBuilder.OrderNotBelongToDriverString(order, buffer, OrderDriverDisappointmentSources.Dispatcher);
+                            var message = MessageBuilder.OrderNotBelongToDriverString(order, storedOrder, OrderDriverDisappointmentSources.Dispatcher);
                             ManageMessages.I?.StoreInput(message, Tags.CarCancel.ToString(), false);
                             Global.I?.ShowMessageDialog(message, Songs.OrderDeleted, true);
                         }
-                        else if (order.Stt == OrderStt.Archive && (buffer.Stt == OrderStt.DriverReady || buffer.Stt == OrderStt.ClientMeet || buffer.Stt == OrderStt.InProgress || buffer.Stt == OrderStt.ClientDeparture))
+                        else if (order.Stt == OrderStt.Archive && (storedOrder.Stt == OrderStt.DriverReady || storedOrder.Stt == OrderStt.ClientMeet || storedOrder.Stt == OrderStt.InProgress || storedOrder.Stt == OrderStt.ClientDeparture))
                         {
                             var message = MessageBuilder.OrderStatusChangedString(order);
                             Global.I?.ShowMessageDialog(message, Songs.OrderDeleted, true);
@@ -1337,14 +1336,14 @@ namespace BradeLin.Common
                         var handled = false;
                         // Payment done takes priority over a price change. Either one suppresses
                         // the status notices below.
-                        if (buffer.PaymentDone == false && order.PaymentDone && Loaded && order.DriverId == Profile?.RID)
+                        if (storedOrder.PaymentDone == false && order.PaymentDone && Loaded && order.DriverId == Profile?.RID)
                         {
                             var message = MessageBuilder.OrderPaymentDoneString(order);
                             ManageMessages.I?.StoreInput(message, Tags.YmesIncomeMsgs.ToString(), false);
                             Global.I?.ShowMessageDialog(message, Songs.SendPosition, false);
                             handled = true;
                         }
-                        else if (buffer.FactPayment != order.FactPayment && Loaded && order.DriverId == Profile?.RID && (buffer.Stt != OrderStt.InProgress || buffer.SubStt != OrderSubStt.CalcProgressResumed) && (!TaximeterCalculate.InProgress || TaximeterCalculate.OrderId != order.OrderId)) // если таксометром выполняется, то операторская не действует
+                        else if (storedOrder.FactPayment != order.FactPayment && Loaded && order.DriverId == Profile?.RID && (storedOrder.Stt != OrderStt.InProgress || storedOrder.SubStt != OrderSubStt.CalcProgressResumed) && (!TaximeterCalculate.InProgress || TaximeterCalculate.OrderId != order.OrderId)) // если таксометром выполняется, то операторская не действует
                         {
                             // A price change is shown only when the route is offered to the driver
                             // and no assignment confirmation is queued for this order.
@@ -1368,13 +1367,13 @@ namespace BradeLin.Common
 
                         if (!handled)
                         {
-                            if (buffer.SubStt != OrderSubStt.DriverNotReady && order.SubStt == OrderSubStt.DriverNotReady)
+                            if (storedOrder.SubStt != OrderSubStt.DriverNotReady && order.SubStt == OrderSubStt.DriverNotReady)
                             {
                                 OrderAssignmentConfirmDialog.Show(order);
                             }
-                            else if ((int) OrderStt.DriverReady <= (int) order.Stt && (int) order.Stt <= (int) OrderStt.ClientMeet && Loaded && order.DriverId == Profile?.RID && buffer.DriverId == Profile?.RID && order.IsOfferOrderRoute())
+                            else if ((int) OrderStt.DriverReady <= (int) order.Stt && (int) order.Stt <= (int) OrderStt.ClientMeet && Loaded && order.DriverId == Profile?.RID && storedOrder.DriverId == Profile?.RID && order.IsOfferOrderRoute())
                             {
-                                var message = MessageBuilder.OrderChangedString(order, buffer);
+                                var message = MessageBuilder.OrderChangedString(order, storedOrder);
                                 if (!string.IsNullOrWhiteSpace(message))
                                 {
                                     ManageMessages.I?.StoreInput(message, Tags.YmesIncomeMsgs.ToString(), false);
@@ -1382,7 +1381,7 @@ namespace BradeLin.Common
                                     Global.I?.SetStatusAndShowMessage(message);
                                 }
                             }
-                            else if (order.Stt == buffer.Stt && order.SubStt != buffer.SubStt)
+                            else if (order.Stt == storedOrder.Stt && order.SubStt != storedOrder.SubStt)
                             {
                                 BradeLin.Platform.AudioPlayer.I?.Play(Songs.OrderStatusChanged);
                                 Global.I?.SetStatusAndShowMessage(order.StatusText());
@@ -1400,7 +1399,7 @@ namespace BradeLin.Common
                         // assigned, while the taximeter is idle. The second is when calculation
                         // resumed after being started. Both need UsingTaximeter and
                         // CanBeSwitchedTo.
-                        if (order.SubStt == OrderSubStt.CalcProgressStarted && ((ownOrderNewDriver && buffer.SubStt != OrderSubStt.CalcProgressStarted || calculationNeeded && order.Source == OrderSources.Sites) && (order.UsingTaximeter && TaximeterCalculate.CanBeSwitchedTo && TaximeterCalculate.InProgress == false)) || order.SubStt == OrderSubStt.CalcProgressResumed && buffer.SubStt == OrderSubStt.CalcProgressStarted && order.UsingTaximeter && TaximeterCalculate.CanBeSwitchedTo)
+                        if (order.SubStt == OrderSubStt.CalcProgressStarted && ((ownOrderNewDriver && storedOrder.SubStt != OrderSubStt.CalcProgressStarted || calculationNeeded && order.Source == OrderSources.Sites) && (order.UsingTaximeter && TaximeterCalculate.CanBeSwitchedTo && TaximeterCalculate.InProgress == false)) || order.SubStt == OrderSubStt.CalcProgressResumed && storedOrder.SubStt == OrderSubStt.CalcProgressStarted && order.UsingTaximeter && TaximeterCalculate.CanBeSwitchedTo)
                         {
                             var activity = Global.I?.CurrentActivity;
                             var current = (activity as Taximeter.ActivityTaximeter);
@@ -1429,13 +1428,13 @@ namespace BradeLin.Common
                 // list.
                 if (order.From == null)
                 {
-                    buffer.DriverId = order.DriverId;
-                    buffer.Stt = order.Stt;
-                    buffer.SubStt = order.SubStt;
-                    buffer.TaximeterStt = order.TaximeterStt;
-                    buffer.UseTaximeter = order.UseTaximeter;
-                    buffer.Preorder = order.Preorder;
-                    buffer.ToHome = order.ToHome;
+                    storedOrder.DriverId = order.DriverId;
+                    storedOrder.Stt = order.Stt;
+                    storedOrder.SubStt = order.SubStt;
+                    storedOrder.TaximeterStt = order.TaximeterStt;
+                    storedOrder.UseTaximeter = order.UseTaximeter;
+                    storedOrder.Preorder = order.Preorder;
+                    storedOrder.ToHome = order.ToHome;
                 }
                 else
                 {
@@ -1444,7 +1443,7 @@ namespace BradeLin.Common
                     DataOrder exists = null;
                     lock (Orders.SyncRoot)
                     {
-                        var idx = Orders.IndexOf(buffer);
+                        var idx = Orders.IndexOf(storedOrder);
                         if (idx >= 0)
                         {
                             exists = Orders[idx];
@@ -1465,8 +1464,8 @@ namespace BradeLin.Common
                         order.Acquired = order.Stt == exists.Stt && order.SubStt == exists.SubStt ? exists.Acquired : DateTime.Now;
                         // The hint flags live on the order object, so they are copied over to keep
                         // a replaced order from offering the same hint again.
-                        order.DriverHintProposedCarWaiting = buffer.DriverHintProposedCarWaiting;
-                        order.DriverHintProposedInProgress = buffer.DriverHintProposedInProgress;
+                        order.DriverHintProposedCarWaiting = storedOrder.DriverHintProposedCarWaiting;
+                        order.DriverHintProposedInProgress = storedOrder.DriverHintProposedInProgress;
                         if (Loaded && order.DriverId == Profile?.RID)
                         {
                             order.RouteDistance(null);
@@ -2315,8 +2314,8 @@ namespace BradeLin.Common
             var posto = order.To?.Coordinates;
             if (posto?.Defined == true)
             {
-                var distance2 = GeoInfo.LinearDistance(message.Location, posto);
-                if (distance2 <= nearDistanceTolerance)
+                var distanceToFinish = GeoInfo.LinearDistance(message.Location, posto);
+                if (distanceToFinish <= nearDistanceTolerance)
                 {
                     if (_executedOrderNearFinish <= DateTime.MinValue)
                         _executedOrderNearFinish = DateTime.Now;
