@@ -105,11 +105,11 @@ namespace BradeLin.SolvoTia.Processors
             {
                 SessionData.I?.SendDriverInfoAcquisition(false);
 
-                string message2 = MessageBuilder.DriverBannedString();
+                string text = MessageBuilder.DriverBannedString();
 
-                Global.I?.SetStatusAndShowMessage(message2, true);
+                Global.I?.SetStatusAndShowMessage(text, true);
 
-                ManageMessages.I?.StoreInput(message2, _queryData.Tag, true);
+                ManageMessages.I?.StoreInput(text, _queryData.Tag, true);
             }
             else
             {

@@ -53,7 +53,7 @@ namespace BradeLin.SolvoTia.Processors
 
                 if (isCurrentOrder)
                 {
-                    string message2 = MessageBuilder.OrderNotBelongToDriverString(
+                    string text = MessageBuilder.OrderNotBelongToDriverString(
                         _queryData, order, _queryData.DisappointmentSource);
 
                     // While the order is still being offered, a sound and the status line are
@@ -63,14 +63,14 @@ namespace BradeLin.SolvoTia.Processors
                     {
                         Platform.AudioPlayer.I?.Play(EvbeBexConfig.Songs.Offered_the_order, false, false);
 
-                        Global.I?.SetStatusAndShowMessage(message2, false);
+                        Global.I?.SetStatusAndShowMessage(text, false);
                     }
                     else
                     {
                         ManageMessages.I?.StoreInput(
-                            message2, _queryData.Tag, false);
+                            text, _queryData.Tag, false);
 
-                        Global.I?.ShowMessageDialog(message2, EvbeBexConfig.Songs.Offered_the_order, true);
+                        Global.I?.ShowMessageDialog(text, EvbeBexConfig.Songs.Offered_the_order, true);
                     }
                 }
 

@@ -54,12 +54,12 @@ namespace BradeLin.SolvoTia.Processors
                         // reset at Exit.
                         if (order != null)
                         {
-                            string message2 = MessageBuilder.OrderStatusChangedString(order);
+                            string text = MessageBuilder.OrderStatusChangedString(order);
 
                             ManageMessages.I?.StoreInput(
-                                message2, Tags.AutomaticallyGeneratedMessage.ToString(), true);
+                                text, Tags.AutomaticallyGeneratedMessage.ToString(), true);
 
-                            Global.I?.ShowMessage(message2, false);
+                            Global.I?.ShowMessage(text, false);
                         }
                     }
                     goto Exit;
@@ -82,7 +82,7 @@ namespace BradeLin.SolvoTia.Processors
 
                         SessionData.I?.RaiseOnDataChanged(false);
 
-                        string message2 =
+                        string text =
                             $"{Global.ResourceGetString(Resource.String.driver_cmd_OK)}: " +
                             $"{_queryData.OrderId} ({_queryData.Command})";
 
@@ -91,7 +91,7 @@ namespace BradeLin.SolvoTia.Processors
                         Global.I?.SetStatusAndShowMessage(Resource.String.driver_cmd_OK, true);
 
                         ManageMessages.I?.StoreInput(
-                            message2, _queryData.Tag, true);
+                            text, _queryData.Tag, true);
                     }
                     goto Exit;
 
@@ -106,11 +106,11 @@ namespace BradeLin.SolvoTia.Processors
                         {
                             SessionData.I?.SendDriverInfoAcquisition(false);
 
-                            string message2 = MessageBuilder.DriverBannedString();
+                            string text = MessageBuilder.DriverBannedString();
 
-                            Global.I?.SetStatusAndShowMessage(message2, true);
+                            Global.I?.SetStatusAndShowMessage(text, true);
 
-                            ManageMessages.I?.StoreInput(message2, _queryData.Tag, true);
+                            ManageMessages.I?.StoreInput(text, _queryData.Tag, true);
                         }
                         else
                         {
@@ -127,11 +127,11 @@ namespace BradeLin.SolvoTia.Processors
                         SessionData.I?.SendDriverManageShiftsOperations(
                             DriverManageShiftsOperations.ReceiveInfo);
 
-                        string message2 = MessageBuilder.BalanceTooLowString();
+                        string text = MessageBuilder.BalanceTooLowString();
 
-                        Global.I?.SetStatusAndShowMessage(message2, true);
+                        Global.I?.SetStatusAndShowMessage(text, true);
 
-                        ManageMessages.I?.StoreInput(message2, _queryData.Tag, true);
+                        ManageMessages.I?.StoreInput(text, _queryData.Tag, true);
                     }
                     goto Exit;
 
@@ -195,12 +195,12 @@ namespace BradeLin.SolvoTia.Processors
                         SessionData.I?.SendDriverManageShiftsOperations(
                             DriverManageShiftsOperations.ReceiveInfo);
 
-                        string message2 =
+                        string text =
                             MessageBuilder.DriverCanNotPerformOrderString(_queryData.Reason);
 
-                        Global.I?.SetStatusAndShowMessage(message2, true);
+                        Global.I?.SetStatusAndShowMessage(text, true);
 
-                        ManageMessages.I?.StoreInput(message2, _queryData.Tag, true);
+                        ManageMessages.I?.StoreInput(text, _queryData.Tag, true);
                     }
                     goto Exit;
 
@@ -211,12 +211,12 @@ namespace BradeLin.SolvoTia.Processors
                         SessionData.I?.SendDriverManageShiftsOperations(
                             DriverManageShiftsOperations.ReceiveInfo);
 
-                        string message2 =
+                        string text =
                             MessageBuilder.DriverCanNotPerformOperationString(_queryData.Reason);
 
-                        Global.I?.SetStatusAndShowMessage(message2, true);
+                        Global.I?.SetStatusAndShowMessage(text, true);
 
-                        ManageMessages.I?.StoreInput(message2, _queryData.Tag, true);
+                        ManageMessages.I?.StoreInput(text, _queryData.Tag, true);
 
                         DataOrderInfoAcquisition query = new DataOrderInfoAcquisition
                         {
@@ -284,11 +284,11 @@ namespace BradeLin.SolvoTia.Processors
             {
                 SessionData.I?.SendDriverInfoAcquisition(false);
 
-                string message2 = MessageBuilder.DriverBannedString();
+                string text = MessageBuilder.DriverBannedString();
 
-                Global.I?.SetStatusAndShowMessage(message2, true);
+                Global.I?.SetStatusAndShowMessage(text, true);
 
-                ManageMessages.I?.StoreInput(message2, _queryData.Tag, true);
+                ManageMessages.I?.StoreInput(text, _queryData.Tag, true);
             }
             else
             {
