@@ -462,15 +462,15 @@ namespace BradeLin
 
             // Each button gets half the work width minus the indent, e.g. a 720 px width with a 16
             // px indent gives 344 px per button.
-            var layoutParams1 = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
-            layoutParams1.AddRule(LayoutRules.AlignParentLeft);
-            var layoutParams2 = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
-            layoutParams2.AddRule(LayoutRules.AlignParentRight);
+            var applyButtonParams = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
+            applyButtonParams.AddRule(LayoutRules.AlignParentLeft);
+            var cancelButtonParams = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
+            cancelButtonParams.AddRule(LayoutRules.AlignParentRight);
 
             var btns = new UIRelativeLayout(this);
             btns.SetPadding(btns.PaddingLeft, UIConstants.GroupDelimiterSizePX, btns.PaddingRight, btns.PaddingBottom);
-            btns.AddView(btnApply, layoutParams1);
-            btns.AddView(btnCancel, layoutParams2);
+            btns.AddView(btnApply, applyButtonParams);
+            btns.AddView(btnCancel, cancelButtonParams);
             // Measuring first gives the button row's height, so the pager can take only the
             // remaining height.
             btns.Measure(0, 0);

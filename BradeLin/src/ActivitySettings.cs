@@ -98,15 +98,15 @@ namespace BradeLin
                 Finish();
             });
 
-            var layoutParams1 = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
-            layoutParams1.AddRule(LayoutRules.AlignParentLeft);
-            var layoutParams2 = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
-            layoutParams2.AddRule(LayoutRules.AlignParentRight);
+            var applyButtonParams = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
+            applyButtonParams.AddRule(LayoutRules.AlignParentLeft);
+            var cancelButtonParams = new RelativeLayout.LayoutParams(WorkWidthPX / 2 - UIConstants.BaseLayoutHorizontalIndentPX, ViewGroup.LayoutParams.WrapContent);
+            cancelButtonParams.AddRule(LayoutRules.AlignParentRight);
 
             var btns = new UIRelativeLayout(this);
             btns.SetPadding(btns.PaddingLeft, UIConstants.GroupDelimiterSizePX, btns.PaddingRight, btns.PaddingBottom);
-            btns.AddView(btnApply, layoutParams1);
-            btns.AddView(btnCancel, layoutParams2);
+            btns.AddView(btnApply, applyButtonParams);
+            btns.AddView(btnCancel, cancelButtonParams);
             btns.Measure(0, 0);
 
             Pager = new UIViewPager(this, true, WorkHeightPX - btns.MeasuredHeight);

@@ -55,15 +55,15 @@ namespace BradeLin.Desktop
 				_btnSend = new UIButton(context, Resource.String.ptxtReserveOrderSubmit);
 				_btnCancel = new UIButton(context, Resource.String.ptxtReserveOrderCancel);
 				var width = UIActivity.WorkWidthPX / 2;
-				var p1 = new RelativeLayout.LayoutParams(width - UIConstants.MenuVerticalIndentPX, -2);
-				p1.AddRule(LayoutRules.AlignParentLeft);
-				var p2 = new RelativeLayout.LayoutParams(width - UIConstants.MenuVerticalIndentPX, -2);
-				p2.AddRule(LayoutRules.AlignParentRight);
+				var sendButtonParams = new RelativeLayout.LayoutParams(width - UIConstants.MenuVerticalIndentPX, -2);
+				sendButtonParams.AddRule(LayoutRules.AlignParentLeft);
+				var cancelButtonParams = new RelativeLayout.LayoutParams(width - UIConstants.MenuVerticalIndentPX, -2);
+				cancelButtonParams.AddRule(LayoutRules.AlignParentRight);
 				var layout = new UIRelativeLayout(context);
 				layout.SetPadding(layout.PaddingLeft, UIConstants.GroupDelimiterSizePX, layout.PaddingRight,
 					layout.PaddingBottom);
-				layout.AddView(_btnSend, p1);
-				layout.AddView(_btnCancel, p2);
+				layout.AddView(_btnSend, sendButtonParams);
+				layout.AddView(_btnCancel, cancelButtonParams);
 				contentView.AddView(layout);
 				ContentView = contentView;
 				Focusable = true;
