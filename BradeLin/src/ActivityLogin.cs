@@ -1143,7 +1143,7 @@ namespace BradeLin
             }
             // Background location is a separate permission only from API 29 on, so it is requested
             // only there.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29 && ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.AccessBackgroundLocation) != Android.Content.PM.Permission.Granted && !ActivityCompat.ShouldShowRequestPermissionRationale(this, Android.Manifest.Permission.AccessBackgroundLocation))
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Q && ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.AccessBackgroundLocation) != Android.Content.PM.Permission.Granted && !ActivityCompat.ShouldShowRequestPermissionRationale(this, Android.Manifest.Permission.AccessBackgroundLocation))
             {
                 permissions.Add(Android.Manifest.Permission.AccessBackgroundLocation);
             }
@@ -1239,7 +1239,7 @@ namespace BradeLin
                             {
                                 // From API 26 on, the pinned-shortcut API is used, and the loop
                                 // ends even if pinning is not supported.
-                                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
                                 {
                                     using (var shortcutManager = context.GetSystemService(global::Android.Content.Context.ShortcutService).JavaCast<global::Android.Content.PM.ShortcutManager>())
                                     {

@@ -200,7 +200,7 @@ namespace BradeLin.Platform
 
                     // From API 29, background location is a separate permission. Without it, GPS
                     // counts as off.
-                    if ((int)Build.VERSION.SdkInt >= 29 && ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.AccessBackgroundLocation) != Permission.Granted)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Q && ContextCompat.CheckSelfPermission(Android.App.Application.Context, Android.Manifest.Permission.AccessBackgroundLocation) != Permission.Granted)
                         return false;
 
                     // With GPS disabled, the network provider is acceptable only when AGPS is

@@ -92,7 +92,7 @@ namespace BradeLin.UI
         /// </summary>
         public override bool IsDestroyed
             {
-            get { return (int)Android.OS.Build.VERSION.SdkInt >= 17 && base.IsDestroyed; }
+            get { return Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBeanMr1 && base.IsDestroyed; }
             }
 
         public static event ActivityDestroyedEventHandler OnActivityDestroyed;
