@@ -112,7 +112,7 @@ namespace BradeLin.Desktop
 
             // The bubble uses 86% of the width. At 1000 px the other 140 px become padding on the
             // far side.
-            var screenWidthMaxPart = System.Convert.ToInt32(UIActivity.WorkWidthPX * 0.86f);
+            var screenWidthMaxPart = System.Convert.ToInt32(UIActivity.WorkWidthPX * UIConstants.MessageContainerSizeCoefficient);
             if (SessionData.I?.Loaded == true && message.DRIVERFROMID == SessionData.I?.Profile?.RID)
                 view.SetPadding(0, 0, UIActivity.WorkWidthPX - screenWidthMaxPart, 0);
             else

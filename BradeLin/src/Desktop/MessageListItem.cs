@@ -86,7 +86,7 @@ namespace BradeLin.Desktop
             result._dtText.Text = message.CREATED.ToString(message.CREATED.Date == DateTime.Today ? "HH:mm:ss" : "dd.MM.yyyy HH:mm:ss");
             // For a 1000 px width, w = 860, so 140 px of padding goes on the side away from the
             // sender.
-            var w = Convert.ToInt32(UIActivity.WorkWidthPX * 0.86f);
+            var w = Convert.ToInt32(UIActivity.WorkWidthPX * UIConstants.MessageContainerSizeCoefficient);
             if (message.DIRECTION == ManageMessages.Direction.Output)
             {
                 result.SetPadding(0, 0, UIActivity.WorkWidthPX - w, 0);
