@@ -386,7 +386,7 @@ namespace BradeLin.Common
                 }
 
                 var currentOrder = I?.CurrentOrder;
-                if (I?.IsOnOrder == true && currentOrder != null && currentOrder.OrderId > 0 && (int) currentOrder.Stt < (int) OrderStt.ClientDeparture)
+                if (I?.IsOnOrder == true && currentOrder != null && currentOrder.OrderId > 0 && currentOrder.Stt < OrderStt.ClientDeparture)
                 {
                     message.OrderId = currentOrder.OrderId;
                 }
@@ -839,7 +839,7 @@ namespace BradeLin.Common
                     // If this driver has any order with status from DriverReady through Archive,
                     // those orders become the candidates.
                     // Otherwise the candidates are this driver's orders.
-                    var activeOrders = list.Where(x => (int) OrderStt.DriverReady <= (int) x.Stt && (int) x.Stt <= (int) OrderStt.Archive).ToList();
+                    var activeOrders = list.Where(x => OrderStt.DriverReady <= x.Stt && x.Stt <= OrderStt.Archive).ToList();
                     if (activeOrders.Count > 0)
                     {
                         list = activeOrders;
@@ -1214,7 +1214,7 @@ namespace BradeLin.Common
                     if (ownOrderNewDriver)
                     {
                         var currentOrder = CurrentOrder;
-                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && currentOrder?.OrderId == order.OrderId && (int) currentOrder.Stt >= (int) OrderStt.DriverReady && (int) currentOrder.Stt < (int) OrderStt.ClientDeparture)
+                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && currentOrder?.OrderId == order.OrderId && currentOrder.Stt >= OrderStt.DriverReady && currentOrder.Stt < OrderStt.ClientDeparture)
                         {
                             if (storedOrder.Stt != order.Stt)
                                 Global.I?.Location?.EmulationSwitch(true);
@@ -1268,7 +1268,7 @@ namespace BradeLin.Common
                     if (calculationNeeded)
                     {
                         var currentOrder = CurrentOrder;
-                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && currentOrder?.OrderId == order.OrderId && (int) currentOrder.Stt >= (int) OrderStt.DriverReady && (int) currentOrder.Stt < (int) OrderStt.ClientDeparture)
+                        if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && currentOrder?.OrderId == order.OrderId && currentOrder.Stt >= OrderStt.DriverReady && currentOrder.Stt < OrderStt.ClientDeparture)
                         {
                             Global.I?.Location?.EmulationSwitch(true);
                         }
@@ -1284,7 +1284,7 @@ namespace BradeLin.Common
                         // A cancel is announced only if the previous status was no later than
                         // ClientDeparture. An archive is announced only if it came from an active
                         // status. Any other status change gets a sound and status text.
-                        if (OrdersHelper.EventType(order.Stt) == OrderEvents.Canceling && (int) storedOrder.Stt <= (int) OrderStt.ClientDeparture)
+                        if (OrdersHelper.EventType(order.Stt) == OrderEvents.Canceling && storedOrder.Stt <= OrderStt.ClientDeparture)
                         {
                             var message = MessageBuilder.OrderNotBelongToDriverString(order, storedOrder, OrderDriverDisappointmentSources.Dispatcher);
                             ManageMessages.I?.StoreInput(message, Tags.CarCancel.ToString(), false);
@@ -1318,7 +1318,7 @@ namespace BradeLin.Common
                         {
                             OrderCapturedConfirmDialog.Show(order, false);
                         }
-                        else if (!finish && !order.AfterLogin && (int) order.Stt >= (int) OrderStt.DriverReady && order.Source != OrderSources.Sites)
+                        else if (!finish && !order.AfterLogin && order.Stt >= OrderStt.DriverReady && order.Source != OrderSources.Sites)
                         {
                             OrderCapturedConfirmDialog.Show(order, true);
                         }
@@ -1371,7 +1371,7 @@ namespace BradeLin.Common
                             {
                                 OrderAssignmentConfirmDialog.Show(order);
                             }
-                            else if ((int) OrderStt.DriverReady <= (int) order.Stt && (int) order.Stt <= (int) OrderStt.ClientMeet && Loaded && order.DriverId == Profile?.RID && storedOrder.DriverId == Profile?.RID && order.IsOfferOrderRoute())
+                            else if (OrderStt.DriverReady <= order.Stt && order.Stt <= OrderStt.ClientMeet && Loaded && order.DriverId == Profile?.RID && storedOrder.DriverId == Profile?.RID && order.IsOfferOrderRoute())
                             {
                                 var message = MessageBuilder.OrderChangedString(order, storedOrder);
                                 if (!string.IsNullOrWhiteSpace(message))
@@ -1418,7 +1418,7 @@ namespace BradeLin.Common
                     }
                 }
 
-                if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && CurrentOrder?.OrderId == order.OrderId && (int) order.Stt >= (int) OrderStt.DriverReady && (int) order.Stt < (int) OrderStt.ClientDeparture && CurrentOrder?.Stt != order.Stt)
+                if (NorviVik.Constants.TestingMode && NorviVik.Constants.DebugGPSEmulation && IsOnOrder && CurrentOrder?.OrderId == order.OrderId && order.Stt >= OrderStt.DriverReady && order.Stt < OrderStt.ClientDeparture && CurrentOrder?.Stt != order.Stt)
                 {
                     Global.I?.Location?.EmulationSwitch(true);
                 }
@@ -1550,7 +1550,7 @@ namespace BradeLin.Common
                 Orders.Remove(clone, false);
             }
 
-            if (current != null && current.OrderId == orderId && (int) current.Stt >= (int) OrderStt.DriverReady && (int) current.Stt <= (int) OrderStt.ClientDeparture && Loaded && current.DriverId == Profile?.RID)
+            if (current != null && current.OrderId == orderId && current.Stt >= OrderStt.DriverReady && current.Stt <= OrderStt.ClientDeparture && Loaded && current.DriverId == Profile?.RID)
             {
                 BradeLin.Platform.AudioPlayer.I?.Play(Songs.OrderDeleted);
             }
@@ -1581,9 +1581,9 @@ namespace BradeLin.Common
             {
                 // A hint state from ClientMeet onward belongs to the in-progress processor. It is
                 // cleared only if the order's status has gone back below ClientMeet.
-                if (order.DriverHintStt != null && (int) order.DriverHintStt >= (int) OrderStt.ClientMeet)
+                if (order.DriverHintStt != null && order.DriverHintStt >= OrderStt.ClientMeet)
                 {
-                    if ((int) order.Stt < (int) OrderStt.ClientMeet)
+                    if (order.Stt < OrderStt.ClientMeet)
                     {
                         order.DriverHintStt = null;
                         order.DriverHintSubStt = null;
@@ -1597,7 +1597,7 @@ namespace BradeLin.Common
 
                 // When the service lets the driver continue after start, no hint is given until
                 // the sub-status reaches DriverCarWaiting.
-                if (order.Stt != OrderStt.DriverReady || ServiceSettings.I?.DriverCanContinueProcessOrderAfterStarts == true && (int) order.SubStt < (int) OrderSubStt.DriverCarWaiting)
+                if (order.Stt != OrderStt.DriverReady || ServiceSettings.I?.DriverCanContinueProcessOrderAfterStarts == true && order.SubStt < OrderSubStt.DriverCarWaiting)
                 {
                     return;
                 }
@@ -1651,7 +1651,7 @@ namespace BradeLin.Common
                                 order.CarArrivedSent ||
                                 TaximeterCalculate.IsRunningOrFinished ||
                                 order.Stt != OrderStt.DriverReady ||
-                                ServiceSettings.I?.DriverCanContinueProcessOrderAfterStarts == true && (int) order.SubStt < (int) OrderSubStt.DriverCarWaiting)
+                                ServiceSettings.I?.DriverCanContinueProcessOrderAfterStarts == true && order.SubStt < OrderSubStt.DriverCarWaiting)
                             {
                                 return;
                             }
@@ -1707,9 +1707,9 @@ namespace BradeLin.Common
             {
                 // Both processors share the DriverHint fields. They apply to separate status
                 // ranges, so each clears the other's state only after a status step back.
-                if (order.DriverHintStt != null && (int) order.DriverHintStt >= (int) OrderStt.InProgress)
+                if (order.DriverHintStt != null && order.DriverHintStt >= OrderStt.InProgress)
                 {
-                    if ((int) order.Stt < (int) OrderStt.InProgress)
+                    if (order.Stt < OrderStt.InProgress)
                     {
                         order.DriverHintStt = null;
                         order.DriverHintSubStt = null;
@@ -1721,7 +1721,7 @@ namespace BradeLin.Common
                     }
                 }
 
-                if ((int) order.Stt < (int) OrderStt.ClientMeet || (int) order.Stt >= (int) OrderStt.InProgress)
+                if (order.Stt < OrderStt.ClientMeet || order.Stt >= OrderStt.InProgress)
                 {
                     return;
                 }
@@ -1761,7 +1761,7 @@ namespace BradeLin.Common
                                     order = Orders.FirstOrDefault(x => x.OrderId == order.OrderId);
                                 }
 
-                                if (order == null || (int) order.Stt < (int) OrderStt.ClientMeet || (int) order.Stt >= (int) OrderStt.InProgress)
+                                if (order == null || order.Stt < OrderStt.ClientMeet || order.Stt >= OrderStt.InProgress)
                                 {
                                     return;
                                 }
@@ -1789,7 +1789,7 @@ namespace BradeLin.Common
                                     order = Orders.FirstOrDefault(x => x.OrderId == order.OrderId);
                                 }
 
-                                if (order == null || order.WithClientSent || TaximeterCalculate.IsRunningOrFinished || (int) order.Stt < (int) OrderStt.ClientMeet || (int) order.Stt >= (int) OrderStt.InProgress)
+                                if (order == null || order.WithClientSent || TaximeterCalculate.IsRunningOrFinished || order.Stt < OrderStt.ClientMeet || order.Stt >= OrderStt.InProgress)
                                 {
                                     return;
                                 }
@@ -1901,7 +1901,7 @@ namespace BradeLin.Common
                 var currentOrder = CurrentOrder;
                 // As with ShiftClosing, the order id is stored only for an order that has not
                 // reached ClientDeparture.
-                if (IsOnOrder && currentOrder != null && currentOrder.OrderId > 0 && (int) currentOrder.Stt < (int) OrderStt.ClientDeparture)
+                if (IsOnOrder && currentOrder != null && currentOrder.OrderId > 0 && currentOrder.Stt < OrderStt.ClientDeparture)
                 {
                     stored.OrderId = currentOrder.OrderId;
                 }

@@ -184,8 +184,8 @@ namespace BradeLin.Desktop
 				{
 					ActiveWhenLinkIsDown = true,
 					CanActivate = s => Order != null
-					&& (int) Order.Stt >= (int) OrderStt.ClientMeet
-					&& (int) Order.Stt < (int) OrderStt.InProgress
+					&& Order.Stt >= OrderStt.ClientMeet
+					&& Order.Stt < OrderStt.InProgress
 					&& ((Order.UsingTaximeter && TaximeterCalculate.Available && TaximeterCalculate.State == TaximeterState.Finished)
 						|| (!Order.WithClientSent && !TaximeterCalculate.IsRunningOrFinished))
 				},
@@ -199,7 +199,7 @@ namespace BradeLin.Desktop
 				}, false)
 				{
 					CanActivate = s => Order != null
-					&& (int) Order.Stt >= (int) OrderStt.ClientMeet
+					&& Order.Stt >= OrderStt.ClientMeet
 					&& !DataOrderExtended.Closed(Order)
 					&& !TaximeterCalculate.InProgress
 				},
@@ -224,7 +224,7 @@ namespace BradeLin.Desktop
 				}, false)
 				{
 					CanActivate = s => Order != null
-					&& (int) Order.Stt >= (int) OrderStt.InProgress
+					&& Order.Stt >= OrderStt.InProgress
 					&& !DataOrderExtended.Closed(Order)
 					&& !TaximeterCalculate.InProgress
 				},
@@ -241,7 +241,7 @@ namespace BradeLin.Desktop
 				})
 				{
 					CanActivate = s => Order != null
-					&& (int) Order.Stt < (int) OrderStt.InProgress
+					&& Order.Stt < OrderStt.InProgress
 					&& !TaximeterCalculate.IsRunningOrFinished
 				},
 				new CommandButton(this, Resource.String.contacting, Resource.Drawable.button_command_contacting, menuContacting.Run, false)
