@@ -468,31 +468,30 @@ namespace BradeLin.Taximeter.Calculations
         OrderTaximeterAgentFeeAccrual taf = _calc?.Segments?.FirstOrDefault(x => x.AgentFeeAccrual != null)?.AgentFeeAccrual;
         if(taf == null)
           taf = new OrderTaximeterAgentFeeAccrual();
-        OrderTaximeterAgentFeeAccrual a = taf;
         _calc?.Segments?.ForEach(x => x.AgentFeeAccrual = null);
         
         // calculate
-        a.Absolute = _order.AgentFeeAmount;
-        a.Percent = _order.AgentFeePercent;
-        a.FactPercent = _order.AgentFeeFactPercent;
-        a.SetManually = _order.AgentFeeSetManually;
+        taf.Absolute = _order.AgentFeeAmount;
+        taf.Percent = _order.AgentFeePercent;
+        taf.FactPercent = _order.AgentFeeFactPercent;
+        taf.SetManually = _order.AgentFeeSetManually;
 
         // FactPercent comes before Percent, and Percent before Absolute. A manually set fee
         // replaces the planned amount.
-        if(a.FactPercent > 0)
-          a.PlannedCost = Math.Round(_seg.TotalCostToPay * a.FactPercent / 100, 5);
-        else if(a.Percent > 0)
-          a.PlannedCost = Math.Round(_seg.TotalCostToPay * a.Percent / 100, 5);
-        else if(a.Absolute > 0)
-          a.PlannedCost = a.Absolute;
+        if(taf.FactPercent > 0)
+          taf.PlannedCost = Math.Round(_seg.TotalCostToPay * taf.FactPercent / 100, 5);
+        else if(taf.Percent > 0)
+          taf.PlannedCost = Math.Round(_seg.TotalCostToPay * taf.Percent / 100, 5);
+        else if(taf.Absolute > 0)
+          taf.PlannedCost = taf.Absolute;
 
-        a.Cost = a.SetManually ? _order.AgentFeeFactAmount : a.PlannedCost;
+        taf.Cost = taf.SetManually ? _order.AgentFeeFactAmount : taf.PlannedCost;
 
         // set in segment
-        _seg.AgentFeeAccrual = a;
+        _seg.AgentFeeAccrual = taf;
         // The agent fee is added after the late charge and before divisibility rounding and
         // bonuses.
-        _seg.TotalCostToPay = Math.Round(_seg.TotalCostToPay + a.Cost, 5);
+        _seg.TotalCostToPay = Math.Round(_seg.TotalCostToPay + taf.Cost, 5);
       }
     }
 
