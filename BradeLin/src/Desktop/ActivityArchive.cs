@@ -159,8 +159,8 @@ namespace BradeLin.Desktop
                 UIConstants.PagerNativeTitleSizePX);
             _txtNoItemsAndWait = new UITextView(this, Resource.String.WaitPleaseDotDotDot)
             {
-                LayoutParameters = new LinearLayout.LayoutParams((int) UIConstants.NonStandardSizes.MatchParent,
-                    (int) UIConstants.NonStandardSizes.WrapContent),
+                LayoutParameters = new LinearLayout.LayoutParams(UIConstants.MatchParent,
+                    UIConstants.WrapContent),
                 Visibility = ViewStates.Gone,
                 Gravity = GravityFlags.CenterHorizontal | GravityFlags.CenterVertical
             };
@@ -170,8 +170,8 @@ namespace BradeLin.Desktop
                 null,
                 this)
             {
-                LayoutParameters = new ViewGroup.LayoutParams((int) UIConstants.NonStandardSizes.MatchParent,
-                    (int) UIConstants.NonStandardSizes.WrapContent),
+                LayoutParameters = new ViewGroup.LayoutParams(UIConstants.MatchParent,
+                    UIConstants.WrapContent),
                 Visibility = ViewStates.Gone
             };
             // Не выполнено заказов
@@ -179,8 +179,8 @@ namespace BradeLin.Desktop
                 null,
                 this)
             {
-                LayoutParameters = new ViewGroup.LayoutParams((int) UIConstants.NonStandardSizes.MatchParent,
-                    (int) UIConstants.NonStandardSizes.WrapContent),
+                LayoutParameters = new ViewGroup.LayoutParams(UIConstants.MatchParent,
+                    UIConstants.WrapContent),
                 Visibility = ViewStates.Gone
             };
             _hdDelimiter = new UIHorizontalDelimiter(this, UIConstants.SilverDelimiterPX)
@@ -305,8 +305,8 @@ namespace BradeLin.Desktop
                 result.ShowOrderStatus(true);
             }
 
-            result.LayoutParameters = new AbsListView.LayoutParams((int) UIConstants.NonStandardSizes.MatchParent,
-                (int) UIConstants.NonStandardSizes.WrapContent);
+            result.LayoutParameters = new AbsListView.LayoutParams(UIConstants.MatchParent,
+                UIConstants.WrapContent);
             result.SetPadding(0, UIConstants.BaseLayoutHorizontalIndentPX, 0,
                 UIConstants.BaseLayoutHorizontalIndentPX);
 
