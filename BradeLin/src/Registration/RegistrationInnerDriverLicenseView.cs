@@ -92,9 +92,8 @@ namespace BradeLin.Registration
         {
             // Text is copied as is, with no trimming, so surrounding spaces reach the registration
             // data.
-            DataDriverRegistration d = data;
-            d.DrvLicense = _edtDrvLicense?.Text;
-            d.DrvCategory = _edtDrvCategory?.Text;
+            data.DrvLicense = _edtDrvLicense?.Text;
+            data.DrvCategory = _edtDrvCategory?.Text;
         }
     }
 }

@@ -250,40 +250,39 @@ namespace BradeLin.Registration
         /// </summary>
         public override void RegistrationDataSave(DataDriverRegistration data)
         {
-            DataDriverRegistration d = data;
             // Save does not validate: text that cannot be parsed becomes a null date, so a later
             // CanRegister still reports the field.
             if (string.IsNullOrWhiteSpace(_edtBirthdate.Text))
-                d.Birthdate = null;
+                data.Birthdate = null;
             else
                 try
                 {
-                    d.Birthdate = DateTime.Parse(_edtBirthdate?.Text);
+                    data.Birthdate = DateTime.Parse(_edtBirthdate?.Text);
                 }
                 catch (FormatException)
                 {
-                    d.Birthdate = null;
+                    data.Birthdate = null;
                 }
 
             // The series and number are concatenated with no separator, which is the same layout
             // the constructor splits back by its first two characters.
-            d.PspSN = _edtPspS != null ? _edtPspS?.Text + _edtPspN?.Text : _edtPspN?.Text;
-            d.PspVendor = _edtPspVendor?.Text;
+            data.PspSN = _edtPspS != null ? _edtPspS?.Text + _edtPspN?.Text : _edtPspN?.Text;
+            data.PspVendor = _edtPspVendor?.Text;
             if (string.IsNullOrWhiteSpace(_edtPspDate?.Text))
-                d.PspDate = null;
+                data.PspDate = null;
             else
                 try
                 {
-                    d.PspDate = DateTime.Parse(_edtPspDate?.Text);
+                    data.PspDate = DateTime.Parse(_edtPspDate?.Text);
                 }
                 catch (FormatException)
                 {
-                    d.PspDate = null;
+                    data.PspDate = null;
                 }
 
             // The actual address is saved even though CanRegister never requires it.
-            d.PspAddr = _edtPspAddr?.Text;
-            d.RealAddr = _edtRealAddr?.Text;
+            data.PspAddr = _edtPspAddr?.Text;
+            data.RealAddr = _edtRealAddr?.Text;
         }
     }
 }
