@@ -314,12 +314,11 @@ namespace BradeLin.Desktop
 				if (!(Global.I?.Location?.CurrentLocationAvailable ?? false) ||
 					(status != GPSStatus.On && (DateTime.Now - lastTimeAvailable).TotalSeconds >= 30))
 				{
-					long t1 = lastTimeAvailable.Ticks;
-					DateTime t2 = SessionData.I?.Shift?.STARTDT ?? SessionData.I?.StartTime ?? DateTime.MinValue;
+					DateTime shiftStart = SessionData.I?.Shift?.STARTDT ?? SessionData.I?.StartTime ?? DateTime.MinValue;
 					// The elapsed time never counts from before the shift began. For example, with
 					// a last fix at 08:00, shift start at 09:00 and now 09:05, the row shows 300
 					// s, not 3900 s.
-					lastTimeAvailable = new DateTime(Math.Max(t1, t2.Ticks));
+					lastTimeAvailable = new DateTime(Math.Max(lastTimeAvailable.Ticks, shiftStart.Ticks));
 
 					_nvNoGPS.LabelValueText = OrderHelpers.FormatTime((int)(DateTime.Now - lastTimeAvailable).TotalSeconds);
 					_lNoGPS.Visibility = ViewStates.Visible;
