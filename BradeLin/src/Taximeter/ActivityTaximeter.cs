@@ -342,11 +342,11 @@ namespace BradeLin.Taximeter
                 // In landscape the width is split into two cells, and the odd pixel goes to the
                 // right cell. For example, 1081 px gives 540 and 541.
                 var halfWorkWidth = WorkWidthPX / 2;
-                var halfWorkWidth2 = WorkWidthPX - halfWorkWidth;
+                var otherHalfWorkWidth = WorkWidthPX - halfWorkWidth;
                 _leftTableCell.LayoutParameters = new TableRow.LayoutParams(halfWorkWidth, -2);
                 _leftTableCell.SetPadding(0, 0, 20, 0);
 
-                _rightTableCell = new UILinearLayout(this, -2, -1){ LayoutParameters = new TableRow.LayoutParams(halfWorkWidth2, -2)};
+                _rightTableCell = new UILinearLayout(this, -2, -1){ LayoutParameters = new TableRow.LayoutParams(otherHalfWorkWidth, -2)};
                 _rightTableCell.SetPadding(20, 0, 0, 0);
                 _rightTableCell.SetGravity(GravityFlags.Right);
             }
