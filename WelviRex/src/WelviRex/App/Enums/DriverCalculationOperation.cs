@@ -13,7 +13,6 @@ namespace WelviRex.App.Enums
 		/// <summary>
 		/// увеличение
 		/// </summary>
-		Acquisition = 1,
-		Withdrawal
+		Acquisition = 1
 	}
 }
