@@ -64,6 +64,8 @@ namespace BradeLin.Tests
         /// <summary>The current order's card opens ActivityCommandsOrder; the command tile with the label is tapped.</summary>
         private static void Command(string street, int text)
         {
+            // The last command's screen, finishing, is not taken for this one.
+            Phone.WaitFor(() => !(AndroidHost.Top is ActivityCommandsOrder), 5000);
             // A server's popup may take the first tap: the card is tapped again then.
             for (var i = 0; i < 3 && !(AndroidHost.Top is ActivityCommandsOrder); i++)
             {
