@@ -167,6 +167,7 @@ namespace BradeLin.Tests
 
             OrdersWith(false, false);
             Phone.Dispatcher("cancel " + near);
+            Phone.WaitFor(() => AndroidHost.Popups.Count > 0, 5000);
             Phone.Desktop();
         }
 
