@@ -84,12 +84,25 @@ namespace BradeLin.Tests
             Phone.WaitForText("\"50.00 UAH\"");
 
             // Driven north, 50 m a second, until the meter shows a kilometre: 50.00 to start plus 15.00 a kilometre.
+            // Meanwhile the meter sends its calculation to the server, as a calculation, not as an interruption.
             var lat = Lat;
-            for (var i = 0; i < 40 && !Phone.Describe().Text.Contains("\"1.0 km\""); i++)
+            var console = System.Console.Out;
+            var log = new System.IO.StringWriter();
+            System.Console.SetOut(System.IO.TextWriter.Synchronized(log));
+            try
             {
-                AndroidHost.FeedLocation(lat += 0.00045, Lon, 15);
-                Thread.Sleep(1100);
+                for (var i = 0; i < 40 && !Phone.Describe().Text.Contains("\"1.0 km\""); i++)
+                {
+                    AndroidHost.FeedLocation(lat += 0.00045, Lon, 15);
+                    Thread.Sleep(1100);
+                }
+                Assert.True(Phone.WaitFor(() => log.ToString().Contains("{\"Command\":" + (int)WelviRex.Xchg.OrderDriverCommands.SetTaximeterCalculations + ",\"OrderId\":" + id)), log.ToString());
             }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            Assert.DoesNotContain("{\"Command\":" + (int)WelviRex.Xchg.OrderDriverCommands.TaximeterInterrupted + ",\"OrderId\":" + id, log.ToString());
             var sum = Regex.Match(Phone.WaitForText("\"1.0 km\""), @"UITextView ""(\d+\.\d\d) UAH""").Groups[1].Value;
             Assert.InRange(decimal.Parse(sum, CultureInfo.InvariantCulture), 64.25m, 65.75m);
 

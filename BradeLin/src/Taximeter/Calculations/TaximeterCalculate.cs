@@ -3157,7 +3157,7 @@ namespace BradeLin.Taximeter.Calculations
 
             if((DateTime.Now - lastCalcReason).TotalSeconds >= 30)
             {
-              SessionData.I?.SendOrderDriverCommand(OrderDriverCommands.TaximeterInterrupted, _orderId, _calc, MessageClasses.Message);
+              SessionData.I?.SendOrderDriverCommand(OrderDriverCommands.SetTaximeterCalculations, _orderId, _calc, MessageClasses.Message);
               lastCalcReason = DateTime.Now;
             }
           }
