@@ -113,8 +113,11 @@ namespace BradeLin.Tests
         public void PasswordChangeRefusesAWrongOldOneAndTakesTheNewOne()
         {
             const string changed = "Kyiv2025";
+            // A refused change leaves the app's credentials as they were; an accepted one takes the new password.
             ChangePassword(Password + "-wrong", changed, Resource.String.driverPasswordChangeNoDriver);
+            Assert.Equal(Password, Global.I.Password);
             ChangePassword(Password, changed, Resource.String.driverPasswordChangeSuccess);
+            Assert.Equal(changed, Global.I.Password);
             try
             {
                 SignOut();

@@ -18,6 +18,12 @@ namespace BradeLin.Settings
   internal sealed class SettingsPasswordDialog : UIPopupWindow
   {
     /// <summary>
+    /// The new password of the last change sent; DriverChangePasswordResultProcessor takes it into
+    /// the credentials once the server accepts the change.
+    /// </summary>
+    internal static volatile string SentPassword;
+
+    /// <summary>
     /// Used by the Android runtime to wrap an existing Java peer; it builds no content, so the edit
     /// fields stay null on this path.
     /// </summary>
@@ -188,16 +194,9 @@ namespace BradeLin.Settings
 
       // The request is recorded in the message log before it is sent.
       ManageMessages.I?.StoreOutput(Resource.String.SettingsPasswordDialogTitle, Tags.ChangePasswordRequest.ToString(), true);
-      // Sending does not wait for a server reply; the code below runs right after the send.
+      SentPassword = tbNewPwd.Text;
+      // Sending does not wait for a server reply; the credentials change on its success.
       Global.I?.ClientSendMessage(cp);
-
-      // сохранить новый пароль в параметрах доступа на сервер
-      Global.I?.SetCredentials(Global.I?.Login, tbNewPwd.Text, Global.I?.KeepPassword ?? false);
-
-      // Marks the stored password as passing the rules, so the current state no longer counts as
-      // failing.
-      if (Global.I != null)
-        Global.I.PasswordCheckRes = WelviRex.App.Enums.PasswordCheckResult.ok;
 
       Dismiss();
     }

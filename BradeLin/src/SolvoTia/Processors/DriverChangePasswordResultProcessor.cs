@@ -17,6 +17,11 @@ namespace BradeLin.SolvoTia.Processors
             {
                 // The success notice is both shown and kept in the message history.
                 case DriverChangePasswordResult.Success:
+                    // сохранить новый пароль в параметрах доступа на сервер
+                    Global.I.SetCredentials(Global.I.Login, BradeLin.Settings.SettingsPasswordDialog.SentPassword ?? Global.I.Password, Global.I.KeepPassword);
+                    // Marks the stored password as passing the rules, so the current state no
+                    // longer counts as failing.
+                    Global.I.PasswordCheckRes = WelviRex.App.Enums.PasswordCheckResult.ok;
                     Global.I?.SetStatusAndShowMessage(BradeLin.Resource.String.driverPasswordChangeSuccess);
                     ManageMessages.I?.StoreInput(BradeLin.Resource.String.driverPasswordChangeSuccess, _queryData.Tag, true);
                     break;
