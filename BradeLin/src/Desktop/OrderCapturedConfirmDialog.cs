@@ -161,11 +161,12 @@ namespace BradeLin.Desktop
 
 		private void OrderData_Changed()
 		{
-			// The activity is gone, so the popup cannot be dismissed through it; it is only marked
-			// as finishing.
+			// The activity does not run, so the popup is not dismissed through it now: a paused one's
+			// waits for a change once it runs again; a gone one's is released (Dismiss disposes it).
 			if (_context == null || !_context.IsRunning || _context.IsFinishing || _context.IsDestroyed)
 			{
-				_finishing = true;
+				if (_context == null || _context.IsFinishing || _context.IsDestroyed)
+					Dismiss();
 				return;
 			}
 			var order = SessionData.I?.CurrentOrder;
