@@ -16,7 +16,7 @@ namespace BradeLin.Platform
         #region Readonly & Static Fields
 
         /// <summary>
-        /// Shared across calls; the first decode only fills OutWidth and OutHeight, which
+        /// Shared across calls; each load's first decode only fills OutWidth and OutHeight, which
         /// SetupLoadOptions then reads. Not safe for concurrent use.
         /// </summary>
         private static readonly BitmapFactory.Options _options = new BitmapFactory.Options { InJustDecodeBounds = true };
@@ -26,22 +26,26 @@ namespace BradeLin.Platform
         #region Methods
 
         /// <summary>
-        /// Uses the bounds left in the shared options by an earlier decode; unlike the Uri overload
-        /// it does not decode bounds first.
+        /// Decodes the bounds first, as the Uri overload does.
         /// </summary>
         public static Bitmap LoadAndResizeBitmap(string fileName, int reqWidth, int reqHeight, int reqDensity)
         {
+            _options.InJustDecodeBounds = true;
+            BitmapFactory.DecodeFile(fileName, _options);
+
             int rotationDegree = GetRotationToPortraitDegree(fileName);
             SetupLoadOptions(_options, reqWidth, reqHeight);
 
-            using (Bitmap bitmap = BitmapFactory.DecodeFile(fileName, _options))
-                return ResizeBitmap(bitmap, reqWidth, reqHeight, reqDensity, rotationDegree);
+            // ResizeBitmap disposes the decoded bitmap, unless it hands it back.
+            Bitmap bitmap = BitmapFactory.DecodeFile(fileName, _options);
+            return ResizeBitmap(bitmap, reqWidth, reqHeight, reqDensity, rotationDegree);
         }
 
         public static Bitmap LoadAndResizeBitmap(Context context, Uri uri, int reqWidth, int reqHeight, int reqDensity)
         {
             ContentResolver resolver = context.ContentResolver;
-            // First pass reads only image bounds, because InJustDecodeBounds is still true here.
+            // First pass reads only image bounds.
+            _options.InJustDecodeBounds = true;
             using (System.IO.Stream uriStream = resolver.OpenInputStream(uri))
                 BitmapFactory.DecodeStream(uriStream, null, _options);
 
@@ -49,8 +53,10 @@ namespace BradeLin.Platform
             SetupLoadOptions(_options, reqWidth, reqHeight);
 
             using (System.IO.Stream uriStream = resolver.OpenInputStream(uri))
-            using (Bitmap bitmap = BitmapFactory.DecodeStream(uriStream, null, _options))
+            {
+                Bitmap bitmap = BitmapFactory.DecodeStream(uriStream, null, _options);
                 return ResizeBitmap(bitmap, reqWidth, reqHeight, reqDensity, rotationDegree);
+            }
         }
 
         /// <summary>
@@ -60,6 +66,7 @@ namespace BradeLin.Platform
         private static void SetupLoadOptions(BitmapFactory.Options options, int reqWidth, int reqHeight)
         {
             options.InJustDecodeBounds = false;
+            options.InSampleSize = 1;
 
             // Swaps the target size when its orientation differs from the image, so a portrait
             // photo is compared with a portrait target.
@@ -127,8 +134,8 @@ namespace BradeLin.Platform
         }
 
         /// <summary>
-        /// Takes ownership of the given bitmap and disposes it; the caller gets a new bitmap. A
-        /// zero or negative size keeps the source size.
+        /// Takes ownership of the given bitmap and disposes it; the caller gets a new bitmap, or the
+        /// given one where it already has the size. A zero or negative size keeps the source size.
         /// </summary>
         public static Bitmap ResizeBitmap(Bitmap bitmap, int reqWidth, int reqHeight, int reqDensity, int rotationDegree = 0)
         {
@@ -156,8 +163,10 @@ namespace BradeLin.Platform
                 reqHeight = ti;
             }
 
+            // Android hands back the source itself when the size is already the one asked for.
             Bitmap bitmapScaled = Bitmap.CreateScaledBitmap(bitmap, reqWidth, reqHeight, true);
-            bitmap.Dispose();
+            if (bitmapScaled != bitmap)
+                bitmap.Dispose();
 
             // Only lowers density, never raises it.
             if (bitmapScaled.Density > reqDensity)
