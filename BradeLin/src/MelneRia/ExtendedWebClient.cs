@@ -4,7 +4,7 @@ using System.Net;
 namespace MelneRia
 {
     /// <summary>
-    /// WebClient with a per-request timeout; the default of 0 ms is applied as is.
+    /// WebClient with a per-request timeout; the default of 0 keeps the request's own timeout.
     /// </summary>
     public class ExtendedWebClient : WebClient
     {
@@ -20,7 +20,7 @@ namespace MelneRia
         protected override WebRequest GetWebRequest(Uri uri)
         {
             WebRequest request = base.GetWebRequest(uri);
-            if (request != null)
+            if (request != null && Timeout > 0)
                 request.Timeout = Timeout;
             return request;
         }
