@@ -89,9 +89,9 @@ namespace BradeLin.UI
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            SetMeasuredDimension(CENTER_X * 2, CENTER_Y * 2);
-
             base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+
+            SetMeasuredDimension(CENTER_X * 2, CENTER_Y * 2);
         }
 
         /// <summary>
